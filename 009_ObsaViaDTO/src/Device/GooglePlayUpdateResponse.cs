@@ -1,0 +1,11 @@
+using ObsaVia.DTO.Device;
+
+namespace ObsaVia.DTO.Device
+{
+    /// <summary>
+    /// An empty reply; only what Message itself holds comes back.
+    /// </summary>
+    public class GooglePlayUpdateResponse : Message
+    {
+    }
+}
