@@ -512,7 +512,7 @@ namespace EvsaRix.App
                 this.fireAnalyticalEvents.LogEvent(trackSongEvent);
                 // A record delay of exactly zero is taken to mean calibration has not been done,
                 // so the user goes to calibration instead of practice.
-                if (EvsaRix.App.Enigne.Manager.CommsManager.GetRecordDelayMs() == 0f)
+                if (EvsaRix.App.Enigne.Manager.CommsManager.GetRecordDelay() == 0f)
                 {
                     App.CurrentEvsaRix.PushToNavigationSafeWithConstructor<CalibrationStartPage, Song>(serverSong);
                 }

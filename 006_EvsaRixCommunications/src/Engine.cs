@@ -1,8 +1,10 @@
 using Akavache;
 using EvsaRix.App.Enigne.Helpers;
+using EvsaRix.Common.Helpers;
 using EvsaRix.Models.Communication;
 using EvsaRix.Models.Notifications;
 using EvsaRix.Models.Session;
+using EvsaRix.Models.SongLibrary;
 using ObsaVia.DTO.Device;
 using Microsoft.AppCenter.Crashes;
 using Newtonsoft.Json;
@@ -18,6 +20,7 @@ using System.Reactive;
 using System.Reactive.Linq;
 using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 
 namespace EvsaRix.Communications
 {
@@ -43,7 +46,7 @@ namespace EvsaRix.Communications
 
         private static ConcurrentDictionary<long, WaitContainer> WaitingForResponses = new ConcurrentDictionary<long, WaitContainer>();
         private Action OnlineFailAction;
-        private static readonly string apiserver = "https://api.service.example";
+        private static readonly string apiserver = EnvironmentVariables.APIPath;
 
         private bool ServerOnline = true;
         public List<MobileNotificationModel> notificationsList = new List<MobileNotificationModel>();
@@ -90,8 +93,11 @@ namespace EvsaRix.Communications
             }
         }
 
-        public void Start(Action OnlineFailAction)
+        private LocalDB.Database LocalDatabase;
+
+        public void Start(LocalDB.Database LocalDatabase, Action OnlineFailAction)
         {
+            this.LocalDatabase = LocalDatabase;
             this.OnlineFailAction = OnlineFailAction;
             http = CreateHttpClient();
 
@@ -375,13 +381,14 @@ namespace EvsaRix.Communications
                 using (TcpClient tcpclient = new TcpClient(AddressFamily.InterNetworkV6))
                 {
                     tcpclient.Client.DualMode = true;
-                    IPAddress address = Dns.GetHostAddresses("api.service.example").FirstOrDefault();
+                    Uri api = new Uri(apiserver);
+                    IPAddress address = Dns.GetHostAddresses(api.Host).FirstOrDefault();
                     if (address == null)
                     {
                         ServerOnline = false;
                         return;
                     }
-                    tcpclient.Connect(address, 443);
+                    tcpclient.Connect(address, api.Port);
 
                     ServerOnline = true;
                     return;
@@ -400,6 +407,27 @@ namespace EvsaRix.Communications
         public void Stop()
         {
             isRunning = false;
+        }
+
+        public Task<R> PostAsync<R, S>(S SendModel)
+            where R : Message
+            where S : Message
+        {
+            return Task.Run(() => SendAndReceive<R, S>(SendModel));
+        }
+
+        public void AddRecentlyPlayed(SongViewModel song)
+        {
+            LocalDatabase.Set(new RecentlyPractised<SongViewModel>(song));
+        }
+
+        public List<SongViewModel> GetRecentlyPlayed(string userId)
+        {
+            return LocalDatabase.GetAll<RecentlyPractised<SongViewModel>>()
+                .Where(r => r != null && r.OriginalMessage.UserId == userId)
+                .Select(r => r.OriginalMessage)
+                .OrderByDescending(song => song.DatePlayed)
+                .ToList();
         }
 
         public R SendAndReceive<R, S>(S SendModel, int TimeoutInSeconds = 240)
@@ -637,7 +665,7 @@ namespace EvsaRix.Communications
             blob.InsertObject<float>("recordDelay", delay).Wait();
         }
 
-        public float GetRecordDelayMs()
+        public float GetRecordDelay()
         {
             try
             {

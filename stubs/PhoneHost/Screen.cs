@@ -1,0 +1,186 @@
+// Stand-in for the phone's screen: prints the top page or popup as text, one numbered line per
+// visible element, and turns the typed commands into taps, text input and the back button.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+using Rg.Plugins.Popup.Services;
+using Xamarin.Forms;
+
+namespace PhoneHost
+{
+    public class Screen
+    {
+        readonly List<View> elements = new List<View>();
+
+        public static Page TopPage()
+        {
+            var popup = PopupNavigation.Instance.PopupStack.LastOrDefault();
+            if (popup != null)
+            {
+                return popup;
+            }
+            Page page = Application.Current?.MainPage;
+            while (page is IPageContainer<Page> container && container.CurrentPage != null)
+            {
+                page = container.CurrentPage;
+            }
+            return page;
+        }
+
+        public string Render()
+        {
+            elements.Clear();
+            var page = TopPage();
+            var text = new StringBuilder();
+            text.AppendLine($"=== {page?.GetType().Name} ===");
+            if (page != null)
+            {
+                Walk(page, text);
+            }
+            text.AppendLine("===");
+            return text.ToString();
+        }
+
+        void Walk(Element element, StringBuilder text)
+        {
+            if (element is VisualElement visual && !visual.IsVisible)
+            {
+                return;
+            }
+            if (element is View view)
+            {
+                string kind = KindOf(view);
+                if (kind != null)
+                {
+                    elements.Add(view);
+                    text.AppendLine($"[{elements.Count}] {kind} \"{TextOf(view)}\"");
+                    if (!(view is Layout) && !(view is ContentView))
+                    {
+                        return;
+                    }
+                }
+            }
+            foreach (var child in ((IElementController)element).LogicalChildren.ToList())
+            {
+                Walk(child, text);
+            }
+        }
+
+        static bool Tappable(View view) => view.GestureRecognizers.OfType<TapGestureRecognizer>().Any();
+
+        static string KindOf(View view)
+        {
+            switch (view)
+            {
+                case Label _: return "Label";
+                case Button _: return "Button";
+                case ImageButton _: return "Button";
+                case Entry _: return "Entry";
+                case Editor _: return "Editor";
+                case Switch _: return "Switch";
+                case Slider _: return "Slider";
+                case Image _: return "Image";
+            }
+            return Tappable(view) ? "Tap" : null;
+        }
+
+        static string TextOf(View view)
+        {
+            switch (view)
+            {
+                case Label label: return label.FormattedText?.ToString() ?? label.Text;
+                case Button button: return button.Text;
+                case ImageButton imageButton: return SourceName(imageButton.Source);
+                case Entry entry: return string.IsNullOrEmpty(entry.Text) ? entry.Placeholder : entry.Text;
+                case Editor editor: return string.IsNullOrEmpty(editor.Text) ? editor.Placeholder : editor.Text;
+                case Switch toggle: return toggle.IsToggled ? "on" : "off";
+                case Slider slider: return slider.Value.ToString("0.##");
+                case Image image: return SourceName(image.Source);
+            }
+            return "";
+        }
+
+        static string SourceName(ImageSource source)
+        {
+            switch (source)
+            {
+                case FileImageSource file: return file.File;
+                case UriImageSource uri: return uri.Uri?.ToString();
+            }
+            return source?.GetType().Name ?? "";
+        }
+
+        View Element(int number)
+        {
+            if (number < 1 || number > elements.Count)
+            {
+                throw new ArgumentException($"no element {number}");
+            }
+            return elements[number - 1];
+        }
+
+        public void Tap(int number)
+        {
+            var view = Element(number);
+            if (view is Button button)
+            {
+                ((IButtonController)button).SendClicked();
+                return;
+            }
+            if (view is ImageButton imageButton)
+            {
+                ((IButtonController)imageButton).SendClicked();
+                return;
+            }
+            if (view is Switch toggle)
+            {
+                toggle.IsToggled = !toggle.IsToggled;
+                return;
+            }
+            // A tap lands on the view and bubbles to the layouts around it that listen for taps.
+            for (Element target = view; target != null && !(target is Page); target = target.Parent)
+            {
+                var recognizers = (target as View)?.GestureRecognizers.OfType<TapGestureRecognizer>().ToList();
+                if (recognizers != null && recognizers.Count > 0)
+                {
+                    recognizers.ForEach(r => r.SendTapped((View)target));
+                    return;
+                }
+            }
+        }
+
+        public void Type(int number, string text)
+        {
+            switch (Element(number))
+            {
+                case Entry entry:
+                    entry.Text = text;
+                    entry.SendCompleted();
+                    break;
+                case Editor editor:
+                    editor.Text = text;
+                    break;
+                case Slider slider:
+                    slider.Value = double.Parse(text, System.Globalization.CultureInfo.InvariantCulture);
+                    break;
+                default:
+                    throw new ArgumentException($"element {number} takes no text");
+            }
+        }
+
+        public void Back()
+        {
+            var popup = PopupNavigation.Instance.PopupStack.LastOrDefault();
+            if (popup != null)
+            {
+                if (!popup.SendBackButtonPressed())
+                {
+                    PopupNavigation.Instance.RemovePageAsync(popup);
+                }
+                return;
+            }
+            Application.Current?.MainPage?.SendBackButtonPressed();
+        }
+    }
+}
