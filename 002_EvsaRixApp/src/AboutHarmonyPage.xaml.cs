@@ -7,7 +7,6 @@ using Microsoft.AppCenter.Crashes;
 using EvsaRix.App.CustomControls;
 using EvsaRix.App.CustomControls.UIHelper;
 using EvsaRix.Models.Enums;
-using EvsaRix.Models.Enums.Extensions;
 
 namespace EvsaRix.App
 {

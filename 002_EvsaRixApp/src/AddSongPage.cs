@@ -2,7 +2,6 @@ using System;
 
 using EvsaRix.App.CustomControls;
 using EvsaRix.App.CustomControls.UIHelper;
-using EvsaRix.Common.Logging;
 using EvsaRix.Models.Enums;
 using Plugin.Media;
 using Plugin.Media.Abstractions;

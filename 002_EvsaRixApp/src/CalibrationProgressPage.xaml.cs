@@ -1,5 +1,3 @@
-using EvsaRix.App.Utilities;
-using EvsaRix.Tools;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using System;
@@ -12,10 +10,6 @@ using System.Runtime.InteropServices;
 using static EvsaRix.App.Enigne.Manager;
 using EvsaRix.Models.Enums;
 using EvsaRix.Platform.Interfaces.FileHandler;
-using EvsaRix.Platform.Interfaces.Input;
-using EvsaRix.Platform.Interfaces.Communications;
-using EvsaRix.App.Bootstrap;
-using EvsaRix.Models.Response;
 using EvsaRix.Models;
 using EvsaRix.Platform.Interfaces.Analytics;
 using EvsaRix.Common;

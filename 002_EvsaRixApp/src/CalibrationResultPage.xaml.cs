@@ -3,21 +3,18 @@ using System.IO;
 using System.Threading.Tasks;
 using EvsaRix.App.CustomControls;
 using EvsaRix.App.Enigne.Helpers;
-using EvsaRix.App.Enigne.Manager;
+using static EvsaRix.App.Enigne.Manager;
 using EvsaRix.LocalDB;
 using EvsaRix.Models.Session;
 using ObsaVia.DTO.Device;
-using Plugin.InputKit.Shared.Configs;
 using Rg.Plugins.Popup.Extensions;
 using Microsoft.AppCenter.Crashes;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using EvsaRix.Models.Enums;
-using EvsaRix.Platform.Interfaces;
 using EvsaRix.Platform.Interfaces.Analytics;
 using EvsaRix.Platform.Interfaces.FileHandler;
-using EvsaRix.Platform.Interfaces.Graphic;
 
 namespace EvsaRix.App
 {
@@ -45,7 +42,7 @@ namespace EvsaRix.App
 			fireAnalyticalEvents = DependencyService.Get<IFireAnalyticalEvents>();
 			__latency = delay;
 			__success = success;
-			SetHasNavigationBar(this, false);
+			NavigationPage.SetHasNavigationBar(this, false);
 			InitializeComponent();
 			// This is fetched again after InitializeComponent. The earlier assignment is
 			// overwritten with the same service.
@@ -68,7 +65,7 @@ namespace EvsaRix.App
 			dto = song;
 			__latency = delay;
 			__success = success;
-			SetHasNavigationBar(this, false);
+			NavigationPage.SetHasNavigationBar(this, false);
 			InitializeComponent();
 			fireAnalyticalEvents = DependencyService.Get<IFireAnalyticalEvents>();
 			DevicePaddingCheck();
@@ -89,7 +86,7 @@ namespace EvsaRix.App
 			properDTO = songDTO;
 			__latency = delay;
 			__success = success;
-			SetHasNavigationBar(this, false);
+			NavigationPage.SetHasNavigationBar(this, false);
 			InitializeComponent();
 			// back button was visible, we hide the back button
 			backArrow.IsEnabled = false;

@@ -265,7 +265,7 @@ namespace EvsaRix.App
         {
             //Close popup and delete Account
 
-            AccountResponse accountResponse = new Delete().DeleteUserAccount(SessionHandler.Use<SessionUser>().Email);
+            EvsaRix.Models.Account.DeleteViewModel accountResponse = new Delete().DeleteUserAccount(SessionHandler.Use<SessionUser>().Email);
             // Local data and files are removed only after the server reports success; on failure
             // the session, database and files are left untouched and the popup stays open.
             if (accountResponse.Success == true)

@@ -2,7 +2,6 @@ using System;
 
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using EvsaRix.App.Model;
 using EvsaRix.Models.Enums;
 using System.ComponentModel;
 using EvsaRix.App.ViewModels;

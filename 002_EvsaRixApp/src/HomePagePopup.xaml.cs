@@ -11,21 +11,19 @@ using EvsaRix.App;
 using EvsaRix.Models.Enums;
 using EvsaRix.App.CustomControls;
 using UIHelper = EvsaRix.App.CustomControls.UIHelper;
-using EvsaRix.Platform.Interfaces.Device;
 using SongLibrary = EvsaRix.BLL.SongLibrary.SongList;
 using EvsaRix.BLL.Notifications;
 using EvsaRix.App.Enigne.Helpers;
 using EvsaRix.Platform.Interfaces.FileHandler;
 using Microsoft.AppCenter.Crashes;
 using Xamarin.Essentials;
-using EvsaRix.App.Enigne.Manager;
+using static EvsaRix.App.Enigne.Manager;
 using EvsaRix.Models.Notifications;
 using EvsaRix.Models.SongLibrary;
-using EvsaRix.BLL.MonitizationPopup;
 using EvsaRix.App.ViewModels;
 using System.Threading.Tasks;
 using EvsaRix.Models.Session;
-using EvsaRix.App.Enigne.Providers;
+using Notifications = EvsaRix.BLL.Notifications.Notifications;
 
 namespace EvsaRix.App
 {

@@ -1,5 +1,4 @@
 using Xamarin.Forms;
-using CocosSharp.Forms;
 namespace EvsaRix.App
 {
     public class HomeView : ContentView

@@ -6,7 +6,7 @@ using EvsaRix.Models.SongLibrary;
 using EvsaRix.BLL.SongLibrary;
 using Xamarin.Forms;
 using EvsaRix.App.Enigne.Helpers;
-using EvsaRix.App.Enigne.Manager;
+using static EvsaRix.App.Enigne.Manager;
 using Microsoft.AppCenter.Crashes;
 
 namespace EvsaRix.App

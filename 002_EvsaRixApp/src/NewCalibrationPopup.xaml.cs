@@ -5,8 +5,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using EvsaRix.App.CustomControls;
 using EvsaRix.App.CustomControls.UIHelper;
-using EvsaRix.App.CustomListViews;
-using EvsaRix.App.Helpers;
 using EvsaRix.App.Enigne;
 using EvsaRix.Communications;
 using EvsaRix.Common;
@@ -16,10 +14,8 @@ using EvsaRix.Models;
 using EvsaRix.Models.Enums;
 using Newtonsoft.Json;
 using PanCardView;
-using PanCardView.Processors;
 using XLabs.Ioc;
 using XLabs.Platform.Device;
-using XLabs.Platform.Services;
 
 namespace EvsaRix.App
 {

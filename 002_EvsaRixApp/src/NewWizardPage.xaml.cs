@@ -12,6 +12,7 @@ using EvsaRix.App.CustomControls.UIHelper;
 using System.Threading.Tasks;
 using Microsoft.AppCenter.Crashes;
 using EvsaRix.Models;
+using Staff = EvsaRix.Sheetmusic.Staff;
 
 namespace EvsaRix.App
 {

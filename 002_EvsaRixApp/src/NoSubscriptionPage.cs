@@ -14,20 +14,16 @@ using EvsaRix.Sound;
 using Plugin.InAppBilling;
 using EvsaRix.BLL;
 using EvsaRix.Models;
-using ObsaVia.DTO.Base;
 using static EvsaRix.App.Subscriptions.Helper;
 using EvsaRix.Platform.Interfaces.Analytics;
 using EvsaRix.Communications;
 using CocosSharp;
-using EvsaRix.App.CustomControls.HarmonyControllers;
 using EvsaRix.App.CustomControls;
-using PanCardView.Processors;
 using EvsaRix.Common;
-using EvsaRix.Common.CommonModels.ToolHelpers;
 using System.Security.Cryptography.X509Certificates;
-using EvsaRix.Sheetmusic.Sheetmusic;
 using EvsaRix.App.Subscriptions;
 using UIHelper = EvsaRix.App.CustomControls.UIHelper;
+using Subscription = EvsaRix.Models.Enums.Subscription;
 
 namespace EvsaRix.App
 {

@@ -6,7 +6,6 @@ using Xamarin.Forms;
 
 using EvsaRix.App.CustomControls;
 using Rg.Plugins.Popup.Animations;
-using Rg.Plugins.Popup.Enums;
 using Rg.Plugins.Popup.Services;
 using EvsaRix.Common;
 using EvsaRix.BLL;
@@ -16,6 +15,7 @@ using EvsaRix.Platform.Interfaces.Analytics;
 using ObsaVia.DTO.Device;
 using Microsoft.AppCenter.Crashes;
 using Xamarin.Forms.Xaml;
+using Track = EvsaRix.Models.Enums.Track;
 
 namespace EvsaRix.App
 {

@@ -1,6 +1,5 @@
 using System;
 using EvsaRix.App.CustomControls.UIHelper;
-using EvsaRix.BLL.DTO.Score;
 using EvsaRix.Models.Enums;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

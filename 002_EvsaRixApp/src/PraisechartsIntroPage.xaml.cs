@@ -1,6 +1,5 @@
 using System;
 using System.Threading.Tasks;
-using EvsaRix.App.Base.Navigation;
 using EvsaRix.App.CustomControls;
 using EvsaRix.App.CustomControls.UIHelper;
 using EvsaRix.App.Enigne.Helpers;

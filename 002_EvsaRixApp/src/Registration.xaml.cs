@@ -1,7 +1,6 @@
 using EvsaRix.App.CustomControls;
 using EvsaRix.App.CustomControls.UIHelper;
 using EvsaRix.App.Enigne.Helpers;
-using EvsaRix.App.Interfaces;
 using EvsaRix.App.ViewModels;
 using EvsaRix.BLL.Account;
 using EvsaRix.Models.Account;

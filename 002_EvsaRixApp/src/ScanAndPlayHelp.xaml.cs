@@ -3,8 +3,6 @@ using EvsaRix.App.CustomControls;
 using EvsaRix.App.CustomControls.UIHelper;
 using EvsaRix.Models.Enums;
 using PanCardView;
-using PanCardView.Models;
-using PanCardView.Processors;
 using Rg.Plugins.Popup.Animations;
 using Rg.Plugins.Popup.Pages;
 using Rg.Plugins.Popup.Services;

@@ -4,7 +4,6 @@ using System.Linq;
 using Xamarin.Forms;
 using EvsaRix.BLL.SongLibrary;
 using EvsaRix.Models;
-using EvsaRix.App.Enigne.Services;
 using EvsaRix.App.ViewModels;
 using Xamarin.Forms.Xaml;
 using System.Collections.ObjectModel;
@@ -13,10 +12,8 @@ using EvsaRix.App.Enigne;
 using System.IO;
 using Microsoft.AppCenter.Crashes;
 using EvsaRix.Platform.Interfaces.FileHandler;
-using EvsaRix.Data.LocalDB;
 using EvsaRix.Platform.Interfaces.Analytics;
 using EvsaRix.Models.Enums;
-using EvsaRix.Models.Attributes;
 using EvsaRix.App.Enigne.Helpers;
 using EvsaRix.App.CustomControls;
 using EvsaRix.Models.SongLibrary;
@@ -24,6 +21,7 @@ using EvsaRix.LocalDB;
 using EvsaRix.App.CustomControls.UIHelper;
 using EvsaRix.Models.Session;
 using ObsaVia.DTO.Device;
+using Track = ObsaVia.DTO.Device.Track;
 
 namespace EvsaRix.App
 {

@@ -1,6 +1,5 @@
 using EvsaRix.App.Enigne.Helpers;
 using EvsaRix.Common;
-using EvsaRix.LocalDB.EntityObject;
 using EvsaRix.Sheetmusic;
 using ObsaVia.DTO.SongLibrary;
 

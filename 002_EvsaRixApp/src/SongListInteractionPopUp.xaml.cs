@@ -2,9 +2,8 @@ using System;
 using System.ComponentModel;
 using System.IO;
 using System.Threading.Tasks;
-using EvsaRix.App.Analytics.AnalyticsHelper;
 using EvsaRix.App.Enigne.Helpers;
-using EvsaRix.App.Enigne.Manager;
+using static EvsaRix.App.Enigne.Manager;
 using EvsaRix.App.ViewModels;
 using EvsaRix.BLL.SongLibrary;
 using EvsaRix.Common;
@@ -15,7 +14,6 @@ using EvsaRix.Models.Session;
 using EvsaRix.Models.SongLibrary;
 using EvsaRix.Platform.Interfaces.Analytics;
 using EvsaRix.Platform.Interfaces.FileHandler;
-using EvsaRix.Services.Api;
 using ObsaVia.DTO.SongLibrary;
 using Microsoft.AppCenter.Crashes;
 using Rg.Plugins.Popup.Extensions;
@@ -24,9 +22,9 @@ using Rg.Plugins.Popup.Services;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using EvsaRix.Models.Popup;
 using EvsaRix.App.CustomControls;
 using UIHelper = EvsaRix.App.CustomControls.UIHelper;
+using SongBookViewModel = EvsaRix.App.ViewModels.SongBookViewModel;
 
 namespace EvsaRix.App
 {

@@ -12,12 +12,12 @@ namespace EvsaRix.App
     using ObsaVia.DTO.Device;
 
     using Rg.Plugins.Popup.Animations;
-    using Rg.Plugins.Popup.Enums;
     using Rg.Plugins.Popup.Pages;
     using Rg.Plugins.Popup.Services;
 
     using Xamarin.Forms;
     using Xamarin.Forms.Xaml;
+    using Track = EvsaRix.Models.Enums.Track;
 
     /// <summary>
     /// Song parts popup.

@@ -6,7 +6,7 @@ using System.Threading.Tasks;
 using EvsaRix.App.CustomControls;
 using EvsaRix.App.CustomControls.UIHelper;
 using EvsaRix.App.Enigne.Helpers;
-using EvsaRix.App.Enigne.Manager;
+using static EvsaRix.App.Enigne.Manager;
 using EvsaRix.App.ViewModels;
 using EvsaRix.BLL.Account;
 using EvsaRix.BLL.SongLibrary;
@@ -15,7 +15,6 @@ using EvsaRix.Models.Enums;
 using EvsaRix.Models.Notifications;
 using EvsaRix.Models.Session;
 using EvsaRix.Models.SongLibrary;
-using EvsaRix.Platform.Interfaces;
 using EvsaRix.Platform.Interfaces.Analytics;
 using EvsaRix.Platform.Interfaces.FileHandler;
 using ObsaVia.DTO.SongLibrary;
@@ -25,6 +24,8 @@ using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using static EvsaRix.Models.Enums.Extensions;
+using SongBookViewModel = EvsaRix.App.ViewModels.SongBookViewModel;
+using Permissions = EvsaRix.Models.Account.Permissions;
 
 namespace EvsaRix.App
 {

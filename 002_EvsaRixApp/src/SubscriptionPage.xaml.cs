@@ -5,8 +5,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using Xamarin.Essentials;
 using Xamarin.Forms;
-using EvsaRix.App.AppPages.MainApp.SongBookPages;
-using EvsaRix.App.AppPages.Onboarding;
 using EvsaRix.App.CustomControls;
 using EvsaRix.App.CustomControls.UIHelper;
 using EvsaRix.App.Enigne.Helpers;
@@ -16,10 +14,10 @@ using EvsaRix.Models.Account;
 using EvsaRix.Models.Enums;
 using EvsaRix.Models.Session;
 using EvsaRix.Platform.Interfaces.Analytics;
-using Microsoft.AppCenter;
 using Microsoft.AppCenter.Crashes;
 using Plugin.InAppBilling.Abstractions;
 using PanCardView;
+using Subscription = EvsaRix.Models.Enums.Subscription;
 
 namespace EvsaRix.App
 {

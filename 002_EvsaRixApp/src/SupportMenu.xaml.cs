@@ -3,7 +3,6 @@ using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Rg.Plugins.Popup.Animations;
-using Rg.Plugins.Popup.Enums;
 using ObsaVia.DTO.Device;
 using Xamarin.Essentials;
 using EvsaRix.App.CustomControls.UIHelper;

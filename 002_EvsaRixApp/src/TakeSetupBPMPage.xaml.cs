@@ -8,7 +8,7 @@ using EvsaRix.Platform.Interfaces.Analytics;
 using Microsoft.AppCenter.Crashes;
 using EvsaRix.App.ViewModels;
 using EvsaRix.BLL.SongLibrary;
-using EvsaRix.App.Enigne.Manager;
+using static EvsaRix.App.Enigne.Manager;
 using EvsaRix.App.TakePhoto;
 
 namespace EvsaRix.App

@@ -2,10 +2,7 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Rg.Plugins.Popup.Services;
 using Rg.Plugins.Popup.Animations;
-using Rg.Plugins.Popup.Enums;
 
-using EvsaRix.App.Services;
-using EvsaRix.Models.Models;
 using EvsaRix.Models.Enums;
 using EvsaRix.Sheetmusic;
 using EvsaRix.BLL;

@@ -2,7 +2,6 @@ using static EvsaRix.App.CustomControls.UIHelper.UIHelper;
 using static EvsaRix.Models.Enums.Extensions;
 
 using EvsaRix.App.CustomControls;
-using EvsaRix.App.CustomControls.ProgressBar;
 using UIHelper = EvsaRix.App.CustomControls.UIHelper;
 using EvsaRix.Models;
 using EvsaRix.Models.Enums;

@@ -3,7 +3,6 @@
 using System;
 using System.Drawing;
 using Rg.Plugins.Popup.Animations;
-using Rg.Plugins.Popup.Enums;
 using EvsaRix.App.CustomControls;
 using EvsaRix.App.CustomControls.UIHelper;
 using EvsaRix.App.Enigne.Helpers;

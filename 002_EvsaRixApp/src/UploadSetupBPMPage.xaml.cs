@@ -1,13 +1,8 @@
 using System;
-using EvsaRix.App.AddSong.BothUpload;
-using EvsaRix.App.AddSong.LocateYourSong;
-using EvsaRix.App.Communication;
 using EvsaRix.App.CustomControls;
 using EvsaRix.App.CustomControls.UIHelper;
-using EvsaRix.Common.Global.DataTasks;
 using EvsaRix.Models.Enums;
 using EvsaRix.Platform.Interfaces.Analytics;
-using EvsaRix.Sound.Midi;
 using EvsaRix.App.ViewModels;
 using Microsoft.AppCenter.Crashes;
 using Rg.Plugins.Popup.Pages;
@@ -21,6 +16,7 @@ using System.Windows.Input;
 using Device = Xamarin.Forms.Device;
 using EvsaRix.App.AddSong.UploadPDF;
 using Plugin.Media.Abstractions;
+using NavigationPage = Xamarin.Forms.NavigationPage;
 
 namespace EvsaRix.App
 {

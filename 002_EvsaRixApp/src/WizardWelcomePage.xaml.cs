@@ -1,6 +1,5 @@
 using EvsaRix.App.CustomControls;
 using EvsaRix.App.CustomControls.UIHelper;
-using EvsaRix.App.CustomControls.UIHelper.Layouts;
 using EvsaRix.BLL.SongLibrary;
 using EvsaRix.Models.SongLibrary;
 using EvsaRix.Sheetmusic;
@@ -11,12 +10,13 @@ using System.Linq;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using EvsaRix.App.Enigne.Manager;
+using static EvsaRix.App.Enigne.Manager;
 using EvsaRix.App.Enigne.Helpers;
 using EvsaRix.Models;
 using EvsaRix.Models.Session;
 using Microsoft.AppCenter.Crashes;
 using Rg.Plugins.Popup.Extensions;
+using HarmonyChoice = EvsaRix.Models.SongLibrary.HarmonyChoice;
 
 namespace EvsaRix.App
 {

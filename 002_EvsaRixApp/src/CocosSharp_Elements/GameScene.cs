@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using CocosSharp;
 using EvsaRix.App.CustomControls;
-using EvsaRix.App.Enigne.Manager;
+using static EvsaRix.App.Enigne.Manager;
 using ObsaVia.DTO.Device;
 using Xamarin.Essentials;
 using Xamarin.Forms;

@@ -1,7 +1,5 @@
 using CocosSharp;
 using EvsaRix.App.CocosSharp_Elements;
-using EvsaRix.App.Enigne.Interfaces;
-using EvsaRix.App.Enigne.Manager;
 using ObsaVia.DTO.Device;
 using Rg.Plugins.Popup.Services;
 using System.Net.Http.Headers;

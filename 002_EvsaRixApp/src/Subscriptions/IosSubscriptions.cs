@@ -1,4 +1,5 @@
-using EvsaRix.App.Enigne.Helpers.SessionHandler;
+using static EvsaRix.App.Enigne.Helpers.SessionHandler;
+using EvsaRix.App.Enigne.Helpers;
 using EvsaRix.BLL.Subscriptions;
 using EvsaRix.Models.Session;
 using System;

@@ -1,4 +1,4 @@
-using EvsaRix.App.Enigne.Helpers.SessionHandler;
+using static EvsaRix.App.Enigne.Helpers.SessionHandler;
 using System.Threading.Tasks;
 
 namespace EvsaRix.App.Subscriptions

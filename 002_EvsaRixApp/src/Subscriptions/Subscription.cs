@@ -12,7 +12,7 @@ using System.Threading.Tasks;
 using SubscriptionDTO = ObsaVia.DTO.Subscription;
 using ObsaVia.DTO.Device;
 using Plugin.FirebasePushNotification;
-using EvsaRix.App.Enigne.Helpers.SessionHandler;
+using EvsaRix.App.Enigne.Helpers;
 using EvsaRix.Models.Session;
 using EvsaRix.Models.Enums;
 

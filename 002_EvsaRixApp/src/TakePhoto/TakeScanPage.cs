@@ -5,7 +5,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using EvsaRix.App.AddSong.TakePhoto;
 using EvsaRix.App.CustomControls;
-using EvsaRix.App.CustomControls.Global;
 using EvsaRix.App.CustomControls.UIHelper;
 using EvsaRix.App.Enigne.Helpers;
 using EvsaRix.App.ViewModels;
@@ -13,7 +12,6 @@ using EvsaRix.BLL.Azure;
 using EvsaRix.BLL.SongLibrary;
 using EvsaRix.Common.Helpers;
 using EvsaRix.Models.Enums;
-using EvsaRix.Models.MIDI;
 using EvsaRix.Models.SongLibrary;
 using EvsaRix.Platform.Interfaces.Analytics;
 using EvsaRix.Platform.Interfaces.FileHandler;
@@ -27,6 +25,7 @@ using Rg.Plugins.Popup.Extensions;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Color = Xamarin.Forms.Color;
+using SongBookViewModel = EvsaRix.App.ViewModels.SongBookViewModel;
 
 namespace EvsaRix.App.TakePhoto
 {

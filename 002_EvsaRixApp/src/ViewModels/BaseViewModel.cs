@@ -3,10 +3,8 @@ using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using System.ComponentModel;
 using System.Threading.Tasks;
-using EvsaRix.App.Initialize;
 using Xamarin.Forms;
 using EvsaRix.Models.Enums;
-using EvsaRix.App.Cacher;
 
 namespace EvsaRix.App.ViewModels
 {

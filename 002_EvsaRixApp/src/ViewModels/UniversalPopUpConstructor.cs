@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using EvsaRix.App.Cells;
 using EvsaRix.Models.Enums;
 using Xamarin.Forms;
 

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 
 using EvsaRix.App.Enigne.Helpers;
-using EvsaRix.App.Enigne.Manager;
+using static EvsaRix.App.Enigne.Manager;
 using EvsaRix.Models.Account;
 using EvsaRix.Models.Session;
 

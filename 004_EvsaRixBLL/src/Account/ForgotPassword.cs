@@ -5,7 +5,7 @@ using ObsaVia.DTO.Enum;
 using ObsaVia.DTO.Device;
 
 using EvsaRix.Models.Account;
-using EvsaRix.App.Enigne.Manager;
+using static EvsaRix.App.Enigne.Manager;
 using EvsaRix.App.Enigne.Helpers;
 
 namespace EvsaRix.BLL.Account

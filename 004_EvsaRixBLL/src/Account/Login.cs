@@ -1,8 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using EvsaRix.App.Enigne.Helpers.SessionHandler;
-using EvsaRix.App.Enigne.Manager;
+using static EvsaRix.App.Enigne.Helpers.SessionHandler;
+using static EvsaRix.App.Enigne.Manager;
 using EvsaRix.App.Enigne.Helpers;
 using EvsaRix.Models.Account;
 using EvsaRix.Models.Enums;

@@ -1,13 +1,12 @@
 using System;
 using System.Collections.Generic;
-using EvsaRix.App.Enigne.Manager;
+using static EvsaRix.App.Enigne.Manager;
 using EvsaRix.Models.Account;
 using EvsaRix.App.Enigne.Helpers;
 using EvsaRix.Models.Session;
 using EvsaRix.Models.SongLibrary;
 using Microsoft.AppCenter.Crashes;
 using Plugin.FirebasePushNotification;
-using EvsaRix.App.Enigne.Helpers.SessionHandler;
 
 namespace EvsaRix.BLL.Account
 {

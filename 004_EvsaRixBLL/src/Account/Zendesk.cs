@@ -1,5 +1,5 @@
 using System;
-using EvsaRix.App.Enigne.Manager;
+using static EvsaRix.App.Enigne.Manager;
 using EvsaRix.Models.Account;
 using Microsoft.AppCenter.Crashes;
 

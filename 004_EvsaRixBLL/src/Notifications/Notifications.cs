@@ -5,7 +5,7 @@ using Microsoft.AppCenter.Crashes;
 using ObsaVia.DTO.Device;
 using ObsaVia.DTO.Enum;
 
-using EvsaRix.App.Enigne.Manager;
+using static EvsaRix.App.Enigne.Manager;
 
 
 namespace EvsaRix.BLL.Notifications

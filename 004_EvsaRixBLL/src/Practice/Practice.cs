@@ -1,6 +1,6 @@
 using System;
 using System.Threading.Tasks;
-using EvsaRix.App.Enigne.Manager;
+using static EvsaRix.App.Enigne.Manager;
 using EvsaRix.Models.Practice;
 using Microsoft.AppCenter.Crashes;
 using ObsaVia.DTO.Device;

@@ -1,5 +1,5 @@
 using EvsaRix.App.Enigne.Helpers;
-using EvsaRix.App.Enigne.Manager;
+using static EvsaRix.App.Enigne.Manager;
 using EvsaRix.BLL.Azure;
 using EvsaRix.Models.Session;
 using ObsaVia.DTO.Device;

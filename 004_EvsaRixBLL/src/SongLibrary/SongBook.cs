@@ -1,5 +1,5 @@
 using EvsaRix.App.Enigne.Helpers;
-using EvsaRix.App.Enigne.Manager;
+using static EvsaRix.App.Enigne.Manager;
 using EvsaRix.Models.Session;
 using EvsaRix.Models.SongLibrary;
 using ObsaVia.DTO.Device;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using ObsaVia.DTO.Device;
 using ObsaVia.DTO.Enum;
 using EvsaRix.App.Enigne.Helpers;
-using EvsaRix.App.Enigne.Manager;
+using static EvsaRix.App.Enigne.Manager;
 using EvsaRix.Models.SongLibrary;
 using EvsaRix.Models.Session;
 using Microsoft.AppCenter.Crashes;

@@ -4,7 +4,7 @@ using ObsaVia.DTO.Device;
 using ObsaVia.DTO.Enum;
 
 using EvsaRix.App.Enigne.Helpers;
-using EvsaRix.App.Enigne.Manager;
+using static EvsaRix.App.Enigne.Manager;
 
 using EvsaRix.Models.Session;
 using Microsoft.AppCenter.Crashes;

@@ -1,5 +1,5 @@
 using System;
-using EvsaRix.App.Enigne.Manager;
+using static EvsaRix.App.Enigne.Manager;
 using EvsaRix.Models.SongLibrary;
 using ObsaVia.DTO.Device;
 using ObsaVia.DTO.Enum;

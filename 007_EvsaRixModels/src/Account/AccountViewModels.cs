@@ -1,6 +1,5 @@
 using EvsaRix.LocalDB;
 using EvsaRix.Models.Session;
-using ObsaVia.DTO.AccountClasses;
 using System;
 using System.Collections.Generic;
 

@@ -1,6 +1,5 @@
 using EvsaRix.Models.SongLibrary;
 using EvsaRix.LocalDB;
-using ObsaVia.DTO.Communication;
 using ObsaVia.DTO.Device;
 
 namespace EvsaRix.Models.Communication

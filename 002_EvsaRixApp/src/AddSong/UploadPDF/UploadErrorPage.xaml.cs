@@ -7,31 +7,13 @@ using Plugin.InAppBilling;
 using Xamarin.Forms;
 using EvsaRix.Models;
 using System.ComponentModel;
-using EvsaRix.Models.DTO;
 using EvsaRix.BLL;
-using EvsaRix.Common.Enums.UIHelper;
-using EvsaRix.Models.WebServices;
-using EvsaRix.LocalDB.CRUD.PhotoPDF;
-using EvsaRix.App.DownloadPage;
-using EvsaRix.LocalDB.CRUD.SongBook;
-using EvsaRix.Models.DataTransferObject.CustomStructures;
-using EvsaRix.Models.DataTransferObject.SongRequest;
-using EvsaRix.App.MemberPage;
 using Plugin.InputKit.Shared.Controls;
-using ObsaVia.DTO.XamarinFormsUIStructures.Class;
 using Color = Xamarin.Forms.Color;
 using Xamarin.Essentials;
-using EvsaRix.BLL.File;
-using EvsaRix.Models.DataTransferObject.FileHandler;
 
 using Exception = System.Exception;
-using PanCardView.Processors;
-using EvsaRix.Platform.Interfaces;
-using EvsaRix.WebServices;
-using ObsaVia.FileIO.Services;
-using ObsaVia.FileIO;
-using EvsaRix.bridge;
-using EvsaRix.Common.Classes.PopUp.ShareItemPopUp.GenreTag;
+using UIHelper = EvsaRix.App.CustomControls.UIHelper;
 
 namespace EvsaRix.App.AddSong.UploadPDF
 {

@@ -1,25 +1,21 @@
 using EvsaRix.App.CustomControls;
 using EvsaRix.App.CustomControls.UIHelper;
 using EvsaRix.App.Enigne.Helpers;
-using EvsaRix.App.Enigne.Manager;
-using EvsaRix.App.EngineManagers;
+using static EvsaRix.App.Enigne.Manager;
 using EvsaRix.App.ViewModels;
 using EvsaRix.BLL.SongLibrary;
-using EvsaRix.LocalDB.Controller;
 using EvsaRix.Models;
 using EvsaRix.Models.Enums;
-using EvsaRix.Models.Log;
 using EvsaRix.Models.Notifications;
 using EvsaRix.Models.Session;
 using EvsaRix.Models.SongLibrary;
 using EvsaRix.Platform.Interfaces.Analytics;
-using EvsaRix.SQLite;
-using EvsaRix.SQLite.Enums;
 using Microsoft.AppCenter.Crashes;
 using System;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
+using SongBookViewModel = EvsaRix.App.ViewModels.SongBookViewModel;
 
 namespace EvsaRix.App.AddSong.UploadPDF
 {
