@@ -47,6 +47,8 @@ namespace EvsaRix.App
 
         public WizzardSession WizzardSession { get; set; }
         public SongState State { get; set; }
+        public bool HasPartSpecificMidis { get; set; }
+        public string PraisechartsDownloadUrl { get; set; }
     }
 
 }

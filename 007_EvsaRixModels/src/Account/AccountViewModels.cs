@@ -198,6 +198,7 @@ namespace EvsaRix.Models.Account
         public bool ViewDirectorsSubscriptionOptions { get; set; }
 
         public bool HideSubscriptionSwitchLink { get; set; }
+        public bool SkipSubscriptionPage { get; set; }
         /// <summary>
         /// DateTime defaults to DateTime.MinValue if it is not set.
         /// </summary>

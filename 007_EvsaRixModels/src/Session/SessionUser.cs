@@ -87,6 +87,8 @@ namespace EvsaRix.Models.Session
 
         public string SubscriptionID  { get; set; }
 
+        public string PraisechartsOauthToken { get; set; }
+
     }
 
 }

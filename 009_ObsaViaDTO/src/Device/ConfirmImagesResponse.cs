@@ -1,0 +1,6 @@
+namespace ObsaVia.DTO.Device
+{
+    public class ConfirmImagesResponse : Message
+    {
+    }
+}

@@ -1,0 +1,7 @@
+namespace ObsaVia.DTO.Device
+{
+    public class ForgotPasswordResponse : Message
+    {
+        public bool Password_Success { get; set; }
+    }
+}

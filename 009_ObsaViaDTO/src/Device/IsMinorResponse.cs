@@ -1,0 +1,7 @@
+namespace ObsaVia.DTO.Device
+{
+    public class IsMinorResponse : Message
+    {
+        public bool IsMinor { get; set; }
+    }
+}

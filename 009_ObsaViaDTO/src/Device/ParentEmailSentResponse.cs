@@ -1,0 +1,7 @@
+namespace ObsaVia.DTO.Device
+{
+    public class ParentEmailSentResponse : Message
+    {
+        public bool EmailSent { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+namespace ObsaVia.DTO.Device
+{
+    /// <summary>
+    /// The caller reads the base Success flag.
+    /// </summary>
+    public class SendParentEmailResponse : Message
+    {
+    }
+}

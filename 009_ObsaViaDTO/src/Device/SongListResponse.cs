@@ -1,0 +1,10 @@
+using System.Collections.Generic;
+using ObsaVia.DTO.SongLibrary;
+
+namespace ObsaVia.DTO.Device
+{
+    public class SongListResponse : Message
+    {
+        public List<SongLibraryDTO> SongList { get; set; }
+    }
+}

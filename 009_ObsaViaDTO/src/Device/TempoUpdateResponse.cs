@@ -1,0 +1,7 @@
+namespace ObsaVia.DTO.Device
+{
+    public class TempoUpdateResponse : Message
+    {
+        public bool XmlSuccess { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace ObsaVia.DTO.Praisecharts
+{
+    public class PraisechartsAlbum
+    {
+        public PraisechartsAlbumImages images { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace ObsaVia.DTO.Praisecharts
+{
+    public class PraisechartsImage
+    {
+        public string url { get; set; }
+    }
+}

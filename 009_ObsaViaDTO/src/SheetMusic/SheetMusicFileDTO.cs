@@ -1,0 +1,9 @@
+using System;
+
+namespace ObsaVia.DTO.SheetMusic
+{
+	[Serializable]
+	public class SheetMusicFileDTO
+	{
+	}
+}
