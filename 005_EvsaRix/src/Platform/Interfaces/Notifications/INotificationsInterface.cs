@@ -1,0 +1,10 @@
+namespace EvsaRix.Platform.Interfaces.Notifications
+{
+    /// <summary>
+    /// The device's notification permission, resolved through DependencyService.
+    /// </summary>
+    public interface INotificationsInterface
+    {
+        bool registeredForNotifications();
+    }
+}
