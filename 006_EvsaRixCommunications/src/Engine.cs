@@ -381,14 +381,13 @@ namespace EvsaRix.Communications
                 using (TcpClient tcpclient = new TcpClient(AddressFamily.InterNetworkV6))
                 {
                     tcpclient.Client.DualMode = true;
-                    Uri api = new Uri(apiserver);
-                    IPAddress address = Dns.GetHostAddresses(api.Host).FirstOrDefault();
+                    IPAddress address = Dns.GetHostAddresses(EnvironmentVariables.PingPath).FirstOrDefault();
                     if (address == null)
                     {
                         ServerOnline = false;
                         return;
                     }
-                    tcpclient.Connect(address, api.Port);
+                    tcpclient.Connect(address, EnvironmentVariables.PingPort);
 
                     ServerOnline = true;
                     return;

@@ -52,6 +52,20 @@ namespace PhoneHost
 
         public string Render() => Ui.Invoke(() => Screen.Render());
 
+        /// <summary>The number of the first element on screen whose text holds the given text.</summary>
+        public int Find(string text)
+        {
+            foreach (var line in Render().Split('\n'))
+            {
+                int quote = line.IndexOf('"');
+                if (line.StartsWith("[") && quote > 0 && line.Substring(quote).Contains(text))
+                {
+                    return int.Parse(line.Substring(1, line.IndexOf(']') - 1));
+                }
+            }
+            throw new ArgumentException($"\"{text}\" is not on the screen");
+        }
+
         /// <summary>Runs one command; returns false for quit.</summary>
         public bool Run(string line)
         {
