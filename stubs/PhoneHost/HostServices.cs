@@ -10,6 +10,7 @@ using EvsaRix.Platform.Interfaces.Analytics;
 using EvsaRix.Platform.Interfaces.FileHandler;
 using EvsaRix.Platform.Interfaces.Kochava;
 using EvsaRix.Platform.Interfaces.Notifications;
+using XLabs.Platform.Device;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 
@@ -26,7 +27,16 @@ namespace PhoneHost
             DependencyService.Register<IFireAnalyticalEvents, Analytics>();
             DependencyService.Register<IBugfenderInstance, Bugfender>();
             DependencyService.Register<IKochavaNotifications, Kochava>();
+            var device = new PhoneDevice();
+            XLabs.Ioc.Resolver.SetResolver(type => type == typeof(IDevice) ? device : null);
         }
+    }
+
+    /// <summary>The phone's screen for XLabs: a 1080 x 1920 display at 420 dpi.</summary>
+    public class PhoneDevice : IDevice, IDisplay
+    {
+        public IDisplay Display => this;
+        public double Xdpi => 420;
     }
 
     /// <summary>
