@@ -454,7 +454,7 @@ namespace EvsaRix.App
             {
                 Padding = new Thickness(0),
                 Margin = new Thickness(0),
-                BackgroundColor = Color.FromHex(EvsaRix.Models.Enums.HarmonyStandards.buttonGreen.DescriptionAttribute()),
+                BackgroundColor = Color.FromHex(EvsaRix.Models.Enums.HarmonyStandards.ButtonGreen.DescriptionAttribute()),
                 HeightRequest = UIHelper.ConvertPxToDip(90),
                 WidthRequest = UIHelper.ConvertPxToDip(560),
                 CornerRadius = (float)UIHelper.ConvertPxToDip(10),

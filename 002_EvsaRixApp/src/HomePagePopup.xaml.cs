@@ -614,7 +614,7 @@ namespace EvsaRix.App
 
 
 
-            aboutIcon.Source = MenuPopupImages.About.DescriptionAttribute();
+            aboutIcon.Source = MenuPopupImages.AboutHarmony.DescriptionAttribute();
             btnAbout.HasShadow = false;
             btnAbout.BorderColor = Color.Transparent;
 

@@ -25,7 +25,7 @@ namespace EvsaRix.App
         {
             InitializeComponent();
             Xamarin.Forms.NavigationPage.SetHasNavigationBar(this, false);
-            ScrollContainer.BackgroundColor = Xamarin.Forms.Color.FromHex(HarmonyStandards.WHITE.DescriptionAttribute());
+            ScrollContainer.BackgroundColor = Xamarin.Forms.Color.FromHex(HarmonyStandards.White.DescriptionAttribute());
             MainContainer.BackgroundColor = Color.Transparent;
             // Padding is applied before the body is built. It only touches MainContainer, which
             // InitializeComponent has already created.
@@ -97,7 +97,7 @@ namespace EvsaRix.App
             backTouchBox.GestureRecognizers.Add(onBackClixkTouch);
             var imageBack = new Image()
             {
-                Source = UniversalImages.BackArrowImage.DescriptionAttribute(),
+                Source = UniversalImages.BackArrow.DescriptionAttribute(),
                 HeightRequest = UIHelper.ConvertPxToDip(30),
                 WidthRequest = UIHelper.ConvertPxToDip(30),
                 VerticalOptions = LayoutOptions.Center,
@@ -217,7 +217,7 @@ namespace EvsaRix.App
             var frameEntry = new Frame()
             {
                 HeightRequest = UIHelper.ConvertPxToDip(90),
-                BackgroundColor = Color.FromHex(HarmonyStandards.WHITE.DescriptionAttribute()),
+                BackgroundColor = Color.FromHex(HarmonyStandards.White.DescriptionAttribute()),
                 HasShadow = false,
                 VerticalOptions = LayoutOptions.Start,
                 HorizontalOptions = LayoutOptions.FillAndExpand,
@@ -357,7 +357,7 @@ namespace EvsaRix.App
             Frame frameMainButton = new Frame()
             {
                 Padding = new Thickness(0, 0, 0, 0),
-                BackgroundColor = Color.FromHex(HarmonyStandards.BLUE.DescriptionAttribute()),
+                BackgroundColor = Color.FromHex(HarmonyStandards.Blue.DescriptionAttribute()),
                 HeightRequest = UIHelper.ConvertPxToDip(90),
                 WidthRequest = UIHelper.ConvertPxToDip(560),
                 CornerRadius = (float)UIHelper.ConvertPxToDip(10),
@@ -374,7 +374,7 @@ namespace EvsaRix.App
             customLabelMainButton = new CustomLabelMedium
             {
                 Text = "Continue",
-                TextColor = Xamarin.Forms.Color.FromHex(HarmonyStandards.WHITE.DescriptionAttribute()),
+                TextColor = Xamarin.Forms.Color.FromHex(HarmonyStandards.White.DescriptionAttribute()),
                 FontSize = UIHelper.FontSizeScaleConverter(17),
             };
 

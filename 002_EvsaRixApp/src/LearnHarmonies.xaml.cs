@@ -98,7 +98,7 @@ namespace EvsaRix.App
 
             // The background hex string comes from the description attribute of the BACKGROUND
             // value.
-            ScrollContainer.BackgroundColor = Color.FromHex(Extensions.DescriptionAttribute(HarmonyStandards.BACKGROUND));
+            ScrollContainer.BackgroundColor = Color.FromHex(Extensions.DescriptionAttribute(HarmonyStandards.Background));
         }
 
         /// <summary>
@@ -603,8 +603,8 @@ namespace EvsaRix.App
             if (currentStep == 0)
             {
                 lblHeading.Text = "Step 1";
-                btnText.Text = LearnHarmoniesEnum.StepStart.DescriptionAttribute();
-                nextStepText.Text = LearnHarmoniesEnum.GoNextStep.DescriptionAttribute();
+                btnText.Text = LearnHarmoniesEnum.TryIt.DescriptionAttribute();
+                nextStepText.Text = LearnHarmoniesEnum.NextStep.DescriptionAttribute();
                 step1.Source = Extensions.DescriptionAttribute(LearnHarmonyImages.Step1Open);
                 step2.Source = Extensions.DescriptionAttribute(LearnHarmonyImages.Step2Closed);
                 step3.Source = Extensions.DescriptionAttribute(LearnHarmonyImages.Step3Closed);
@@ -626,8 +626,8 @@ namespace EvsaRix.App
             else if(currentStep==1)
             {
                 lblHeading.Text = "Step 2";
-                btnText.Text = LearnHarmoniesEnum.StepStart.DescriptionAttribute();
-                nextStepText.Text = LearnHarmoniesEnum.GoNextStep.DescriptionAttribute();
+                btnText.Text = LearnHarmoniesEnum.TryIt.DescriptionAttribute();
+                nextStepText.Text = LearnHarmoniesEnum.NextStep.DescriptionAttribute();
                 step1.Source = Extensions.DescriptionAttribute(LearnHarmonyImages.Step1Closed);
                 step2.Source = Extensions.DescriptionAttribute(LearnHarmonyImages.Step2Open);
                 step3.Source = Extensions.DescriptionAttribute(LearnHarmonyImages.Step3Closed);
@@ -645,8 +645,8 @@ namespace EvsaRix.App
             else if (currentStep == 2)
             {
                 lblHeading.Text = "Step 3";
-                btnText.Text = LearnHarmoniesEnum.StepStart.DescriptionAttribute();
-                nextStepText.Text = LearnHarmoniesEnum.GoNextStep.DescriptionAttribute();
+                btnText.Text = LearnHarmoniesEnum.TryIt.DescriptionAttribute();
+                nextStepText.Text = LearnHarmoniesEnum.NextStep.DescriptionAttribute();
                 step1.Source = Extensions.DescriptionAttribute(LearnHarmonyImages.Step1Closed);
                 step2.Source = Extensions.DescriptionAttribute(LearnHarmonyImages.Step2Closed);
                 step3.Source = Extensions.DescriptionAttribute(LearnHarmonyImages.Step3Open);
@@ -663,8 +663,8 @@ namespace EvsaRix.App
             else if (currentStep == 3)
             {
                 lblHeading.Text = "Step 4";
-                btnText.Text = LearnHarmoniesEnum.StepStart.DescriptionAttribute();
-                nextStepText.Text = LearnHarmoniesEnum.GoNextStep.DescriptionAttribute();
+                btnText.Text = LearnHarmoniesEnum.TryIt.DescriptionAttribute();
+                nextStepText.Text = LearnHarmoniesEnum.NextStep.DescriptionAttribute();
                 step1.Source = Extensions.DescriptionAttribute(LearnHarmonyImages.Step1Closed);
                 step2.Source = Extensions.DescriptionAttribute(LearnHarmonyImages.Step2Closed);
                 step3.Source = Extensions.DescriptionAttribute(LearnHarmonyImages.Step3Closed);
@@ -682,7 +682,7 @@ namespace EvsaRix.App
             else if (currentStep == 4)
             {
                 lblHeading.Text = "Step 5";
-                btnText.Text = LearnHarmoniesEnum.StepStart.DescriptionAttribute();
+                btnText.Text = LearnHarmoniesEnum.TryIt.DescriptionAttribute();
                 // Past step 5 there is nowhere to advance to, so the button gets the same "Start
                 // Over" label that ConstructFooter gives when the page opens on step 5.
                 nextStepText.Text = "Start Over";
@@ -703,8 +703,8 @@ namespace EvsaRix.App
             else
             {
                 lblHeading.Text = "Step 1";
-                btnText.Text = LearnHarmoniesEnum.StepStart.DescriptionAttribute();
-                nextStepText.Text = LearnHarmoniesEnum.GoNextStep.DescriptionAttribute();
+                btnText.Text = LearnHarmoniesEnum.TryIt.DescriptionAttribute();
+                nextStepText.Text = LearnHarmoniesEnum.NextStep.DescriptionAttribute();
                 trackerGrid.Children.Add(trackerDot, currentStep, 0);
                 lblSubscript.Text = "LISTEN to the complete harmony.";
                 lblSubscript.HorizontalTextAlignment = TextAlignment.Center;

@@ -399,7 +399,7 @@ namespace EvsaRix.App
                         {
                             universalPopup.Heading = "Subscription Restored";
                             universalPopup.Body = "Your EvsaRix subscription has been restored.";
-                            universalPopup.Image = UserAccountImages.Success.DescriptionAttribute();
+                            universalPopup.Image = UserAccountImages.SuccessIcon.DescriptionAttribute();
                             universalPopup.ButtonOneText = "OK";
                             universalPopup.MessagingCenterMethod = PopupMessagingEnums.SubscriptionRestored.DescriptionAttribute();
 
@@ -425,7 +425,7 @@ namespace EvsaRix.App
                         {
                             universalPopup.Heading = "Subscription Request";
                             universalPopup.Body = "You do not have an active EvsaRix subscription.";
-                            universalPopup.Image = UserAccountImages.Success.DescriptionAttribute();
+                            universalPopup.Image = UserAccountImages.SuccessIcon.DescriptionAttribute();
                             universalPopup.ButtonOneText = "OK";
                             universalPopup.MessagingCenterMethod = PopupMessagingEnums.SubscriptionNotFound.DescriptionAttribute();
 

@@ -101,7 +101,7 @@ namespace EvsaRix.App
 
 			Image arrowBack = new Image()
             {
-				Source = UniversalImages.GoBackArrow.DescriptionAttribute<UniversalImages>(),
+				Source = UniversalImages.BackArrow.DescriptionAttribute<UniversalImages>(),
 				HeightRequest = UIHelper.ConvertPxToDip(30),
 				WidthRequest = UIHelper.ConvertPxToDip(30),
 				VerticalOptions = LayoutOptions.Start,
@@ -115,7 +115,7 @@ namespace EvsaRix.App
 
 			Image pcLabel = new Image()
 			{
-				Source = PraisechartsPageImages.PraisechartsLogo.DescriptionAttribute<PraisechartsPageImages>(),
+				Source = PraisechartsPageImages.Logo.DescriptionAttribute<PraisechartsPageImages>(),
 				WidthRequest = UIHelper.ConvertPxToDip(400),
 				HorizontalOptions = LayoutOptions.Center,
 			};
@@ -125,7 +125,7 @@ namespace EvsaRix.App
 
 			Image hhLabel = new Image()
 			{
-				Source = PraisechartsPageImages.EvsaRixLogo.DescriptionAttribute<PraisechartsPageImages>(),
+				Source = PraisechartsPageImages.HHLogo.DescriptionAttribute<PraisechartsPageImages>(),
 				WidthRequest = UIHelper.ConvertPxToDip(500),
                 HorizontalOptions = LayoutOptions.Center
 			};

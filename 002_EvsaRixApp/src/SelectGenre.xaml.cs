@@ -199,7 +199,7 @@ namespace EvsaRix.App
             //Choral/Gospel
             this.choralImg = new Image
             {
-                Source = HarmonySelectGenre.Genre7.DescriptionAttribute(),
+                Source = HarmonySelectGenre.GenreChoral.DescriptionAttribute(),
                 WidthRequest = UIHelper.ConvertPxToDip(210),
                 HeightRequest = UIHelper.ConvertPxToDip(210),
                 VerticalOptions = LayoutOptions.CenterAndExpand,
@@ -242,7 +242,7 @@ namespace EvsaRix.App
 
             this.gospelImg = new Image
             {
-                Source = HarmonySelectGenre.Genre4.DescriptionAttribute(),
+                Source = HarmonySelectGenre.GenreGospel.DescriptionAttribute(),
                 WidthRequest = UIHelper.ConvertPxToDip(210),
                 HeightRequest = UIHelper.ConvertPxToDip(210),
                 VerticalOptions = LayoutOptions.CenterAndExpand,
@@ -283,7 +283,7 @@ namespace EvsaRix.App
             //Jazz/Musical Theatre
             this.jazzImg = new Image
             {
-                Source = HarmonySelectGenre.Genre8.DescriptionAttribute(),
+                Source = HarmonySelectGenre.GenreJazz.DescriptionAttribute(),
                 WidthRequest = UIHelper.ConvertPxToDip(210),
                 HeightRequest = UIHelper.ConvertPxToDip(210),
                 VerticalOptions = LayoutOptions.CenterAndExpand,
@@ -323,7 +323,7 @@ namespace EvsaRix.App
 
             this.musicalTheatreImg = new Image
             {
-                Source = HarmonySelectGenre.Genre9.DescriptionAttribute(),
+                Source = HarmonySelectGenre.GenreMusicalTheatre.DescriptionAttribute(),
                 WidthRequest = UIHelper.ConvertPxToDip(210),
                 HeightRequest = UIHelper.ConvertPxToDip(210),
                 VerticalOptions = LayoutOptions.CenterAndExpand,
@@ -365,7 +365,7 @@ namespace EvsaRix.App
 
             this.countryImg = new Image
             {
-                Source = HarmonySelectGenre.Genre3.DescriptionAttribute(),
+                Source = HarmonySelectGenre.GenreCountry.DescriptionAttribute(),
                 WidthRequest = UIHelper.ConvertPxToDip(210),
                 HeightRequest = UIHelper.ConvertPxToDip(210),
                 VerticalOptions = LayoutOptions.CenterAndExpand,
@@ -405,7 +405,7 @@ namespace EvsaRix.App
 
             this.popImg = new Image
             {
-                Source = HarmonySelectGenre.Genre1.DescriptionAttribute(),
+                Source = HarmonySelectGenre.GenrePop.DescriptionAttribute(),
                 WidthRequest = UIHelper.ConvertPxToDip(210),
                 HeightRequest = UIHelper.ConvertPxToDip(210),
                 VerticalOptions = LayoutOptions.CenterAndExpand,
@@ -446,7 +446,7 @@ namespace EvsaRix.App
             //Folk + A Capella
             this.folkImg = new Image
             {
-                Source = HarmonySelectGenre.Genre5.DescriptionAttribute(),
+                Source = HarmonySelectGenre.GenreFolk.DescriptionAttribute(),
                 WidthRequest = UIHelper.ConvertPxToDip(210),
                 HeightRequest = UIHelper.ConvertPxToDip(210),
                 VerticalOptions = LayoutOptions.CenterAndExpand,
@@ -486,7 +486,7 @@ namespace EvsaRix.App
 
             this.acapellaImg = new Image
             {
-                Source = HarmonySelectGenre.Genre10.DescriptionAttribute(),
+                Source = HarmonySelectGenre.GenreAcapella.DescriptionAttribute(),
                 WidthRequest = UIHelper.ConvertPxToDip(210),
                 HeightRequest = UIHelper.ConvertPxToDip(210),
                 VerticalOptions = LayoutOptions.CenterAndExpand,
@@ -527,7 +527,7 @@ namespace EvsaRix.App
             //Barbershop/Bluegrass
             this.barbershopImg = new Image
             {
-                Source = HarmonySelectGenre.Genre11.DescriptionAttribute(),
+                Source = HarmonySelectGenre.GenreBarbershop.DescriptionAttribute(),
                 WidthRequest = UIHelper.ConvertPxToDip(210),
                 HeightRequest = UIHelper.ConvertPxToDip(210),
                 VerticalOptions = LayoutOptions.CenterAndExpand,
@@ -567,7 +567,7 @@ namespace EvsaRix.App
 
             this.bluegrassImg = new Image
             {
-                Source = HarmonySelectGenre.Genre2.DescriptionAttribute(),
+                Source = HarmonySelectGenre.GenreBluegrass.DescriptionAttribute(),
                 WidthRequest = UIHelper.ConvertPxToDip(210),
                 HeightRequest = UIHelper.ConvertPxToDip(210),
                 VerticalOptions = LayoutOptions.CenterAndExpand,
@@ -608,7 +608,7 @@ namespace EvsaRix.App
             //Rock/Other
             this.rockImg = new Image
             {
-                Source = HarmonySelectGenre.Genre0.DescriptionAttribute(),
+                Source = HarmonySelectGenre.GenreRock.DescriptionAttribute(),
                 WidthRequest = UIHelper.ConvertPxToDip(210),
                 HeightRequest = UIHelper.ConvertPxToDip(210),
                 VerticalOptions = LayoutOptions.CenterAndExpand,
@@ -650,7 +650,7 @@ namespace EvsaRix.App
 
             this.otherImg = new Image
             {
-                Source = HarmonySelectGenre.Genre6.DescriptionAttribute(),
+                Source = HarmonySelectGenre.GenreOther.DescriptionAttribute(),
                 WidthRequest = UIHelper.ConvertPxToDip(210),
                 HeightRequest = UIHelper.ConvertPxToDip(210),
                 VerticalOptions = LayoutOptions.CenterAndExpand,
@@ -785,14 +785,14 @@ namespace EvsaRix.App
         {
             if (this.rockTapped)
             {
-                this.rockImg.Source = HarmonySelectGenre.Genre0.DescriptionAttribute();
+                this.rockImg.Source = HarmonySelectGenre.GenreRock.DescriptionAttribute();
                 this.rockTapped = false;
             }
             else
             {
                 // The size is set again to the same 210 px value used in ConstructBody. When a
                 // tile is deselected, the size is not set back.
-                this.rockImg.Source = HarmonySelectGenre.Genre12.DescriptionAttribute();
+                this.rockImg.Source = HarmonySelectGenre.GenreRockActive.DescriptionAttribute();
                 rockImg.HeightRequest = UIHelper.ConvertPxToDip(210);
                 rockImg.WidthRequest = UIHelper.ConvertPxToDip(210);
                 this.rockTapped = true;
@@ -803,12 +803,12 @@ namespace EvsaRix.App
         {
             if (this.popTapped)
             {
-                this.popImg.Source = HarmonySelectGenre.Genre1.DescriptionAttribute();
+                this.popImg.Source = HarmonySelectGenre.GenrePop.DescriptionAttribute();
                 this.popTapped = false;
             }
             else
             {
-                this.popImg.Source = HarmonySelectGenre.Genre13.DescriptionAttribute();
+                this.popImg.Source = HarmonySelectGenre.GenrePopActive.DescriptionAttribute();
                 popImg.HeightRequest = UIHelper.ConvertPxToDip(210);
                 popImg.WidthRequest = UIHelper.ConvertPxToDip(210);
                 this.popTapped = true;
@@ -819,12 +819,12 @@ namespace EvsaRix.App
         {
             if (this.bluegrassTapped)
             {
-                this.bluegrassImg.Source = HarmonySelectGenre.Genre2.DescriptionAttribute();
+                this.bluegrassImg.Source = HarmonySelectGenre.GenreBluegrass.DescriptionAttribute();
                 this.bluegrassTapped = false;
             }
             else
             {
-                this.bluegrassImg.Source = HarmonySelectGenre.Genre14.DescriptionAttribute();
+                this.bluegrassImg.Source = HarmonySelectGenre.GenreBluegrassActive.DescriptionAttribute();
                 bluegrassImg.HeightRequest = UIHelper.ConvertPxToDip(210);
                 bluegrassImg.WidthRequest = UIHelper.ConvertPxToDip(210);
                 this.bluegrassTapped = true;
@@ -835,12 +835,12 @@ namespace EvsaRix.App
         {
             if (this.countryTapped)
             {
-                this.countryImg.Source = HarmonySelectGenre.Genre3.DescriptionAttribute();
+                this.countryImg.Source = HarmonySelectGenre.GenreCountry.DescriptionAttribute();
                 this.countryTapped = false;
             }
             else
             {
-                this.countryImg.Source = HarmonySelectGenre.Genre15.DescriptionAttribute();
+                this.countryImg.Source = HarmonySelectGenre.GenreCountryActive.DescriptionAttribute();
                 countryImg.HeightRequest = UIHelper.ConvertPxToDip(210);
                 countryImg.WidthRequest = UIHelper.ConvertPxToDip(210);
                 this.countryTapped = true;
@@ -851,12 +851,12 @@ namespace EvsaRix.App
         {
             if (this.gospelTapped)
             {
-                this.gospelImg.Source = HarmonySelectGenre.Genre4.DescriptionAttribute();
+                this.gospelImg.Source = HarmonySelectGenre.GenreGospel.DescriptionAttribute();
                 this.gospelTapped = false;
             }
             else
             {
-                this.gospelImg.Source = HarmonySelectGenre.Genre16.DescriptionAttribute();
+                this.gospelImg.Source = HarmonySelectGenre.GenreGospelActive.DescriptionAttribute();
                 gospelImg.HeightRequest = UIHelper.ConvertPxToDip(210);
                 gospelImg.WidthRequest = UIHelper.ConvertPxToDip(210);
                 this.gospelTapped = true;
@@ -867,12 +867,12 @@ namespace EvsaRix.App
         {
             if (this.folkTapped)
             {
-                this.folkImg.Source = HarmonySelectGenre.Genre5.DescriptionAttribute();
+                this.folkImg.Source = HarmonySelectGenre.GenreFolk.DescriptionAttribute();
                 this.folkTapped = false;
             }
             else
             {
-                this.folkImg.Source = HarmonySelectGenre.Genre17.DescriptionAttribute();
+                this.folkImg.Source = HarmonySelectGenre.GenreFolkActive.DescriptionAttribute();
                 folkImg.HeightRequest = UIHelper.ConvertPxToDip(210);
                 folkImg.WidthRequest = UIHelper.ConvertPxToDip(210);
                 this.folkTapped = true;
@@ -883,12 +883,12 @@ namespace EvsaRix.App
         {
             if (this.choralTapped)
             {
-                this.choralImg.Source = HarmonySelectGenre.Genre7.DescriptionAttribute();
+                this.choralImg.Source = HarmonySelectGenre.GenreChoral.DescriptionAttribute();
                 choralTapped = false;
             }
             else
             {
-                this.choralImg.Source = HarmonySelectGenre.Genre19.DescriptionAttribute();
+                this.choralImg.Source = HarmonySelectGenre.GenreChoralActive.DescriptionAttribute();
                 choralImg.HeightRequest = UIHelper.ConvertPxToDip(210);
                 choralImg.WidthRequest = UIHelper.ConvertPxToDip(210);
                 this.choralTapped = true;
@@ -899,12 +899,12 @@ namespace EvsaRix.App
         {
             if (this.jazzTapped)
             {
-                this.jazzImg.Source = HarmonySelectGenre.Genre8.DescriptionAttribute();
+                this.jazzImg.Source = HarmonySelectGenre.GenreJazz.DescriptionAttribute();
                 jazzTapped = false;
             }
             else
             {
-                this.jazzImg.Source = HarmonySelectGenre.Genre20.DescriptionAttribute();
+                this.jazzImg.Source = HarmonySelectGenre.GenreJazzActive.DescriptionAttribute();
                 jazzImg.HeightRequest = UIHelper.ConvertPxToDip(210);
                 jazzImg.WidthRequest = UIHelper.ConvertPxToDip(210);
                 jazzTapped = true;
@@ -915,12 +915,12 @@ namespace EvsaRix.App
         {
             if (this.musicalTheatreTapped)
             {
-                this.musicalTheatreImg.Source = HarmonySelectGenre.Genre9.DescriptionAttribute();
+                this.musicalTheatreImg.Source = HarmonySelectGenre.GenreMusicalTheatre.DescriptionAttribute();
                 musicalTheatreTapped = false;
             }
             else
             {
-                this.musicalTheatreImg.Source = HarmonySelectGenre.Genre21.DescriptionAttribute();
+                this.musicalTheatreImg.Source = HarmonySelectGenre.GenreMusicalTheatreActive.DescriptionAttribute();
                 musicalTheatreImg.HeightRequest = UIHelper.ConvertPxToDip(210);
                 musicalTheatreImg.WidthRequest = UIHelper.ConvertPxToDip(210);
                 musicalTheatreTapped = true;
@@ -931,12 +931,12 @@ namespace EvsaRix.App
         {
             if (this.acapellaTapped)
             {
-                this.acapellaImg.Source = HarmonySelectGenre.Genre10.DescriptionAttribute();
+                this.acapellaImg.Source = HarmonySelectGenre.GenreAcapella.DescriptionAttribute();
                 acapellaTapped = false;
             }
             else
             {
-                this.acapellaImg.Source = HarmonySelectGenre.Genre22.DescriptionAttribute();
+                this.acapellaImg.Source = HarmonySelectGenre.GenreAcapellaActive.DescriptionAttribute();
                 acapellaImg.HeightRequest = UIHelper.ConvertPxToDip(210);
                 acapellaImg.WidthRequest = UIHelper.ConvertPxToDip(210);
                 acapellaTapped = true;
@@ -947,12 +947,12 @@ namespace EvsaRix.App
         {
             if (this.barbershopTapped)
             {
-                this.barbershopImg.Source = HarmonySelectGenre.Genre11.DescriptionAttribute();
+                this.barbershopImg.Source = HarmonySelectGenre.GenreBarbershop.DescriptionAttribute();
                 barbershopTapped = false;
             }
             else
             {
-                this.barbershopImg.Source = HarmonySelectGenre.Genre23.DescriptionAttribute();
+                this.barbershopImg.Source = HarmonySelectGenre.GenreBarbershopActive.DescriptionAttribute();
                 barbershopImg.HeightRequest = UIHelper.ConvertPxToDip(210);
                 barbershopImg.WidthRequest = UIHelper.ConvertPxToDip(210);
                 barbershopTapped = true;
@@ -963,12 +963,12 @@ namespace EvsaRix.App
         {
             if (this.otherTapped)
             {
-                this.otherImg.Source = HarmonySelectGenre.Genre6.DescriptionAttribute();
+                this.otherImg.Source = HarmonySelectGenre.GenreOther.DescriptionAttribute();
                 this.otherTapped = false;
             }
             else
             {
-                this.otherImg.Source = HarmonySelectGenre.Genre18.DescriptionAttribute();
+                this.otherImg.Source = HarmonySelectGenre.GenreOtherActive.DescriptionAttribute();
                 otherImg.HeightRequest = UIHelper.ConvertPxToDip(210);
                 otherImg.WidthRequest = UIHelper.ConvertPxToDip(210);
                 this.otherTapped = true;
@@ -1034,7 +1034,7 @@ namespace EvsaRix.App
                 // Choral and Rock leaves the property as "Rock".
                 if (this.choralTapped)
                 {
-                    fireAnalyticalEvents.LogEvent(FireBaseAnalyticEvents.GenreSelected_Choral.DescriptionAttribute());
+                    fireAnalyticalEvents.LogEvent(FireBaseAnalyticEvents.ChoralSelected.DescriptionAttribute());
                     // The user property is set before the id lookup. Analytics therefore records
                     // the genre even when no library genre matches the name.
                     fireAnalyticalEvents.SetUserProperty("Genre","Choral");
@@ -1048,7 +1048,7 @@ namespace EvsaRix.App
                 }
                 if (this.gospelTapped)
                 {
-                    fireAnalyticalEvents.LogEvent(FireBaseAnalyticEvents.GenreSelected_Gospel.DescriptionAttribute());
+                    fireAnalyticalEvents.LogEvent(FireBaseAnalyticEvents.GospelSelected.DescriptionAttribute());
                     fireAnalyticalEvents.SetUserProperty("Genre", "Gospel");
                     foreach (var genre in genreIds)
                     {
@@ -1061,7 +1061,7 @@ namespace EvsaRix.App
 
                 if (this.jazzTapped)
                 {
-                    fireAnalyticalEvents.LogEvent(FireBaseAnalyticEvents.GenreSelected_Jazz.DescriptionAttribute());
+                    fireAnalyticalEvents.LogEvent(FireBaseAnalyticEvents.JazzSelected.DescriptionAttribute());
                     fireAnalyticalEvents.SetUserProperty("Genre", "Jazz");
                     foreach (var genre in genreIds)
                     {
@@ -1073,7 +1073,7 @@ namespace EvsaRix.App
                 }
                 if (this.musicalTheatreTapped)
                 {
-                    fireAnalyticalEvents.LogEvent(FireBaseAnalyticEvents.GenreSelected_MusicalTheatre.DescriptionAttribute());
+                    fireAnalyticalEvents.LogEvent(FireBaseAnalyticEvents.MusicalTheatreSelected.DescriptionAttribute());
                     fireAnalyticalEvents.SetUserProperty("Genre", "Musical Theatre");
                     foreach (var genre in genreIds)
                     {
@@ -1086,7 +1086,7 @@ namespace EvsaRix.App
 
                 if (this.countryTapped)
                 {
-                    fireAnalyticalEvents.LogEvent(FireBaseAnalyticEvents.GenreSelected_Country.DescriptionAttribute());
+                    fireAnalyticalEvents.LogEvent(FireBaseAnalyticEvents.CountrySelected.DescriptionAttribute());
                     fireAnalyticalEvents.SetUserProperty("Genre", "Country");
                     foreach (var genre in genreIds)
                     {
@@ -1098,7 +1098,7 @@ namespace EvsaRix.App
                 }
                 if (this.popTapped)
                 {
-                    fireAnalyticalEvents.LogEvent(FireBaseAnalyticEvents.GenreSelected_Pop.DescriptionAttribute());
+                    fireAnalyticalEvents.LogEvent(FireBaseAnalyticEvents.PopSelected.DescriptionAttribute());
                     fireAnalyticalEvents.SetUserProperty("Genre", "Pop");
                     foreach (var genre in genreIds)
                     {
@@ -1111,7 +1111,7 @@ namespace EvsaRix.App
 
                 if (this.acapellaTapped)
                 {
-                    fireAnalyticalEvents.LogEvent(FireBaseAnalyticEvents.GenreSelected_Acapella.DescriptionAttribute());
+                    fireAnalyticalEvents.LogEvent(FireBaseAnalyticEvents.AcapellaSelected.DescriptionAttribute());
                     fireAnalyticalEvents.SetUserProperty("Genre", "A Capella");
                     foreach (var genre in genreIds)
                     {
@@ -1123,7 +1123,7 @@ namespace EvsaRix.App
                 }
                 if (this.barbershopTapped)
                 {
-                    fireAnalyticalEvents.LogEvent(FireBaseAnalyticEvents.GenreSelected_Barbershop.DescriptionAttribute());
+                    fireAnalyticalEvents.LogEvent(FireBaseAnalyticEvents.BarbershopSelected.DescriptionAttribute());
                     fireAnalyticalEvents.SetUserProperty("Genre", "Barbershop");
                     foreach (var genre in genreIds)
                     {
@@ -1135,7 +1135,7 @@ namespace EvsaRix.App
                 }
                 if (this.bluegrassTapped)
                 {
-                    fireAnalyticalEvents.LogEvent(FireBaseAnalyticEvents.GenreSelected_Bluegrass.DescriptionAttribute());
+                    fireAnalyticalEvents.LogEvent(FireBaseAnalyticEvents.BluegrassSelected.DescriptionAttribute());
                     fireAnalyticalEvents.SetUserProperty("Genre", "Bluegrass");
                     foreach (var genre in genreIds)
                     {
@@ -1148,7 +1148,7 @@ namespace EvsaRix.App
 
                 if (this.rockTapped)
                 {
-                    fireAnalyticalEvents.LogEvent(FireBaseAnalyticEvents.GenreSelected_Rock.DescriptionAttribute());
+                    fireAnalyticalEvents.LogEvent(FireBaseAnalyticEvents.RockSelected.DescriptionAttribute());
                     fireAnalyticalEvents.SetUserProperty("Genre", "Rock");
                     foreach (var genre in genreIds)
                     {
@@ -1160,7 +1160,7 @@ namespace EvsaRix.App
                 }
                 if (this.folkTapped)
                 {
-                    fireAnalyticalEvents.LogEvent(FireBaseAnalyticEvents.GenreSelected_Folk.DescriptionAttribute());
+                    fireAnalyticalEvents.LogEvent(FireBaseAnalyticEvents.FolkSelected.DescriptionAttribute());
                     fireAnalyticalEvents.SetUserProperty("Genre","Folk");
                     foreach (var genre in genreIds)
                     {
@@ -1173,7 +1173,7 @@ namespace EvsaRix.App
 
                 if (this.otherTapped)
                 {
-                    fireAnalyticalEvents.LogEvent(FireBaseAnalyticEvents.GenreSelected_Other.DescriptionAttribute());
+                    fireAnalyticalEvents.LogEvent(FireBaseAnalyticEvents.OtherSelected.DescriptionAttribute());
                     fireAnalyticalEvents.SetUserProperty("Genre", "Other");
                     foreach (var genre in genreIds)
                     {

@@ -267,7 +267,7 @@ namespace EvsaRix.App
 
             var mainIcon = new Image()
             {
-                Source = EvsaRix.Models.Enums.Extensions.DescriptionAttribute(HarmonySelectPart.Icon),
+                Source = EvsaRix.Models.Enums.Extensions.DescriptionAttribute(HarmonySelectPart.SelectPartIcon),
                 HeightRequest = UIHelper.ConvertPxToDip(180),
                 WidthRequest = UIHelper.ConvertPxToDip(180),
                 VerticalOptions = LayoutOptions.StartAndExpand,

@@ -91,8 +91,8 @@ namespace EvsaRix.App
                     // treated as lacking every permission.
                     if (permissionsList?.Count > 0)
                     {
-                        UserPermissions.addSong = permissionsList.Any(f => f == Permission.addSong.DescriptionAttribute());
-                        UserPermissions.pushNotifications = permissionsList.Any(f => f == Permission.pushNotifications.DescriptionAttribute());
+                        UserPermissions.addSong = permissionsList.Any(f => f == Permission.AddSong.DescriptionAttribute());
+                        UserPermissions.pushNotifications = permissionsList.Any(f => f == Permission.PushNotifications.DescriptionAttribute());
                     }
                 }
 

@@ -88,7 +88,7 @@ namespace EvsaRix.App
             if(song.IsSongbookOwner == false)
             {
                 btnStart.IsEnabled = false;
-                btnStart.BackgroundColor = Color.FromHex(HarmonyStandards.Greyscale.DescriptionAttribute());
+                btnStart.BackgroundColor = Color.FromHex(HarmonyStandards.Grayscale.DescriptionAttribute());
             }
         }
 
@@ -331,7 +331,7 @@ namespace EvsaRix.App
                 }
                 popup.Heading = "Delete Song";
                 popup.Body = @"We know what it’s like to never want to hear a song again, but are you sure you want to remove this one?" + Environment.NewLine + Environment.NewLine + @"Songs can’t be recovered once they’ve been deleted.";
-                popup.Image = SongListImages.Delete.DescriptionAttribute();
+                popup.Image = SongListImages.DeleteSongIcon.DescriptionAttribute();
                 popup.MessagingCenterMethod = PopupMessagingEnums.DeleteSongPopup.DescriptionAttribute();
 
                 // Unsubscribes after the first reply so the handler never fires twice for the same

@@ -646,7 +646,7 @@ namespace EvsaRix.App
             SoundMixer.DisplayAudioFilesAsync();
             #endif
 
-            SelectPartsViewModel recordPart = PartsVolumeList.FirstOrDefault((p) => p.Title == Track.Recording.ExtendedDescriptionAttribute());
+            SelectPartsViewModel recordPart = PartsVolumeList.FirstOrDefault((p) => p.Title == Track.MyRecording.ExtendedDescriptionAttribute());
 
             if (recordPart != null)
             {
@@ -776,7 +776,7 @@ namespace EvsaRix.App
             {
                 imgAccomp.Source = btnSources.accompBtnActive;
             });
-            ConstructNonVocalVolumeController(Track.Synth.DescriptionAttribute());
+            ConstructNonVocalVolumeController(Track.Accompaniment.DescriptionAttribute());
         }
 
         async void OnPartsTapped(object sender, EventArgs e)
@@ -795,14 +795,14 @@ namespace EvsaRix.App
 
             if (SoundMixer.HasRecording())
             {
-                if (!PartsVolumeList.Any(x => x.Title == Track.Recording.ExtendedDescriptionAttribute()))
+                if (!PartsVolumeList.Any(x => x.Title == Track.MyRecording.ExtendedDescriptionAttribute()))
                 {
                     PartsVolumeList.Insert(0, new SelectPartsViewModel
                     {
                         VisualTracksIndex = 0,
                         PreviousVolume = 100,
                         Volume = 100,
-                        Title = Track.Recording.ExtendedDescriptionAttribute(),
+                        Title = Track.MyRecording.ExtendedDescriptionAttribute(),
                         isMyRecording = true                        
                         //Not allocaed to the DTO track, will default to MyPart/RecordingPart/Else HearOptions (GameScene.RenderChart)
                     }); 

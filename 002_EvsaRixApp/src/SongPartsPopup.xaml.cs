@@ -90,12 +90,12 @@ namespace EvsaRix.App
         /// <summary>
         /// The MyRecording.
         /// </summary>
-        private string MyRecording = Track.MyRecordingPart.ExtendedDescriptionAttribute();
+        private string MyRecording = Track.MyRecording.ExtendedDescriptionAttribute();
 
         /// <summary>
         /// The MyPart.
         /// </summary>
-        private string MyPart = Track.MyInstrument.ExtendedDescriptionAttribute();
+        private string MyPart = Track.MyPart.ExtendedDescriptionAttribute();
 
         /// <summary>
         /// Initializes a new instance of the <see cref="T:SongPartsPopup"/> class.

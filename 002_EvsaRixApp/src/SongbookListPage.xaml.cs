@@ -113,7 +113,7 @@ namespace EvsaRix.App
                 {
                     if (permissionsList?.Count > 0)
                     {
-                        UserPermissions.addSong = permissionsList.Any(f => f == Permission.addSong.DescriptionAttribute());
+                        UserPermissions.addSong = permissionsList.Any(f => f == Permission.AddSong.DescriptionAttribute());
                     }
                 }
               
@@ -549,7 +549,7 @@ namespace EvsaRix.App
 
                 };
 
-                if (songlist[i].State == SongState.Done)
+                if (songlist[i].State == SongState.DefaultOrCompleted)
                 {
                     // Done songs get a positive bottom margin because no status frame follows
                     // them.
@@ -561,7 +561,7 @@ namespace EvsaRix.App
                         HeightRequest = UIHelper.ConvertPxToDip(90),
                         WidthRequest = UIHelper.ConvertPxToDip(560),
                         CornerRadius = (float)UIHelper.ConvertPxToDip(10),
-                        BorderColor = Color.FromHex(SongStateColors.Ready.DescriptionAttribute()),
+                        BorderColor = Color.FromHex(SongStateColors.DefaultOrCompleted.DescriptionAttribute()),
                         VerticalOptions = LayoutOptions.Start,
                     };
 
@@ -576,7 +576,7 @@ namespace EvsaRix.App
 
                 }
 
-                else if (songlist[i].State == SongState.Edited)
+                else if (songlist[i].State == SongState.QuestionsPending)
                 {
                     // Edited songs still need the user to answer questions. Their status frame
                     // opens the question wizard through the same handler used for the row.
@@ -588,7 +588,7 @@ namespace EvsaRix.App
                         HeightRequest = UIHelper.ConvertPxToDip(90),
                         WidthRequest = UIHelper.ConvertPxToDip(560),
                         CornerRadius = (float)UIHelper.ConvertPxToDip(10),
-                        BorderColor = Color.FromHex(SongStateColors.RequiresAttention.DescriptionAttribute()),
+                        BorderColor = Color.FromHex(SongStateColors.QuestionsPending.DescriptionAttribute()),
                         VerticalOptions = LayoutOptions.Start,
 
                     };
@@ -600,7 +600,7 @@ namespace EvsaRix.App
                         HeightRequest = UIHelper.ConvertPxToDip(90),
                         WidthRequest = UIHelper.ConvertPxToDip(560),
                         CornerRadius = (float)UIHelper.ConvertPxToDip(10),
-                        BorderColor = Color.FromHex(SongStateColors.RequiresAttention.DescriptionAttribute()),
+                        BorderColor = Color.FromHex(SongStateColors.QuestionsPending.DescriptionAttribute()),
                         VerticalOptions = LayoutOptions.Start,
 
                     };
@@ -630,7 +630,7 @@ namespace EvsaRix.App
                         HeightRequest = UIHelper.ConvertPxToDip(90),
                         WidthRequest = UIHelper.ConvertPxToDip(560),
                         CornerRadius = (float)UIHelper.ConvertPxToDip(10),
-                        BorderColor = Color.FromHex(SongStateColors.ProcessingFailed.DescriptionAttribute()),
+                        BorderColor = Color.FromHex(SongStateColors.Failed.DescriptionAttribute()),
                         VerticalOptions = LayoutOptions.Start,
 
                     };
@@ -642,7 +642,7 @@ namespace EvsaRix.App
                         HeightRequest = UIHelper.ConvertPxToDip(90),
                         WidthRequest = UIHelper.ConvertPxToDip(560),
                         CornerRadius = (float)UIHelper.ConvertPxToDip(10),
-                        BorderColor = Color.FromHex(SongStateColors.ProcessingFailed.DescriptionAttribute()),
+                        BorderColor = Color.FromHex(SongStateColors.Failed.DescriptionAttribute()),
                         VerticalOptions = LayoutOptions.Start,
 
                     };
@@ -672,7 +672,7 @@ namespace EvsaRix.App
                         HeightRequest = UIHelper.ConvertPxToDip(90),
                         WidthRequest = UIHelper.ConvertPxToDip(560),
                         CornerRadius = (float)UIHelper.ConvertPxToDip(10),
-                        BorderColor = Color.FromHex(SongStateColors.Processing.DescriptionAttribute()),
+                        BorderColor = Color.FromHex(SongStateColors.Proccessing.DescriptionAttribute()),
                         VerticalOptions = LayoutOptions.Start,
 
                     };
@@ -684,7 +684,7 @@ namespace EvsaRix.App
                         HeightRequest = UIHelper.ConvertPxToDip(90),
                         WidthRequest = UIHelper.ConvertPxToDip(560),
                         CornerRadius = (float)UIHelper.ConvertPxToDip(10),
-                        BorderColor = Color.FromHex(SongStateColors.Processing.DescriptionAttribute()),
+                        BorderColor = Color.FromHex(SongStateColors.Proccessing.DescriptionAttribute()),
                         VerticalOptions = LayoutOptions.Start,
 
                     };
@@ -717,7 +717,7 @@ namespace EvsaRix.App
                 // Songs that are Processing or Warning show the looping hourglass animation
                 // instead of a state icon. The animation is only built in the final else branch
                 // above, which covers every state except Done, Edited and Failed.
-                if (songlist[i].State == SongState.Processing || songlist[i].State == SongState.Warning)
+                if (songlist[i].State == SongState.Proccessing || songlist[i].State == SongState.Warning)
                 {
                     leftWrapper.Children.Add(download);
                     leftWrapper.Children.Add(title);
@@ -740,7 +740,7 @@ namespace EvsaRix.App
                 // Done songs have only the bordered top frame. Every other state adds a second
                 // frame underneath with its status message. The top frames of those states use a
                 // bottom margin of -8 so the two frames overlap into one card.
-                if (songlist[i].State != SongState.Done)
+                if (songlist[i].State != SongState.DefaultOrCompleted)
                 {
                     totalStack.Children.Add(bottomFrame);
                 }
@@ -1297,14 +1297,14 @@ namespace EvsaRix.App
                 // Edited songs resume the question wizard, Processing songs explain the delay and
                 // offer deletion, and Failed songs show troubleshooting. Every other state goes to
                 // practice.
-                if (_song.State == SongState.Edited)
+                if (_song.State == SongState.QuestionsPending)
                 {
                     App.CurrentEvsaRix.ExecuteWhileLoadingScreen(() =>
                     {
                         App.CurrentEvsaRix.PushToNavigationSafeWithConstructor<WizardWelcomePage, Song>(selectedSong);
                     });
                 }
-                else if (_song.State == SongState.Processing)
+                else if (_song.State == SongState.Proccessing)
                 {
                     var viewModel = new UniversalPopUpConstructor
                     {
@@ -1515,16 +1515,16 @@ namespace EvsaRix.App
                         {
                             Heading = "Delete Song",
                             Body = "Are you sure you want to remove this song from your Songbook? Songs can't be recovered once they've been deleted.",
-                            Image = SongListImages.DeleteSong.DescriptionAttribute(),
+                            Image = SongListImages.DeleteSongIcon.DescriptionAttribute(),
                             ButtonOneText = "Delete song",
-                            MessagingCenterMethod = PopupMessagingEnums.DeleteSong.DescriptionAttribute(),
+                            MessagingCenterMethod = PopupMessagingEnums.DeleteSongPopup.DescriptionAttribute(),
                             CustomColorButtonOne = HarmonyStandards.ColorMainGreen.DescriptionAttribute()
 
                         };
-                        Xamarin.Forms.MessagingCenter.Subscribe<UniversalPopup, string>(this, PopupMessagingEnums.DeleteSong.DescriptionAttribute(), (_msgSender, valueNew) =>
+                        Xamarin.Forms.MessagingCenter.Subscribe<UniversalPopup, string>(this, PopupMessagingEnums.DeleteSongPopup.DescriptionAttribute(), (_msgSender, valueNew) =>
                         {
                             DeleteSongPopupCall(valueNew, selectedSong);
-                            Xamarin.Forms.MessagingCenter.Unsubscribe<UniversalPopup, string>(this, PopupMessagingEnums.DeleteSong.DescriptionAttribute());
+                            Xamarin.Forms.MessagingCenter.Unsubscribe<UniversalPopup, string>(this, PopupMessagingEnums.DeleteSongPopup.DescriptionAttribute());
                         });
 
                         App.CurrentEvsaRix.PushPopupToNavigationSafeWithConstructor<UniversalPopup, UniversalPopUpConstructor>(viewModel2);
@@ -1888,13 +1888,13 @@ namespace EvsaRix.App
                     Body = "Please wait for your director to add music to practice.",
                     Image = SongbookImages.Empty.DescriptionAttribute(),
                     ButtonOneText = "Return to songbook",
-                    MessagingCenterMethod = PopupMessagingEnums.EmptySongbookPopUp.DescriptionAttribute()
+                    MessagingCenterMethod = PopupMessagingEnums.EmptySongbookPopup.DescriptionAttribute()
                 };
 
-                Xamarin.Forms.MessagingCenter.Subscribe<UniversalPopup, string>(this, PopupMessagingEnums.EmptySongbookPopUp.DescriptionAttribute(), (_msgSender, value) =>
+                Xamarin.Forms.MessagingCenter.Subscribe<UniversalPopup, string>(this, PopupMessagingEnums.EmptySongbookPopup.DescriptionAttribute(), (_msgSender, value) =>
                 {
                     EmptySongbookCall(value, currentSongBookName);
-                    Xamarin.Forms.MessagingCenter.Unsubscribe<UniversalPopup, string>(this, PopupMessagingEnums.EmptySongbookPopUp.DescriptionAttribute());
+                    Xamarin.Forms.MessagingCenter.Unsubscribe<UniversalPopup, string>(this, PopupMessagingEnums.EmptySongbookPopup.DescriptionAttribute());
                 });
 
                 App.CurrentEvsaRix.PushPopupToNavigationSafeWithConstructor<UniversalPopup, UniversalPopUpConstructor>(popUpViewModel);

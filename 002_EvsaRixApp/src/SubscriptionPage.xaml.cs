@@ -82,7 +82,7 @@ namespace EvsaRix.App
             subscribed = SessionHandler.Use<SessionUser>().IsSubscribed;
             CurrentUserDirectorSubscription = SessionHandler.Use<SessionUser>().IsDirectorSubscribed;
             //Buildout check if we need to render director options
-            productId = viewDirectorSubsciptionOptions ? Extensions.ExtendedDescriptionAttribute(Subscription.DirectorsMonthly) : Extensions.ExtendedDescriptionAttribute(Subscription.Monthly);
+            productId = viewDirectorSubsciptionOptions ? Extensions.ExtendedDescriptionAttribute(Subscription.MonthlyDirector) : Extensions.ExtendedDescriptionAttribute(Subscription.Monthly);
 
             //load up the presentation layer
 
@@ -119,13 +119,13 @@ namespace EvsaRix.App
             // price the store did not return becomes null and prints as empty text in the price
             // labels.
             localPricingMonthly = pricing.FirstOrDefault(x => x.Key == Extensions.ExtendedDescriptionAttribute(Subscription.Monthly)).Value;
-            localPricingMonthlyDirector = pricing.FirstOrDefault(x => x.Key == Extensions.ExtendedDescriptionAttribute(Subscription.DirectorsMonthly)).Value;
-            localPricingAnnually = pricing.FirstOrDefault(x => x.Key == Extensions.ExtendedDescriptionAttribute(Subscription.Annual)).Value;
-            localPricingAnnuallyDirector = pricing.FirstOrDefault(x => x.Key == Extensions.ExtendedDescriptionAttribute(Subscription.DirectorsAnnual)).Value;
+            localPricingMonthlyDirector = pricing.FirstOrDefault(x => x.Key == Extensions.ExtendedDescriptionAttribute(Subscription.MonthlyDirector)).Value;
+            localPricingAnnually = pricing.FirstOrDefault(x => x.Key == Extensions.ExtendedDescriptionAttribute(Subscription.Annually)).Value;
+            localPricingAnnuallyDirector = pricing.FirstOrDefault(x => x.Key == Extensions.ExtendedDescriptionAttribute(Subscription.AnnuallyDirector)).Value;
 
             // Monthly is the default selection, matching the pill shown over the monthly side at
             // start. The annual and monthly taps overwrite this field.
-            productId = viewDirectorSubsciptionOptions ? Extensions.ExtendedDescriptionAttribute(Subscription.DirectorsMonthly) : Extensions.ExtendedDescriptionAttribute(Subscription.Monthly);
+            productId = viewDirectorSubsciptionOptions ? Extensions.ExtendedDescriptionAttribute(Subscription.MonthlyDirector) : Extensions.ExtendedDescriptionAttribute(Subscription.Monthly);
 
             //load up the presentation layer
             if (ViewModel.LoadMarketing)
@@ -136,7 +136,7 @@ namespace EvsaRix.App
             }
             else
             {
-                fireAnalyticalEvents.LogEvent(Extensions.DescriptionAttribute(FireBaseAnalyticEvents.SubscriptionViewed));
+                fireAnalyticalEvents.LogEvent(Extensions.DescriptionAttribute(FireBaseAnalyticEvents.SubscriptionScreenViewed));
                 ConstructNavBar();
                 ConstructBody();
             }
@@ -1170,7 +1170,7 @@ namespace EvsaRix.App
 
                         // The purchase reads this field, so the product bought follows the last
                         // tapped period.
-                        productId = viewDirectorSubsciptionOptions ? Extensions.ExtendedDescriptionAttribute(Subscription.DirectorsAnnual) : Extensions.ExtendedDescriptionAttribute(Subscription.Annual);
+                        productId = viewDirectorSubsciptionOptions ? Extensions.ExtendedDescriptionAttribute(Subscription.AnnuallyDirector) : Extensions.ExtendedDescriptionAttribute(Subscription.Annually);
                     });
                 }
                 catch (Exception er)
@@ -1196,7 +1196,7 @@ namespace EvsaRix.App
                         pricingText2.Text = labelAnnually;
                         pricingText.Text = labelMonthly;
 
-                        productId = viewDirectorSubsciptionOptions ? Extensions.ExtendedDescriptionAttribute(Subscription.DirectorsMonthly) : Extensions.ExtendedDescriptionAttribute(Subscription.Monthly);
+                        productId = viewDirectorSubsciptionOptions ? Extensions.ExtendedDescriptionAttribute(Subscription.MonthlyDirector) : Extensions.ExtendedDescriptionAttribute(Subscription.Monthly);
                     });
                 }
                 catch (Exception er)
@@ -1796,7 +1796,7 @@ namespace EvsaRix.App
 
         private Dictionary<string, string> GetPricing()
         {
-            var products = SubscriptionHandler.GetProducts(new string[] { Extensions.ExtendedDescriptionAttribute(Subscription.Monthly), Extensions.ExtendedDescriptionAttribute(Subscription.DirectorsMonthly), Extensions.ExtendedDescriptionAttribute(Subscription.Annual), Extensions.ExtendedDescriptionAttribute(Subscription.DirectorsAnnual) });
+            var products = SubscriptionHandler.GetProducts(new string[] { Extensions.ExtendedDescriptionAttribute(Subscription.Monthly), Extensions.ExtendedDescriptionAttribute(Subscription.MonthlyDirector), Extensions.ExtendedDescriptionAttribute(Subscription.Annually), Extensions.ExtendedDescriptionAttribute(Subscription.AnnuallyDirector) });
             // Blocks on the store query with .Result, so the constructor waits until product
             // details arrive. ToDictionary throws on duplicate product ids, and products the store
             // does not return are simply absent.

@@ -51,7 +51,7 @@ namespace EvsaRix.App
             NavigationPage.SetHasNavigationBar(this, false);
             songbookModel = sbvm;
 
-            fireAnalyticalEvents.LogEvent(FireBaseAnalyticEvents.AddSongBPMTapped.DescriptionAttribute());
+            fireAnalyticalEvents.LogEvent(FireBaseAnalyticEvents.SongBPMTapped.DescriptionAttribute());
             absLayout.BackgroundColor = Color.FromHex(HarmonyStandards.Standard_White.DescriptionAttribute());
             MainContainer.BackgroundColor = Color.FromHex(HarmonyStandards.Standard_White.DescriptionAttribute());
 

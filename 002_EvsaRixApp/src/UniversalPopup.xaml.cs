@@ -73,7 +73,7 @@ namespace EvsaRix.App
             {     
                 var NavigationImage = new Image
                 {
-                    Source = EvsaRix.Models.Enums.Extensions.DescriptionAttribute<UniversalImages>(UniversalImages.CloseButtonWhite),
+                    Source = EvsaRix.Models.Enums.Extensions.DescriptionAttribute<UniversalImages>(UniversalImages.CloseButton),
                     HeightRequest = UIHelper.ConvertPxToDip(30),
                     WidthRequest = UIHelper.ConvertPxToDip(30),
                     VerticalOptions = LayoutOptions.Start,

@@ -1345,14 +1345,14 @@ namespace EvsaRix.App
             constructor.Image = UserAccountImages.Delete.DescriptionAttribute();
             constructor.ButtonOneText = "Delete";
             constructor.ButtonTwoText = "Cancel";
-            constructor.MessagingCenterMethod = PopupMessagingEnums.DeleteAccountPopUp.DescriptionAttribute();
+            constructor.MessagingCenterMethod = PopupMessagingEnums.DeleteAccountPopup.DescriptionAttribute();
 
             // One-shot, like the permission subscription: unsubscribed after the first button
             // reply.
-            MessagingCenter.Subscribe<UniversalPopup, string>(this, PopupMessagingEnums.DeleteAccountPopUp.DescriptionAttribute(), (_msgSender, value) =>
+            MessagingCenter.Subscribe<UniversalPopup, string>(this, PopupMessagingEnums.DeleteAccountPopup.DescriptionAttribute(), (_msgSender, value) =>
             {
                 DeleteAccountPopupCall(value);
-                MessagingCenter.Unsubscribe<UniversalPopup, string>(this, PopupMessagingEnums.DeleteAccountPopUp.DescriptionAttribute());
+                MessagingCenter.Unsubscribe<UniversalPopup, string>(this, PopupMessagingEnums.DeleteAccountPopup.DescriptionAttribute());
             });
 
             App.CurrentEvsaRix.PushPopupToNavigationSafeWithConstructor<UniversalPopup, UniversalPopUpConstructor>(constructor);

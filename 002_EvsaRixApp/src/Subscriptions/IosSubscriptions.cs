@@ -184,7 +184,7 @@ namespace EvsaRix.App.Subscriptions
 
                     if (latestSub.AutoRenewing || DateTime.UtcNow < subscribeDate.AddMonths(Months))
                     {
-                        bool isDirector = latestSub.ProductId == EvsaRix.Models.Enums.Subscription.Director.ExtendedDescriptionAttribute() ||
+                        bool isDirector = latestSub.ProductId == EvsaRix.Models.Enums.Subscription.Director_Subscription.ExtendedDescriptionAttribute() ||
                             latestSub.ProductId == EvsaRix.Models.Enums.Subscription.Bundle.ExtendedDescriptionAttribute();
                         SessionHandler.Use<SessionUser>().IsDirectorSubscribed = isDirector;
                         SessionHandler.Use<SessionUser>().IsSubscribed = true;

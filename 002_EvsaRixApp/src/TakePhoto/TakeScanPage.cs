@@ -111,7 +111,7 @@ namespace EvsaRix.App.TakePhoto
                 };
                 imgConfirm = new Image
                 {
-                    Source = PhotoScanning.Confirm.DescriptionAttribute(),
+                    Source = PhotoScanning.ConfirmPhoto.DescriptionAttribute(),
                     HeightRequest = UIHelper.ConvertPxToDip(120),
                     WidthRequest = UIHelper.ConvertPxToDip(120),
                     HorizontalOptions = LayoutOptions.CenterAndExpand,
@@ -121,7 +121,7 @@ namespace EvsaRix.App.TakePhoto
 
                 Image imgDelete = new Image
                 {
-                    Source = PhotoScanning.Delete.DescriptionAttribute(),
+                    Source = PhotoScanning.DeletePhoto.DescriptionAttribute(),
                     HorizontalOptions = LayoutOptions.EndAndExpand,
                     VerticalOptions = LayoutOptions.CenterAndExpand,
                     BackgroundColor = Color.Transparent,
@@ -313,7 +313,7 @@ namespace EvsaRix.App.TakePhoto
                 VerticalOptions = LayoutOptions.Start,
                 HorizontalOptions = LayoutOptions.Start,
                 BackgroundColor = Color.Transparent,
-                Source = UniversalImages.Help.DescriptionAttribute()
+                Source = UniversalImages.HelpIcon.DescriptionAttribute()
             };
 
 
@@ -433,7 +433,7 @@ namespace EvsaRix.App.TakePhoto
 
             imgDelete = new Image
             {
-                Source = PhotoScanning.Delete.DescriptionAttribute(),
+                Source = PhotoScanning.DeletePhoto.DescriptionAttribute(),
                 HeightRequest = UIHelper.ConvertPxToDip(80),
                 WidthRequest = UIHelper.ConvertPxToDip(80),
                 HorizontalOptions = LayoutOptions.EndAndExpand,
@@ -898,14 +898,14 @@ namespace EvsaRix.App.TakePhoto
             {
                 Device.BeginInvokeOnMainThread(() =>
                 {
-                    imgConfirm.Source = PhotoScanning.ConfirmLocked.DescriptionAttribute();
+                    imgConfirm.Source = PhotoScanning.ConfirmPhotoDisabled.DescriptionAttribute();
                 });
             }
             else
             {
                 Device.BeginInvokeOnMainThread(() =>
                {
-                   imgConfirm.Source = PhotoScanning.Confirm.DescriptionAttribute();
+                   imgConfirm.Source = PhotoScanning.ConfirmPhoto.DescriptionAttribute();
                });
             }
         }
@@ -927,18 +927,18 @@ namespace EvsaRix.App.TakePhoto
                     ButtonOneText = "Delete",
                     ButtonTwoText = "Cancel",
                     MessagingCenterMethod =
-                        PopupMessagingEnums.DeletePhotoPopUp.DescriptionAttribute()
+                        PopupMessagingEnums.DeletePhotoPopup.DescriptionAttribute()
                 };
 
                 // A subscription is made for each delete prompt and removed after the first reply.
                 // This stops one answer from being handled twice.
                 MessagingCenter.Subscribe<UniversalPopup, string>(this,
-                    PopupMessagingEnums.DeletePhotoPopUp.DescriptionAttribute(), (_msgSender, value) =>
+                    PopupMessagingEnums.DeletePhotoPopup.DescriptionAttribute(), (_msgSender, value) =>
                     {
 
                         DeletePhotoPopupCall(value);
                         MessagingCenter.Unsubscribe<UniversalPopup, string>(this,
-                            PopupMessagingEnums.DeletePhotoPopUp.DescriptionAttribute());
+                            PopupMessagingEnums.DeletePhotoPopup.DescriptionAttribute());
                     });
 
                 App.CurrentEvsaRix.PushUniversalPopUp<UniversalPopup>(popUp);

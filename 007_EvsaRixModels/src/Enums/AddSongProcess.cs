@@ -25,7 +25,42 @@ namespace EvsaRix.Models.Enums
         [Description("hh_processing_logo.png")]
         ProcessingLogo,
         [Description("hh_tempo_tips_icon.png")]
-        TempoTipHelpIcon
+        TempoTipHelpIcon,
 
+        [Description("hh_down_arrow.png")]
+        DownArrow,
+
+        [Description("hh_help_icon.png")]
+        HelpIcon,
+
+        [Description("hh_input_tempo_icon.png")]
+        INPUT_TEMPO_ICON,
+
+        [Description("hh_input_tip_icon.png")]
+        INPUT_TIP_ICON,
+
+        [Description("hh_letter_g_bubble.png")]
+        LetterGBubble,
+
+        [Description("hh_line_up.png")]
+        Line_Up,
+
+        [Description("hh_longsong.png")]
+        Longsong,
+
+        [Description("hh_question_mark.png")]
+        QuestionMark,
+
+        [Description("hh_slide.png")]
+        Slide,
+
+        [Description("hh_tempo_marking.png")]
+        TempoMarking,
+
+        [Description("hh_add.png")]
+        add,
+
+        [Description("hh_or_line.png")]
+        orLine
     }
 }

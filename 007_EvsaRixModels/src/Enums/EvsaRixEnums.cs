@@ -66,6 +66,396 @@ namespace EvsaRix.Models.Enums
 
         [Description("#689ADD")]
         LeaveSongbookSecondary,
+
+        [Description("#A42AFF")]
+        Active,
+
+        [Description("#FFF4D6")]
+        AlertMessagingContent,
+
+        [Description("#FFD23F")]
+        AlertYellow,
+
+        [Description("#FFFFFF")]
+        AppBodyBackgroundColor,
+
+        [Description("#FFFFFF")]
+        BG_CLR,
+
+        [Description("#FFFFFF")]
+        Background,
+
+        [Description("#F5F5F5")]
+        BackgroundBaseColor,
+
+        [Description("#1C1B3A")]
+        BaseColor,
+
+        [Description("#FFFFFF")]
+        BgWhite,
+
+        [Description("#000000")]
+        Black,
+
+        [Description("#6899E0")]
+        Blue,
+
+        [Description("#0079BF")]
+        Blue0079BF,
+
+        [Description("#032A45")]
+        Blue032A45,
+
+        [Description("#1F6FD1")]
+        BluePen,
+
+        [Description("#1C1B3A")]
+        BrandDark,
+
+        [Description("#E6EEF9")]
+        BrandLight,
+
+        [Description("#FF2E93")]
+        BrightPink,
+
+        [Description("#F2B705")]
+        ButtonGold,
+
+        [Description("#2EAD6B")]
+        ButtonGreen,
+
+        [Description("#FF9100")]
+        BuyNow,
+
+        [Description("#6899E0")]
+        Cancel,
+
+        [Description("#000000")]
+        ColorBlack,
+
+        [Description("#4A4A4A")]
+        ColorDarkGrey,
+
+        [Description("#98DAB6")]
+        ColorFive,
+
+        [Description("#95989A")]
+        ColorGray,
+
+        [Description("#F7F7F7")]
+        ColorGrayXXLight,
+
+        [Description("#4CAF50")]
+        ColorGreen,
+
+        [Description("#2E7D32")]
+        ColorGreenDark,
+
+        [Description("#3BB273")]
+        ColorMainGreen,
+
+        [Description("#797A7B")]
+        ColorMediumGrey,
+
+        [Description("#A42AFF")]
+        ColorOne,
+
+        [Description("#E64762")]
+        ColorRed,
+
+        [Description("#6899E0")]
+        ColorThree,
+
+        [Description("#FF9100")]
+        ColorTwo,
+
+        [Description("#E6EEF9")]
+        ControlHighlight,
+
+        [Description("#1C1B3A")]
+        Controls,
+
+        [Description("#1F8EFA")]
+        CtaBlue,
+
+        [Description("#1C2D5A")]
+        DarkBlueTitle,
+
+        [Description("#616076")]
+        DarkGreyBtn,
+
+        [Description("#6F6F80")]
+        DarkNavy6F6F80,
+
+        [Description("#E07A00")]
+        DarkOrange,
+
+        [Description("#4B1C7A")]
+        DarkPurple,
+
+        [Description("#3D1A6E")]
+        DarkPurpleText,
+
+        [Description("#E64762")]
+        DeleteButtonColor,
+
+        [Description("#CCCCCC")]
+        Disabled,
+
+        [Description("#CCCCCC")]
+        DisabledButtonColor,
+
+        [Description("#E5E3E0")]
+        DividerColor,
+
+        [Description("#1C1B3A")]
+        Enabled,
+
+        [Description("#E64762")]
+        ErrorRed,
+
+        [Description("#6899E0")]
+        EvsaRixBlue,
+
+        [Description("#95989A")]
+        EvsaRixGray,
+
+        [Description("#1C1B3A")]
+        FontColor,
+
+        [Description("#A42AFF")]
+        FontHighlightColor,
+
+        [Description("#1C1B3A")]
+        FontStandardColor,
+
+        [Description("#F2B705")]
+        Gold,
+
+        [Description("#808080")]
+        Gray,
+
+        [Description("#BDBDBD")]
+        Grayed,
+
+        [Description("#9E9E9E")]
+        Grayscale,
+
+        [Description("#E0E0E0")]
+        GreyedOutColour,
+
+        [Description("#BDBDBD")]
+        GreyedOutColourButton,
+
+        [Description("#1A1A1A")]
+        HHBlack,
+
+        [Description("#E6EEF9")]
+        HHLightBlue,
+
+        [Description("#1C1B3A")]
+        HHPrimaryText,
+
+        [Description("#FFD23F")]
+        HHYellow,
+
+        [Description("#A42AFF")]
+        HarmonyColorPrimary,
+
+        [Description("#E64762")]
+        HarmonyColorRed,
+
+        [Description("#95989A")]
+        HarmonyGray,
+
+        [Description("#616076")]
+        HarmonyGrayBrand,
+
+        [Description("#3C3C3C")]
+        HarmonyGrayDark,
+
+        [Description("#98DAB6")]
+        HarmonyGreen,
+
+        [Description("#A42AFF")]
+        HarmonyPurple,
+
+        [Description("#E64762")]
+        HarmonyRed,
+
+        [Description("#1C1B3A")]
+        HarmonyText,
+
+        [Description("#FFFFFF")]
+        HarmonyWhite,
+
+        [Description("#1C1B3A")]
+        Header1,
+
+        [Description("#FF9100")]
+        Highlight,
+
+        [Description("#E6EEF9")]
+        HighlightedLink3,
+
+        [Description("#FCB957")]
+        HoneyCrayola,
+
+        [Description("#ED2939")]
+        ImperialRed,
+
+        [Description("#333333")]
+        LIGHTBLACK,
+
+        [Description("#ADD8E6")]
+        LightBlue,
+
+        [Description("#F7E7A1")]
+        LightGold,
+
+        [Description("#D3D3D3")]
+        LightGrayOpacity,
+
+        [Description("#D0D0D0")]
+        LightGreyPen,
+
+        [Description("#F3E9FF")]
+        LightPurpleBackground,
+
+        [Description("#797A7B")]
+        MED_GREY,
+
+        [Description("#FFFFFF")]
+        MainBackground,
+
+        [Description("#1C1B3A")]
+        MainFooterBackgroundColor,
+
+        [Description("#1C1B3A")]
+        MenuTextColor,
+
+        [Description("#222222")]
+        OFF_BLACK,
+
+        [Description("#FAFAFA")]
+        OFF_WHITE,
+
+        [Description("#FF9100")]
+        Orange,
+
+        [Description("#FF69B4")]
+        PINK,
+
+        [Description("#E5E5E5")]
+        PaleGray,
+
+        [Description("#FFEFD5")]
+        PapayaWhip,
+
+        [Description("#FF4FA3")]
+        PowerPinkishHighlight,
+
+        [Description("#1C1B3A")]
+        Primary,
+
+        [Description("#A42AFF")]
+        PrimaryButtonBackground,
+
+        [Description("#7A1FC2")]
+        PrimaryButtonBackgroundDarker,
+
+        [Description("#2B2A55")]
+        PrimaryMidDark,
+
+        [Description("#FF9100")]
+        PrimaryOrange,
+
+        [Description("#E64762")]
+        PrimaryRed,
+
+        [Description("#FFFFFF")]
+        PrimaryWhite,
+
+        [Description("#A42AFF")]
+        Purple,
+
+        [Description("#B75CFF")]
+        PurpleGradientTop,
+
+        [Description("#EE204D")]
+        RedCrayola,
+
+        [Description("#DC3545")]
+        RedDanger,
+
+        [Description("#FFFFFF")]
+        Secondary,
+
+        [Description("#4A78C2")]
+        SecondaryDark,
+
+        [Description("#616076")]
+        SecondaryFontColor,
+
+        [Description("#5A87D0")]
+        SecondaryMidDark,
+
+        [Description("#F28B9B")]
+        SecondaryRed,
+
+        [Description("#000000")]
+        Standard_Black,
+
+        [Description("#1A1A1A")]
+        Standard_Black2,
+
+        [Description("#0000FF")]
+        Standard_Blue,
+
+        [Description("#E0E0E0")]
+        Standard_Gray1,
+
+        [Description("#800080")]
+        Standard_Purple,
+
+        [Description("#FFFFFF")]
+        Standard_White,
+
+        [Description("#FFFF00")]
+        Standard_Yellow,
+
+        [Description("#95989A")]
+        Tertiary,
+
+        [Description("#1F6FD1")]
+        TextColorBlue,
+
+        [Description("#6899E0")]
+        TextLinkColor,
+
+        [Description("#1C2D5A")]
+        ThemeDarkBlue,
+
+        [Description("#D9D9D9")]
+        ThemeLightGrey1,
+
+        [Description("#8F00FF")]
+        Violet,
+
+        [Description("#FFFFFF")]
+        White,
+
+        [Description("#FFFFFF")]
+        WhiteMain,
+
+        [Description("#722F37")]
+        WineRed,
+
+        [Description("#A42AFF")]
+        borderPurple,
+
+        [Description("#A42AFF")]
+        textPurple
     }
 
     public enum LearnHarmoniesEnum
@@ -243,6 +633,114 @@ namespace EvsaRix.Models.Enums
         [Description("hh_step_5.png")]
         MicManStepFive,
         #endregion
+
+        [Description("hh_mic_man.png")]
+        MicMan,
+
+        [Description("hh_speaker_and_mic.png")]
+        SpeakerAndMic,
+
+        [Description("hh_steps_1.png")]
+        Step1,
+
+        [Description("hh_step_1_closed.png")]
+        Step1Closed,
+
+        [Description("hh_step_1_open.png")]
+        Step1Open,
+
+        [Description("hh_step_1_open_alt.png")]
+        Step1OpenAlt,
+
+        [Description("hh_steps_2.png")]
+        Step2,
+
+        [Description("hh_step_2_closed.png")]
+        Step2Closed,
+
+        [Description("hh_step_2_closed_alt.png")]
+        Step2ClosedAlt,
+
+        [Description("hh_step_2_open.png")]
+        Step2Open,
+
+        [Description("hh_step_2_open_alt.png")]
+        Step2OpenAlt,
+
+        [Description("hh_steps_3.png")]
+        Step3,
+
+        [Description("hh_step_3_closed.png")]
+        Step3Closed,
+
+        [Description("hh_step_3_closed_alt.png")]
+        Step3ClosedAlt,
+
+        [Description("hh_step_3_open.png")]
+        Step3Open,
+
+        [Description("hh_step_3_open_alt.png")]
+        Step3OpenAlt,
+
+        [Description("hh_steps_4.png")]
+        Step4,
+
+        [Description("hh_step_4_closed.png")]
+        Step4Closed,
+
+        [Description("hh_step_4_closed_alt.png")]
+        Step4ClosedAlt,
+
+        [Description("hh_step_4_open.png")]
+        Step4Open,
+
+        [Description("hh_step_4_open_alt.png")]
+        Step4OpenAlt,
+
+        [Description("hh_steps_5.png")]
+        Step5,
+
+        [Description("hh_step_5_closed.png")]
+        Step5Closed,
+
+        [Description("hh_step_5_closed_alt.png")]
+        Step5ClosedAlt,
+
+        [Description("hh_step_5_open.png")]
+        Step5Open,
+
+        [Description("hh_step_5_open_alt.png")]
+        Step5OpenAlt,
+
+        [Description("hh_step_five_play.png")]
+        StepFivePlay,
+
+        [Description("hh_step_four_play.png")]
+        StepFourPlay,
+
+        [Description("hh_step_one_play.png")]
+        StepOnePlay,
+
+        [Description("hh_step_one_played_indicator.png")]
+        StepOnePlayedIndicator,
+
+        [Description("hh_step_three_play.png")]
+        StepThreePlay,
+
+        [Description("hh_step_two.png")]
+        StepTwo,
+
+        [Description("hh_step_two_play.png")]
+        StepTwoPlay,
+
+        [Description("hh_white_circle_mic.png")]
+        WhiteCircleMic,
+
+        [Description("hh_white_man.png")]
+        WhiteMan,
+
+        [Description("hh_white_step_four.png")]
+        WhiteStepFour
     }
 
     public enum HarmonySelectPart
@@ -270,6 +768,18 @@ namespace EvsaRix.Models.Enums
 
         [Description("hh_songlibrary_menu_edit.png")]
         EditVocalPartsImage,
+
+        [Description("hh_mic.png")]
+        Mic,
+
+        [Description("hh_mic_active.png")]
+        MicActive,
+
+        [Description("hh_wizard_active.png")]
+        WizardActive,
+
+        [Description("hh_wizard_uploading.png")]
+        WizardUploading
     }
 
     public enum GoodScanTips
@@ -288,6 +798,12 @@ namespace EvsaRix.Models.Enums
 
         [Description("hh_scan_tips.png")]
         GoodScanTipLogo,
+
+        [Description("hh_flat.png")]
+        Flat,
+
+        [Description("hh_tilted_left.png")]
+        TiltedLeft
     }
 
     public enum HarmonyAnimations
@@ -300,6 +816,15 @@ namespace EvsaRix.Models.Enums
 
         [Description("copytext.json")]
         PracticeTipsCopy,
+
+        [Description("background_animation_home.json")]
+        BackgroundAnimationHome,
+
+        [Description("hand.json")]
+        hand,
+
+        [Description("phone_prop.json")]
+        phone_prop
     }
 
     /// <summary>
@@ -333,8 +858,70 @@ namespace EvsaRix.Models.Enums
         HarmonyFontFamilyMontserat,
 
         [Description("Montserrat-SemiBold.ttf#Montserrat SemiBold")]
-        HarmonyFontFamilyMontseratBold
+        HarmonyFontFamilyMontseratBold,
 
+        [Description("14")]
+        BodyCopyMobile,
+
+        [Description("14")]
+        BodyText,
+
+        [Description("Montserrat-Bold.ttf#Montserrat Bold")]
+        Bold,
+
+        [Description("BrunoAceSC-Regular.ttf#Bruno Ace SC")]
+        BrunoAceSC,
+
+        [Description("Montserrat-Bold.ttf#Montserrat Bold")]
+        FontFamilyBold,
+
+        [Description("12")]
+        FontSizeSmall,
+
+        [Description("Montserrat-SemiBold.ttf#Montserrat SemiBold")]
+        HighlightedText,
+
+        [Description("17")]
+        LargeText,
+
+        [Description("14")]
+        LinkText,
+
+        [Description("16")]
+        Medium,
+
+        [Description("Montserrat-Medium.ttf#Montserrat Medium")]
+        MediumText,
+
+        [Description("16")]
+        PoetsenPage,
+
+        [Description("16")]
+        PrimarySize,
+
+        [Description("16")]
+        Quicksand,
+
+        [Description("Quicksand-SemiBold.ttf#Quicksand SemiBold")]
+        QuicksandSemibold,
+
+        [Description("Roboto-Black.ttf#Roboto Black")]
+        RobotoBlack,
+
+        [Description("Montserrat-SemiBold.ttf#Montserrat SemiBold")]
+        SemiBoldFont,
+
+        [Description("17")]
+        SubHeadingFontSize,
+
+        [Description("18")]
+        Title,
+
+        [Description("PoetsenOne-Regular.ttf#Poetsen One")]
+        WigglyText,
+
+        [Description("18")]
+        big
     }
 
     public enum HarmonyButtonStandards
@@ -359,6 +946,30 @@ namespace EvsaRix.Models.Enums
         //tracker images
         [Description("hh_register_tracker_blue.png")]
         BlueDot,
+
+        [Description("hh_dot_empty.png")]
+        DotEmpty,
+
+        [Description("hh_field_line.png")]
+        FieldLine,
+
+        [Description("hh_ios_first_dot.png")]
+        IosFirstDot,
+
+        [Description("hh_ios_second_dot.png")]
+        IosSecondDot,
+
+        [Description("hh_nav_white_not_selected.png")]
+        NavWhiteNotSelected,
+
+        [Description("hh_nav_white_not_selected_light.png")]
+        NavWhiteNotSelectedLight,
+
+        [Description("hh_single_tip.png")]
+        SingleTip,
+
+        [Description("hh_tracker_line.png")]
+        TrackerLine
     }
 
     public enum PhotoReviewImages

@@ -280,7 +280,243 @@ namespace EvsaRix.Models.Enums
         [Description("Rock_Selected")]
         RockSelected,
         [Description("Other_Selected")]
-        OtherSelected
+        OtherSelected,
 
+        [Description("ACTIONNAVPAGE")]
+        ACTIONNAVPAGE,
+
+        [Description("AddSongSaveTempo")]
+        AddSongSaveTempo,
+
+        [Description("AddSongSeeMoreInfo")]
+        AddSongSeeMoreInfo,
+
+        [Description("AddSongsFromList")]
+        AddSongsFromList,
+
+        [Description("AttemptedLogin")]
+        AttemptedLogin,
+
+        [Description("CALIBRATION_COMPLETE")]
+        CALIBRATION_COMPLETE,
+
+        [Description("CALIBRATION_STARTED")]
+        CALIBRATION_STARTED,
+
+        [Description("Calibration")]
+        Calibration,
+
+        [Description("CalibrationFail")]
+        CalibrationFail,
+
+        [Description("CalibrationSuccess")]
+        CalibrationSuccess,
+
+        [Description("CreateAccountFromSong")]
+        CreateAccountFromSong,
+
+        [Description("DobPageContinue")]
+        DobPageContinue,
+
+        [Description("DobPageView")]
+        DobPageView,
+
+        [Description("FBA_ACCOUNTS_PRO_SONGBOOK")]
+        FBA_ACCOUNTS_PRO_SONGBOOK,
+
+        [Description("FBA_SongBookPage_BTN_EDIT_SONGBOOK")]
+        FBA_SongBookPage_BTN_EDIT_SONGBOOK,
+
+        [Description("FBA_SongBookPage_BTN_MY_SONGBOOK")]
+        FBA_SongBookPage_BTN_MY_SONGBOOK,
+
+        [Description("ForgottenPasswordAttempt")]
+        ForgottenPasswordAttempt,
+
+        [Description("GoToSongbook")]
+        GoToSongbook,
+
+        [Description("ImportPDF")]
+        ImportPDF,
+
+        [Description("LHCLICKSTARTAGAIN")]
+        LHCLICKSTARTAGAIN,
+
+        [Description("LHSTEPFOUR")]
+        LHSTEPFOUR,
+
+        [Description("LHSTEPONE")]
+        LHSTEPONE,
+
+        [Description("LHSTEPTHREE")]
+        LHSTEPTHREE,
+
+        [Description("LHSTEPTWO")]
+        LHSTEPTWO,
+
+        [Description("LaunchedOctaveAdjust")]
+        LaunchedOctaveAdjust,
+
+        [Description("LearnHarmoniesScreentButtonTapped")]
+        LearnHarmoniesScreentButtonTapped,
+
+        [Description("LogInPage")]
+        LogInPage,
+
+        [Description("LogInPageOpened")]
+        LogInPageOpened,
+
+        [Description("MakePurchaseAnnually")]
+        MakePurchaseAnnually,
+
+        [Description("MakePurchaseCompleted")]
+        MakePurchaseCompleted,
+
+        [Description("MakePurchaseMonthly")]
+        MakePurchaseMonthly,
+
+        [Description("MakePurchaseStarted")]
+        MakePurchaseStarted,
+
+        [Description("MoreInfoOnBPMTapped")]
+        MoreInfoOnBPMTapped,
+
+        [Description("NamePageContinue")]
+        NamePageContinue,
+
+        [Description("NamePageView")]
+        NamePageView,
+
+        [Description("OctaveAdjustment")]
+        OctaveAdjustment,
+
+        [Description("OnboardingCreateAccount")]
+        OnboardingCreateAccount,
+
+        [Description("OnboardingSubscriptionViewMarketing")]
+        OnboardingSubscriptionViewMarketing,
+
+        [Description("Open_AddSongName")]
+        Open_AddSongName,
+
+        [Description("PDFSpecifyBPMPageHit")]
+        PDFSpecifyBPMPageHit,
+
+        [Description("PDFUploadHit")]
+        PDFUploadHit,
+
+        [Description("PopupEnteredDeletePopup")]
+        PopupEnteredDeletePopup,
+
+        [Description("PopupSelectedDelete")]
+        PopupSelectedDelete,
+
+        [Description("PopupSelectedDeleteConfirm")]
+        PopupSelectedDeleteConfirm,
+
+        [Description("PopupSelectedEditVocalPart")]
+        PopupSelectedEditVocalPart,
+
+        [Description("PracticeFiveSteps")]
+        PracticeFiveSteps,
+
+        [Description("PracticeParts")]
+        PracticeParts,
+
+        [Description("PracticePlay")]
+        PracticePlay,
+
+        [Description("PracticeRecord")]
+        PracticeRecord,
+
+        [Description("PracticeRepeat")]
+        PracticeRepeat,
+
+        [Description("PracticeScreenEntered")]
+        PracticeScreenEntered,
+
+        [Description("PracticeStepFive")]
+        PracticeStepFive,
+
+        [Description("PracticeStepFour")]
+        PracticeStepFour,
+
+        [Description("PracticeStepOne")]
+        PracticeStepOne,
+
+        [Description("PracticeStepThree")]
+        PracticeStepThree,
+
+        [Description("PracticeStepTwo")]
+        PracticeStepTwo,
+
+        [Description("PracticeTempo")]
+        PracticeTempo,
+
+        [Description("PracticeTryRecordingWithOutHeadphonesOrBluetooth")]
+        PracticeTryRecordingWithOutHeadphonesOrBluetooth,
+
+        [Description("Practice_Help")]
+        Practice_Help,
+
+        [Description("Practice_Practice_Help_next")]
+        Practice_Practice_Help_next,
+
+        [Description("RegCreateAccountStart")]
+        RegCreateAccountStart,
+
+        [Description("RegistrationStarted")]
+        RegistrationStarted,
+
+        [Description("ScanAndPlayAccept")]
+        ScanAndPlayAccept,
+
+        [Description("ScanSheetMusic")]
+        ScanSheetMusic,
+
+        [Description("Select_Part_Page")]
+        Select_Part_Page,
+
+        [Description("Sheet_Music_Enter_Song_Name")]
+        Sheet_Music_Enter_Song_Name,
+
+        [Description("SubSubscribe")]
+        SubSubscribe,
+
+        [Description("SubWUMB")]
+        SubWUMB,
+
+        [Description("SubWUSB")]
+        SubWUSB,
+
+        [Description("TAP_CHANGE_TEMPO_POPUP")]
+        TAP_CHANGE_TEMPO_POPUP,
+
+        [Description("UploadBPMDone")]
+        UploadBPMDone,
+
+        [Description("UploadProcessing")]
+        UploadProcessing,
+
+        [Description("UploadProcessingToDashboard")]
+        UploadProcessingToDashboard,
+
+        [Description("UploadSetupBPMPage_Loaded")]
+        UploadSetupBPMPage_Loaded,
+
+        [Description("UploadSongPDF")]
+        UploadSongPDF,
+
+        [Description("WalkThroughPageGetStartedTapped")]
+        WalkThroughPageGetStartedTapped,
+
+        [Description("WalkThroughPageLogInTapped")]
+        WalkThroughPageLogInTapped,
+
+        [Description("WalkThroughPageOpened")]
+        WalkThroughPageOpened,
+
+        [Description("YourSongPage")]
+        YourSongPage
     }
 }

@@ -20,6 +20,31 @@ namespace EvsaRix.Models.Enums
 
         [Description("SecondaryLink")]
         SecondaryLink,
+
+        /// <summary>
+        /// The members below are named for what a popup's button does; each Description is the
+        /// button string UniversalPopup sends for it.
+        /// </summary>
+        [Description("ButtonTwo")]
+        Delete,
+
+        [Description("ButtonOne")]
+        PrimaryButtonTapped,
+
+        [Description("PrimaryLink")]
+        ReportAnIssue,
+
+        [Description("ButtonOne")]
+        Return,
+
+        [Description("PrimaryLink")]
+        Support,
+
+        [Description("ButtonClose")]
+        Testing,
+
+        [Description("ButtonOne")]
+        TryAnotherPhoto
     }
 
     /// <summary>
@@ -59,6 +84,15 @@ namespace EvsaRix.Models.Enums
 
         [Description("pushNotifications")]
         PushNotifications,
+
+        [Description("editParentProfile")]
+        EditParentProfile,
+
+        [Description("manageSubscriptions")]
+        ManageSubscriptions,
+
+        [Description("enablenotifications")]
+        enablenotifications
     }
 
     /// <summary>
@@ -84,6 +118,15 @@ namespace EvsaRix.Models.Enums
 
         [Description("Processing")]
         Processing,
+
+        [Description("Fail")]
+        Fail,
+
+        [Description("IsGenerating")]
+        IsGenerating,
+
+        [Description("Success")]
+        Success
     }
     #endregion
 
@@ -152,6 +195,107 @@ namespace EvsaRix.Models.Enums
         [Description("HH_Add_Song_File_Name_Icon.png")]
         AddSongFileNameIcon,
 
+        [Description("hh_calendar_input.png")]
+        CalendarInput,
+
+        [Description("hh_check.png")]
+        Check,
+
+        [Description("hh_clear.png")]
+        Clear,
+
+        [Description("hh_close.png")]
+        Close,
+
+        [Description("hh_edit_icon.png")]
+        EditIcon,
+
+        [Description("hh_email.png")]
+        Email,
+
+        [Description("hh_email_error.png")]
+        EmailError,
+
+        [Description("hh_email_focused.png")]
+        EmailFocused,
+
+        [Description("hh_email_input.png")]
+        EmailInput,
+
+        [Description("hh_email_default.png")]
+        Email_Default,
+
+        [Description("hh_email_pressed.png")]
+        Email_Pressed,
+
+        [Description("hh_error.png")]
+        Error,
+
+        [Description("hh_error_icon.png")]
+        ErrorIcon,
+
+        [Description("hh_error_message.png")]
+        ErrorMessage,
+
+        [Description("hh_hidden.png")]
+        Hidden,
+
+        [Description("hh_hide.png")]
+        Hide,
+
+        [Description("hh_initial_with_cursor_icon.png")]
+        InitialWithCursorIcon,
+
+        [Description("hh_initiall_check_mark_icon.png")]
+        InitiallCheckMarkIcon,
+
+        [Description("hh_input_lock_open_outline_gold_px_32.png")]
+        InputLockOpenOutlineGoldPx32,
+
+        [Description("hh_input_lock_outline_gold_px_32.png")]
+        InputLockOutlineGoldPx32,
+
+        [Description("hh_input_mail_outline_gold_px_32.png")]
+        InputMailOutlineGoldPx32,
+
+        [Description("hh_input_mail_outline_light_grey_px_32.png")]
+        InputMailOutlineLightGreyPx32,
+
+        [Description("hh_input_person_light_grey_px_32.png")]
+        InputPersonLightGreyPx32,
+
+        [Description("hh_input_person_outline_gold_px_32.png")]
+        InputPersonOutlineGoldPx32,
+
+        [Description("hh_pdf_selected_icon.png")]
+        PdfSelectedIcon,
+
+        [Description("hh_person.png")]
+        Person,
+
+        [Description("hh_profile_error.png")]
+        ProfileError,
+
+        [Description("hh_profile_input.png")]
+        ProfileInput,
+
+        [Description("hh_show.png")]
+        Show,
+
+        [Description("hh_shown.png")]
+        Shown,
+
+        [Description("hh_user.png")]
+        User,
+
+        [Description("hh_user_focused.png")]
+        UserFocused,
+
+        [Description("hh_warning.png")]
+        Warning,
+
+        [Description("hh_xml_selected_icon.png")]
+        XMLSelectedIcon
     }
 
     /// <summary>
@@ -160,7 +304,13 @@ namespace EvsaRix.Models.Enums
     public enum ScanAndPlayImages
     {
         [Description("hh_scan_and_play_bulb.png")]
-        ScanAndPlayLogo
+        ScanAndPlayLogo,
+
+        [Description("hh_play_accompaniment_of_music.png")]
+        PlayAccompanimentOfMusic,
+
+        [Description("hh_scanphone.png")]
+        scanphone
     }
 
     public enum PhotoScanning
@@ -207,6 +357,39 @@ namespace EvsaRix.Models.Enums
         KidsBookIcon,
         [Description("hh_thanks_for_joining.png")]
         KidsEmailRequestIcon,
+
+        [Description("hh_actions_ellipse.png")]
+        ActionsEllipse,
+
+        [Description("hh_add_button.png")]
+        AddButton,
+
+        [Description("hh_bar_graph.png")]
+        BarGraph,
+
+        [Description("hh_black_burger_menu.png")]
+        BlackBurgerMenu,
+
+        [Description("hh_empty.png")]
+        Empty,
+
+        [Description("hh_green_transparent.png")]
+        GreenTransparent,
+
+        [Description("hh_home_page.png")]
+        HomePage,
+
+        [Description("hh_locked.png")]
+        Locked,
+
+        [Description("hh_navbar_header.png")]
+        NavbarHeader,
+
+        [Description("hh_options.png")]
+        Options,
+
+        [Description("hh_standin_tm.png")]
+        Standin_tm
     }
 
     public enum SongListImages
@@ -231,6 +414,30 @@ namespace EvsaRix.Models.Enums
 
         [Description("HH_DeleteSong.png")]
         DeleteSongIcon,
+
+        [Description("hh_create_new.png")]
+        CreateNew,
+
+        [Description("hh_cross.png")]
+        Cross,
+
+        [Description("hh_midi_file_icon_primary_white.png")]
+        MidiFileIconPrimaryWhite,
+
+        [Description("hh_praisecharts_logo.png")]
+        PraisechartsLogo,
+
+        [Description("hh_profile_collection.png")]
+        ProfileCollection,
+
+        [Description("hh_question.png")]
+        Question,
+
+        [Description("hh_track_playing.png")]
+        TrackPlaying,
+
+        [Description("hh_image_not_found.png")]
+        ImageNotFound
     }
 
     /// <summary>
@@ -250,6 +457,12 @@ namespace EvsaRix.Models.Enums
 
         [Description("#95989A")]
         Proccessing = 4,
+
+        [Description("#98DAB6")]
+        Enabled,
+
+        [Description("#A42AFF")]
+        Opened
     }
 
     public enum SubscriptionImages
@@ -277,6 +490,30 @@ namespace EvsaRix.Models.Enums
 
         [Description("hh_subscription_carousel_director_02.png")]
         SubscriptionCarouselDirectorTwo,
+
+        [Description("hh_graph.png")]
+        Graph,
+
+        [Description("hh_member_1.png")]
+        Member1,
+
+        [Description("hh_member_2.png")]
+        Member2,
+
+        [Description("hh_member_3.png")]
+        Member3,
+
+        [Description("hh_member_4.png")]
+        Member4,
+
+        [Description("hh_member_5.png")]
+        Member5,
+
+        [Description("hh_music_dude.png")]
+        MusicDude,
+
+        [Description("hh_no_subscription.png")]
+        NoSubscription
     }
 
     /// <summary>
@@ -313,6 +550,41 @@ namespace EvsaRix.Models.Enums
         [ExtendedDescription("evsarix0")]
         [Description("TR")]
         None,
+
+        [Label("$59.99/YEAR")]
+        [ExtendedDescription("evsarix8")]
+        [Description("SA")]
+        AnnualShareableSubWeb,
+
+        [Label("$49.99/YEAR")]
+        [ExtendedDescription("evsarix7")]
+        [Description("WA")]
+        AnnualSubWeb,
+
+        [Label("$59.99/YEAR")]
+        [ExtendedDescription("evsarix11")]
+        [Description("BD")]
+        Bundle,
+
+        [Label("$5.99/MONTH")]
+        [ExtendedDescription("evsarix9")]
+        [Description("DS")]
+        Director_Subscription,
+
+        [Label("$5.99/MONTH")]
+        [ExtendedDescription("evsarix6")]
+        [Description("SM")]
+        MonthlyShareableSubWeb,
+
+        [Label("$4.99/MONTH")]
+        [ExtendedDescription("evsarix5")]
+        [Description("WM")]
+        MonthlySubWeb,
+
+        [Label("$0.00")]
+        [ExtendedDescription("evsarix10")]
+        [Description("SD")]
+        Special_Director_Subscription
     }
 
     /// <summary>
@@ -419,6 +691,78 @@ namespace EvsaRix.Models.Enums
 
         [Description("SharedSongDirectorMapping")]
         SharedSongDirectorMapping,
+
+        [Description("AccountMessagingCenterFunction")]
+        AccountMessagingCenterFunction,
+
+        [Description("CALIBRATIONSCREEN")]
+        CALIBRATIONSCREEN,
+
+        [Description("CalibrationMissing")]
+        CalibrationMissing,
+
+        [Description("DobLearnMore")]
+        DobLearnMore,
+
+        [Description("ForgotPasswordNetworkCall")]
+        ForgotPasswordNetworkCall,
+
+        [Description("ForgotpasswordErrorPopupCancel")]
+        ForgotpasswordErrorPopupCancel,
+
+        [Description("InvalidEmailOrPasswordPopup")]
+        InvalidEmailOrPasswordPopup,
+
+        [Description("LoadingScreenPop")]
+        LoadingScreenPop,
+
+        [Description("LoginTransitionError")]
+        LoginTransitionError,
+
+        [Description("MessagingCenterMethod")]
+        MessagingCenterMethod,
+
+        [Description("MinorSupport")]
+        MinorSupport,
+
+        [Description("NoPermission")]
+        NoPermission,
+
+        [Description("NoResults")]
+        NoResults,
+
+        [Description("NotReadyPage")]
+        NotReadyPage,
+
+        [Description("PermissionMessageCall")]
+        PermissionMessageCall,
+
+        [Description("Record")]
+        Record,
+
+        [Description("SaveChangesPopUp")]
+        SaveChangesPopUp,
+
+        [Description("SongbookRequest")]
+        SongbookRequest,
+
+        [Description("SubscriptionLapsedSongList")]
+        SubscriptionLapsedSongList,
+
+        [Description("SubscriptionNotFound")]
+        SubscriptionNotFound,
+
+        [Description("SubscriptionRestored")]
+        SubscriptionRestored,
+
+        [Description("SuccessfulSubscriptionRestore")]
+        SuccessfulSubscriptionRestore,
+
+        [Description("TroubleshootingSong")]
+        TroubleshootingSong,
+
+        [Description("ok")]
+        ok
     }
     #endregion
 }

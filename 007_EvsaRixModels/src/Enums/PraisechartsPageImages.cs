@@ -14,6 +14,8 @@ namespace EvsaRix.Models.Enums
         [Description("hh_mic_text_dark.png")]
         HHLogo,
         [Description("hh_mic_text_light.png")]
-        HHLogoWhite
+        HHLogoWhite,
+        [Description("hh_praise_charts_icon.png")]
+        PraiseChartsIcon
     }
 }

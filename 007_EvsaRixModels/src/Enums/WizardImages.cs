@@ -28,6 +28,20 @@ namespace EvsaRix.Models.Enums
         [Description("hh_harmony_questions_4.png")]
         FourHarmonies,
         [Description("hh_create_vocal_part_icon.png")]
-        WizardWelcomeIcon
+        WizardWelcomeIcon,
+        [Description("hh_bell.png")]
+        Bell,
+        [Description("hh_create_vocal_part_image_one.png")]
+        CreateVocalPartImageOne,
+        [Description("hh_one_staff.png")]
+        OneStaff,
+        [Description("hh_staff_harmony_1.png")]
+        StaffHarmony1,
+        [Description("hh_staff_harmony_2.png")]
+        StaffHarmony2,
+        [Description("hh_staff_harmony_3.png")]
+        StaffHarmony3,
+        [Description("hh_staff_harmony_4.png")]
+        StaffHarmony4
     }
 }

@@ -8,6 +8,10 @@ namespace ObsaVia.DTO.SongLibrary
     DefaultOrCompleted = 1,
     Failed = 2,
     QuestionsPending = 3,
-    Proccessing = 4
+    Proccessing = 4,
+    Warning = 5,
+    NotProcessed = 6,
+    WizardUploaded = 7,
+    AiProcessed = 8
   }
 }

@@ -1,0 +1,12 @@
+namespace EvsaRix.Models.Enums
+{
+    /// <summary>
+    /// Compared through ToString() with the string UniversalPopup sends, so each name must stay
+    /// equal to that string.
+    /// </summary>
+    public enum ButtonSelector
+    {
+        ButtonOne,
+        ButtonTwo
+    }
+}

@@ -1,0 +1,10 @@
+namespace EvsaRix.Models.Enums
+{
+    /// <summary>
+    /// Feedback kinds, sent by name (ToString()).
+    /// </summary>
+    public enum FeedbackType
+    {
+        CalibrationHeadset
+    }
+}
