@@ -21,14 +21,14 @@ namespace EvsaRix.ApiServer
 
         public static void Register(WebApplication app, Store store)
         {
-            // Age gate: { dateOfBirth } in any en-US or ISO form.
-            Map(app, store, "/kws/agegate", (b, ctx) =>
+            // Age gate: GET age-gate?dob= with the date in any en-US or ISO form.
+            app.MapGet("/kws/age-gate", (string dob) => Reply(store, () =>
             {
-                var dob = Accounts.ParseDate((string)b["dateOfBirth"]);
-                if (dob == null || dob > DateTime.UtcNow) return Error("Invalid date of birth");
-                int age = Accounts.Age(dob.Value);
+                var date = Accounts.ParseDate(dob);
+                if (date == null || date > DateTime.UtcNow) return Error("Invalid date of birth");
+                int age = Accounts.Age(date.Value);
                 return new { Success = true, country = "US", consentAgeForCountry = Accounts.ConsentAge, age, isMinor = age < Accounts.ConsentAge, ErrorMessage = new List<string>() };
-            });
+            }));
 
             // Minor's account: { username, password, dateOfBirth ("yyyy-MM-dd"), parentEmail }.
             Map(app, store, "/kws/users", (b, ctx) =>
@@ -124,7 +124,7 @@ namespace EvsaRix.ApiServer
             });
 
             // Password reset goes to the parent: { username }.
-            Map(app, store, "/kws/forgot-password", (b, ctx) =>
+            Map(app, store, "/kws/password/forgot", (b, ctx) =>
             {
                 var kid = store.KwsAccounts.FirstOrDefault(k => string.Equals(k.Username, ((string)b["username"])?.Trim(), StringComparison.OrdinalIgnoreCase));
                 if (kid == null) return Error("Unknown username");
