@@ -123,6 +123,24 @@ namespace EvsaRix.App
             PushPopupToNavigationSafeWithConstructor<T, UniversalPopUpConstructor>(popup);
         }
 
+        /// <summary>
+        /// Opens practice for a song: the part selection page, or straight on to practice when the
+        /// song has only one part to choose.
+        /// </summary>
+        public void PushToPracticeSafe(Song song)
+        {
+            SelectPartPage page = new SelectPartPage(song);
+            OnMainThread(() =>
+            {
+                if (page.skipSelectPartPage)
+                {
+                    page.SelectPartContinue();
+                    return Task.CompletedTask;
+                }
+                return Navigation.PushAsync(page);
+            });
+        }
+
         public void RemovePageSafe(Page page)
         {
             OnMainThread(() =>

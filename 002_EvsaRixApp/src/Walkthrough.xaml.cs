@@ -6,7 +6,6 @@ using EvsaRix.App.Enigne.Helpers;
 using EvsaRix.App.Subscriptions;
 using EvsaRix.App.ViewModels;
 using EvsaRix.BLL.Account;
-using EvsaRix.Models.Constants;
 using EvsaRix.Models.Enums;
 using EvsaRix.Models.Session;
 using EvsaRix.Platform.Interfaces.Analytics;
@@ -423,7 +422,7 @@ namespace EvsaRix.App
                                 // The server is updated after the session and Kochava, so the
                                 // local session already carries the new token even if this call
                                 // fails.
-                                new BLL.Account.Account().UpdateFCM(response.UserId, Models.Constants.Platform.Mobile, CrossFirebasePushNotification.Current.Token);
+                                new BLL.Account.Account().UpdateFCM(response.UserId, 0, CrossFirebasePushNotification.Current.Token, false, session.Email, null);
                             }
                         }
                         App.CurrentEvsaRix.PushToNavigationSafe<SongBookPage>();

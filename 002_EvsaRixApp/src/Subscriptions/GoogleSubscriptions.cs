@@ -1,4 +1,5 @@
 using EvsaRix.App.Enigne.Helpers;
+using EvsaRix.Models.Enums;
 using EvsaRix.Models.Session;
 using ObsaVia.DTO.Device;
 using Plugin.InAppBilling;
@@ -67,7 +68,7 @@ namespace EvsaRix.App.Subscriptions
                 }
                 else if (Now < endDate)
                 {
-                    if (Subscription.SavePurchaseToDB(latestSub.ProductId, email, latestSub.TransactionDateUtc, endDate, latestSub.Id, latestSub.PurchaseToken))
+                    if (Subscription.SavePurchaseToDB(latestSub.ProductId, email, latestSub.TransactionDateUtc, endDate, latestSub.Id, latestSub.PurchaseToken, (int)Store.GOOGLE))
                     {
                         verified = true;
                         Logger.SubscriptionLog(Logger.LogTyoe.Migrated, email, latestSub.Id, endDate);
@@ -104,7 +105,7 @@ namespace EvsaRix.App.Subscriptions
                 DateTime endDate = GetSubscriptionEndDate(purchase);
 
                 Logger.SubscriptionLog(Logger.LogTyoe.CreatingSub, email, purchase.Id, endDate);
-                verified = Subscription.SavePurchaseToDB(purchase.ProductId, email, purchase.TransactionDateUtc, endDate, purchase.Id, purchase.PurchaseToken);
+                verified = Subscription.SavePurchaseToDB(purchase.ProductId, email, purchase.TransactionDateUtc, endDate, purchase.Id, purchase.PurchaseToken, (int)Store.GOOGLE);
                 if (verified)
                 {
                     Logger.SubscriptionLog(Logger.LogTyoe.Subscribed, email, purchase.Id, endDate);

@@ -145,6 +145,15 @@ namespace EvsaRix.BLL.Account
             return new AccountViewModel { Success = response.Update_Success };
         }
 
+        /// <summary>
+        /// Asks for the address where the user signs in to PraiseCharts to connect the account.
+        /// </summary>
+        public AccountModel ConnectPraisecharts()
+        {
+            var response = CommsManager.SendAndReceive<ConnectPraisechartsResponse, ConnectPraisechartsRequest>(new ConnectPraisechartsRequest());
+            return new AccountModel { Oauth_Url = response?.Oauth_Url };
+        }
+
         public AccountViewModel ResendEmail(string Email)
         {
             try

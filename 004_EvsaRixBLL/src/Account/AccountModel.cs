@@ -1,10 +1,11 @@
+using ObsaVia.DTO.Account;
+
 namespace EvsaRix.BLL.Account
 {
     /// <summary>
-    /// Result of connecting an account to PraiseCharts: the OAuth page to open in the browser.
+    /// What Account.ConnectPraisecharts answers: the PraiseCharts sign-in address.
     /// </summary>
-    public class AccountModel
+    public class AccountModel : PraiseChartsOauthDTO
     {
-        public string Oauth_Url { get; set; }
     }
 }

@@ -78,7 +78,7 @@ namespace EvsaRix.BLL.SongLibrary
         /// <summary>
         /// A null response yields a null FileString with an empty error list, not an error message.
         /// </summary>
-        public SongLibraryMediaViewModel GetSongDownloadInfo(string LibraryId, string FileName)
+        public SongLibraryMediaViewModel GetSongDownloadInfo(string LibraryId, string FileName, string PartIndex = null)
         {
             var errorMessages = new List<string>();
             try
@@ -87,7 +87,8 @@ namespace EvsaRix.BLL.SongLibrary
                 var request = new SongInfoRequest
                 {
                     SongLibraryId = LibraryId,
-                    FileName = FileName
+                    FileName = FileName,
+                    PartIndex = PartIndex
                 };
 
                 var response = CommsManager.SendAndReceive<SongInfoResponse, SongInfoRequest>(request);
@@ -108,6 +109,30 @@ namespace EvsaRix.BLL.SongLibrary
                 };
             }
         }
+        public SongLibraryMediaViewModel GetPraisechartsMidi(string DownloadUrl)
+        {
+            var request = new PraisechartsDownloadRequest { downloadUrl = DownloadUrl };
+            var response = CommsManager.SendAndReceive<SongInfoResponse, PraisechartsDownloadRequest>(request);
+            return new SongLibraryMediaViewModel
+            {
+                ErrorMessage = response?.Errors ?? new List<string>(),
+                FileString = response?.FileString ?? ""
+            };
+        }
+
+        public PraisechartsSongsViewModel GetPraisechartsSongs(string OwnerEmail)
+        {
+            var request = new PraisechartsSongsRequest { OwnerEmail = OwnerEmail };
+            var response = CommsManager.SendAndReceive<PraisechartsSongsResponse, PraisechartsSongsRequest>(request);
+            return new PraisechartsSongsViewModel
+            {
+                ErrorMessage = response?.Errors ?? new List<string>(),
+                IsConnected = response?.IsConnected ?? false,
+                PraisechartsOwnedItems = response?.PraisechartsOwnedItems,
+                PraisechartsPublicItems = response?.PraisechartsPublicItems
+            };
+        }
+
         /// <summary>
         /// Only the exception path adds a user-facing message. A null response gives a null
         /// XMLString and no errors.

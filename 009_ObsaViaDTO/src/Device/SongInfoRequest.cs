@@ -8,5 +8,6 @@ namespace ObsaVia.DTO.Device
     {
         public string SongLibraryId { get; set; }
         public string FileName { get; set; }
+        public string PartIndex { get; set; }
     }
 }

@@ -70,7 +70,7 @@ namespace EvsaRix.App.AddSong.UploadPDF
 
             var slideMenu = new Image
             {
-                Source = UniversalImages.arrow_left.DescriptionAttribute<string>(),
+                Source = UniversalImages.arrow_left.DescriptionAttribute(),
                 HeightRequest = UIHelper.ConvertPxToDip(30),
                 WidthRequest = UIHelper.ConvertPxToDip(30),
                 VerticalOptions = LayoutOptions.Start,
@@ -122,7 +122,7 @@ namespace EvsaRix.App.AddSong.UploadPDF
             var uploadLabel = new CustomLabelMedium()
             {
                 Text = "Upload a PDF or MusicXML file",
-                TextColor = Color.FromHex(HarmonyStandards.Violet.DescriptionAttribute<string>()),
+                TextColor = Color.FromHex(HarmonyStandards.Violet.DescriptionAttribute()),
                 FontSize = UIHelper.FontSizeScaleConverter(18),
                 HorizontalTextAlignment = TextAlignment.Center,
                 HorizontalOptions = LayoutOptions.Center,
@@ -139,7 +139,7 @@ namespace EvsaRix.App.AddSong.UploadPDF
 
             var pdfImage = new Image
             {
-                Source = TextBoxIcons.PdfSelectedIcon.DescriptionAttribute<string>(),
+                Source = TextBoxIcons.PdfSelectedIcon.DescriptionAttribute(),
                 HeightRequest = UIHelper.ConvertPxToDip(180),
                 WidthRequest = UIHelper.ConvertPxToDip(180),
                 VerticalOptions = LayoutOptions.StartAndExpand,
@@ -153,7 +153,7 @@ namespace EvsaRix.App.AddSong.UploadPDF
 
             var xmlImage = new Image
             {
-                Source = TextBoxIcons.XMLSelectedIcon.DescriptionAttribute<string>(),
+                Source = TextBoxIcons.XMLSelectedIcon.DescriptionAttribute(),
                 HeightRequest = UIHelper.ConvertPxToDip(180),
                 WidthRequest = UIHelper.ConvertPxToDip(180),
                 VerticalOptions = LayoutOptions.CenterAndExpand,
@@ -188,7 +188,7 @@ namespace EvsaRix.App.AddSong.UploadPDF
             Frame viewFrame = new Frame
             {
                 Padding = new Thickness(0, 0, 0, 0),
-                BackgroundColor = Color.FromHex(HarmonyStandards.Orange.DescriptionAttribute<string>()),
+                BackgroundColor = Color.FromHex(HarmonyStandards.Orange.DescriptionAttribute()),
                 HeightRequest = UIHelper.ConvertPxToDip(90),
                 WidthRequest = UIHelper.ConvertPxToDip(560),
                 CornerRadius = (float)UIHelper.ConvertPxToDip(10),
