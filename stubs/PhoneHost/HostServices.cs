@@ -10,6 +10,7 @@ using EvsaRix.Platform.Interfaces.Analytics;
 using EvsaRix.Platform.Interfaces.FileHandler;
 using EvsaRix.Platform.Interfaces.Kochava;
 using EvsaRix.Platform.Interfaces.Notifications;
+using EvsaRix.Platform.Interfaces.Sound;
 using XLabs.Platform.Device;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
@@ -27,6 +28,7 @@ namespace PhoneHost
             DependencyService.Register<IFireAnalyticalEvents, Analytics>();
             DependencyService.Register<IBugfenderInstance, Bugfender>();
             DependencyService.Register<IKochavaNotifications, Kochava>();
+            DependencyService.Register<RecorderInterface, Microphone>();
             var device = new PhoneDevice();
             XLabs.Ioc.Resolver.SetResolver(type => type == typeof(IDevice) ? device : null);
         }

@@ -42,7 +42,7 @@ namespace PhoneHost
             while (DateTime.UtcNow < deadline)
             {
                 Thread.Sleep(50);
-                bool loading = Ui.Invoke(() => PopupNavigation.Instance.PopupStack.LastOrDefault() is EvsaRix.App.Loader);
+                bool loading = PopupNavigation.Instance.PopupStack.LastOrDefault() is EvsaRix.App.Loader;
                 if (!loading && Ui.Quiet > TimeSpan.FromMilliseconds(400))
                 {
                     return;
