@@ -36,7 +36,9 @@ namespace EvsaRix.ApiServer
         // Calls that carry MustAuthenticate but are also made in trial mode without a token.
         static readonly HashSet<Type> AnonymousAllowed = new() { typeof(SongBookRequest) };
 
-        public static void Main(string[] args)
+        public static void Main(string[] args) => Build(args).Run();
+
+        public static WebApplication Build(string[] args)
         {
             var builder = WebApplication.CreateBuilder(args);
             if (string.IsNullOrEmpty(builder.Configuration["urls"]))
@@ -105,7 +107,7 @@ namespace EvsaRix.ApiServer
                 });
             }
 
-            app.Run();
+            return app;
         }
 
         // Newtonsoft keeps the names as written (the app reads "Message" and "ModelState" from errors).

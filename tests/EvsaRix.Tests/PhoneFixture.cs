@@ -1,31 +1,117 @@
 using System;
 using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using EvsaRix.App;
+using EvsaRix.App.Enigne;
+using EvsaRix.App.Enigne.Helpers;
+using Microsoft.AspNetCore.Builder;
 using PhoneHost;
+using Rg.Plugins.Popup.Services;
+using Xamarin.Forms;
 using Xunit;
 
 namespace EvsaRix.Tests
 {
     /// <summary>
-    /// One phone for all tests: the app keeps static state (the engine, the popup stack, the
-    /// platform services), as it does on a real phone.
+    /// One phone and one backend stand-in for all tests: the app keeps static state (the engine,
+    /// the popup stack, the platform services), as it does on a real phone.
     /// </summary>
-    public class PhoneFixture
+    public class PhoneFixture : IDisposable
     {
         public Phone Phone { get; }
+        public string ApiUrl { get; }
+        WebApplication backend;
 
         public PhoneFixture()
         {
             var home = Path.Combine(Path.GetTempPath(), "evsarix-tests-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(home);
             Environment.SetEnvironmentVariable("HOME", home);
-            // Nothing listens on port 9 of this machine: the backend is unreachable.
-            Environment.SetEnvironmentVariable("EVSARIX_API", "http://127.0.0.1:9");
+            ApiUrl = "http://127.0.0.1:" + FreePort();
+            Environment.SetEnvironmentVariable("EVSARIX_API", ApiUrl);
+            Environment.SetEnvironmentVariable("EVSARIX_KWS", ApiUrl + "/kws");
+            Environment.SetEnvironmentVariable("EVSARIX_SYSLOG", "127.0.0.1:" + FreePort());
+            StartBackend();
             Phone = Phone.Start();
         }
+
+        static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
+        /// <summary>A fresh backend: its state starts from the seeded songbook again.</summary>
+        public void StartBackend()
+        {
+            backend = EvsaRix.ApiServer.Program.Build(new[] { "--urls", ApiUrl });
+            backend.StartAsync().GetAwaiter().GetResult();
+        }
+
+        public void StopBackend()
+        {
+            backend?.StopAsync().GetAwaiter().GetResult();
+            backend = null;
+        }
+
+        /// <summary>
+        /// Back to a signed-out phone on the walkthrough, as after a fresh install.
+        /// </summary>
+        public void Reset()
+        {
+            if (backend == null)
+            {
+                StartBackend();
+            }
+            Phone.Settle();
+            Phone.Ui.Invoke(() =>
+            {
+                PopupNavigation.Instance.PopAllAsync(false);
+                Manager.CommsManager.LogOut();
+                SessionHandler.ClearAll();
+                var app = Phone.App;
+                app.MainPage = new NavigationPage(new Walkthrough());
+                app.MainPage.SendAppearing();
+                return 0;
+            });
+            Phone.Settle();
+        }
+
+        public void Dispose() => StopBackend();
     }
 
     [CollectionDefinition("phone")]
     public class PhoneCollection : ICollectionFixture<PhoneFixture>
     {
+    }
+
+    /// <summary>Each test starts on a signed-out phone with a fresh backend.</summary>
+    [Collection("phone")]
+    public abstract class PhoneTest
+    {
+        protected readonly PhoneFixture Fixture;
+        protected readonly Phone Phone;
+
+        protected PhoneTest(PhoneFixture fixture)
+        {
+            Fixture = fixture;
+            Phone = fixture.Phone;
+            fixture.StopBackend();
+            fixture.Reset();
+        }
+
+        /// <summary>Taps the first element on screen whose text holds the given text.</summary>
+        protected string Tap(string text)
+        {
+            Phone.Run("tap " + Phone.Find(text));
+            return Phone.Render();
+        }
+
+        protected string Screen => Phone.Render();
     }
 }

@@ -2,35 +2,29 @@ using Xunit;
 
 namespace EvsaRix.Tests
 {
-    [Collection("phone")]
-    public class StartTests
+    public class StartTests : PhoneTest
     {
-        readonly PhoneHost.Phone phone;
-
-        public StartTests(PhoneFixture fixture)
+        public StartTests(PhoneFixture fixture) : base(fixture)
         {
-            phone = fixture.Phone;
         }
 
         [Fact]
         public void StartShowsWalkthroughWithGetStarted()
         {
-            var screen = phone.Render();
-            Assert.StartsWith("=== Walkthrough ===", screen);
-            Assert.Contains("\"Get Started\"", screen);
-            Assert.Contains("LOG IN", screen);
+            Assert.StartsWith("=== Walkthrough ===", Screen);
+            Assert.Contains("\"Get Started\"", Screen);
+            Assert.Contains("\"LOG IN\"", Screen);
         }
 
         [Fact]
         public void GetStartedWithoutBackendShowsInternetPopup()
         {
-            phone.Run("tap " + phone.Find("Get Started"));
-            var screen = phone.Render();
+            Fixture.StopBackend();
+            var screen = Tap("Get Started");
             Assert.StartsWith("=== UniversalPopup ===", screen);
             Assert.Contains("Internet connection required.", screen);
 
-            phone.Run("tap " + phone.Find("OK"));
-            Assert.StartsWith("=== Walkthrough ===", phone.Render());
+            Assert.StartsWith("=== Walkthrough ===", Tap("OK"));
         }
     }
 }
