@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using ObsaVia.DTO.Enum;
+using EvsaRix.Common.Helpers;
 using EvsaRix.Models.Enums;
 using Microsoft.AppCenter.Crashes;
 using Microsoft.Azure.Storage;
@@ -21,7 +22,7 @@ namespace EvsaRix.BLL.Azure
 
         public Storage(Enums.AzureContainer azureContainer)
         {
-            string blobStorageConnectionString = "DefaultEndpointsProtocol=https;AccountName=<storage-account-name>;AccountKey=<storage-account-key>;EndpointSuffix=core.windows.net";
+            string blobStorageConnectionString = EnvironmentVariables.PhoneBlobConnection;
             mycloudStorageAccount = CloudStorageAccount.Parse(blobStorageConnectionString);
             blobClient = mycloudStorageAccount.CreateCloudBlobClient();
             container = blobClient.GetContainerReference(azureContainer.DescriptionAttribute());

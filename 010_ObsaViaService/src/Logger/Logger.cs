@@ -1,10 +1,11 @@
 using System;
+using EvsaRix.Common.Helpers;
 using ObsaVia.Service.Logging;
 namespace ObsaVia.Service.Logger
 {
     public static class Logger
     {
-        private static SyslogSender log = new SyslogSender("10.0.2.5");
+        private static SyslogSender log = new SyslogSender(EnvironmentVariables.SyslogHost);
         /// <summary>
         /// Runs on first use of Logger, so the first log call also sends "Service Started".
         /// </summary>

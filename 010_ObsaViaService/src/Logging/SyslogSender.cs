@@ -1,3 +1,4 @@
+using EvsaRix.Common.Helpers;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -12,7 +13,7 @@ namespace ObsaVia.Service.Logging
             udpClient = new UdpClient();
             host = host ?? "10.0.2.5";
             // IPAddress.Parse accepts only literal addresses and throws on a host name.
-            this.SyslogHost = new IPEndPoint(IPAddress.Parse(host), 1028);
+            this.SyslogHost = new IPEndPoint(IPAddress.Parse(host), EnvironmentVariables.SyslogPort);
         }
         public void Send(Message message)
         {
