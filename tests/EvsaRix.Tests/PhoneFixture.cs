@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -23,6 +24,7 @@ namespace EvsaRix.Tests
         public Phone Phone { get; }
         public string ApiUrl { get; }
         WebApplication backend;
+        Process azurite;
 
         public PhoneFixture()
         {
@@ -33,6 +35,7 @@ namespace EvsaRix.Tests
             Environment.SetEnvironmentVariable("EVSARIX_API", ApiUrl);
             Environment.SetEnvironmentVariable("EVSARIX_KWS", ApiUrl + "/kws");
             Environment.SetEnvironmentVariable("EVSARIX_SYSLOG", "127.0.0.1:" + FreePort());
+            StartBlobStorage(home);
             StartBackend();
             Phone = Phone.Start();
         }
@@ -44,6 +47,28 @@ namespace EvsaRix.Tests
             int port = ((IPEndPoint)listener.LocalEndpoint).Port;
             listener.Stop();
             return port;
+        }
+
+        /// <summary>
+        /// Azurite from stubs/node_modules on a free port, with its well-known development account.
+        /// </summary>
+        void StartBlobStorage(string home)
+        {
+            var root = new DirectoryInfo(AppContext.BaseDirectory);
+            while (!File.Exists(Path.Combine(root.FullName, "EvsaRix.sln")))
+            {
+                root = root.Parent;
+            }
+            int port = FreePort();
+            azurite = Process.Start(new ProcessStartInfo("node",
+                $"stubs/node_modules/azurite/dist/src/blob/main.js --silent --skipApiVersionCheck --blobHost 127.0.0.1 --blobPort {port} --location \"{Path.Combine(home, "azurite")}\"")
+            {
+                WorkingDirectory = root.FullName,
+                RedirectStandardOutput = true,
+            });
+            Environment.SetEnvironmentVariable("EVSARIX_BLOB", "DefaultEndpointsProtocol=http;AccountName=devstoreaccount1;"
+                + "AccountKey=Eby8vdM02xNOcqFlqUwJPLlmEtlCDXJ1OUzFT50uSRZ6IFsuFq2UVErCz4I6tq/K1SZFPTOtr/KBHBeksoGMGw==;"
+                + $"BlobEndpoint=http://127.0.0.1:{port}/devstoreaccount1;");
         }
 
         /// <summary>A fresh backend: its state starts from the seeded songbook again.</summary>
@@ -82,7 +107,11 @@ namespace EvsaRix.Tests
             Phone.Settle();
         }
 
-        public void Dispose() => StopBackend();
+        public void Dispose()
+        {
+            StopBackend();
+            azurite?.Kill();
+        }
     }
 
     [CollectionDefinition("phone")]
