@@ -1,11 +1,13 @@
-// Stand-ins for the phone's own services that the app reaches through DependencyService: files,
-// orientation, notification permission, and (until the Android part builds) analytics, Bugfender
-// and Kochava, which print what they are given.
+// The phone's services that the app reaches through DependencyService: the Android part's analytics,
+// Bugfender and Kochava implementations, and stand-ins for files, orientation, notification
+// permission and the microphone.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using EvsaRix.App.CustomControls.Interfaces;
+using EvsaRix.App.Droid.PlatformImplementations.Analytics;
+using EvsaRix.App.Droid.PlatformImplementations.KochavaNotifications;
 using EvsaRix.Platform.Interfaces.Analytics;
 using EvsaRix.Platform.Interfaces.FileHandler;
 using EvsaRix.Platform.Interfaces.Kochava;
@@ -25,9 +27,9 @@ namespace PhoneHost
             DependencyService.Register<IFileHandler, FileHandler>();
             DependencyService.Register<IOrientationHandler, OrientationHandler>();
             DependencyService.Register<INotificationsInterface, Notifications>();
-            DependencyService.Register<IFireAnalyticalEvents, Analytics>();
-            DependencyService.Register<IBugfenderInstance, Bugfender>();
-            DependencyService.Register<IKochavaNotifications, Kochava>();
+            DependencyService.Register<IFireAnalyticalEvents, FireAnalyticalEvents>();
+            DependencyService.Register<IBugfenderInstance, BugfenderInstance>();
+            DependencyService.Register<IKochavaNotifications, KochavaNotificationsImplementation>();
             DependencyService.Register<RecorderInterface, Microphone>();
             var device = new PhoneDevice();
             XLabs.Ioc.Resolver.SetResolver(type => type == typeof(IDevice) ? device : null);
@@ -87,26 +89,5 @@ namespace PhoneHost
     {
         /// <summary>EVSARIX_NOTIFICATIONS=off stands for a user who has not allowed notifications.</summary>
         public bool registeredForNotifications() => Environment.GetEnvironmentVariable("EVSARIX_NOTIFICATIONS") != "off";
-    }
-
-    public class Analytics : IFireAnalyticalEvents
-    {
-        public void LogEvent(string eventId) => Console.Error.WriteLine($"[analytics] {eventId}");
-        public void LogEvent(string eventId, string paramName, string value) => Console.Error.WriteLine($"[analytics] {eventId} {paramName}={value}");
-        public void LogEvent(string eventId, IDictionary<string, string> parameters)
-            => Console.Error.WriteLine($"[analytics] {eventId} {string.Join(" ", parameters.Select(p => p.Key + "=" + p.Value))}");
-        public void SetUserProperty(string userProperty, string value) => Console.Error.WriteLine($"[analytics] user {userProperty}={value}");
-    }
-
-    public class Bugfender : IBugfenderInstance
-    {
-        public void Log(string e) => Console.Error.WriteLine($"[bugfender] {e}");
-        public void Log(string tag, string e) => Console.Error.WriteLine($"[bugfender] {tag}: {e}");
-        public void SetDeviceString(string key, string value) => Console.Error.WriteLine($"[bugfender] {key}={value}");
-    }
-
-    public class Kochava : IKochavaNotifications
-    {
-        public void SetDeviceToken(string token) => Console.Error.WriteLine($"[kochava] token {token}");
     }
 }
