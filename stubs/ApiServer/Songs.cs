@@ -8,6 +8,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Threading.Tasks;
 using System.Xml.Linq;
 using EvsaRix.Sheetmusic;
 using Microsoft.AspNetCore.Builder;
@@ -206,7 +207,7 @@ namespace EvsaRix.ApiServer
                 var song = NewSong(c, r.SongName, r.SongbookID, out var error);
                 if (song == null) return Api.Fail(new PDFUploadResponse(), error);
                 song.Upload = ReadBlob("songs", r.BlobLocation);
-                Unrecognised(song);
+                Unrecognised(c.Store, song);
                 return new PDFUploadResponse();
             });
 
@@ -215,7 +216,7 @@ namespace EvsaRix.ApiServer
                 var song = NewSong(c, r.SongName ?? r.FileName, "-1", out var error);
                 if (song == null) return Api.Fail(new PDFUploadResponse(), error);
                 try { song.Upload = Convert.FromBase64String(r.PdfString ?? ""); } catch (FormatException) { }
-                Unrecognised(song);
+                Unrecognised(c.Store, song);
                 return new PDFUploadResponse();
             });
 
@@ -232,7 +233,7 @@ namespace EvsaRix.ApiServer
                 if (song == null) return Api.Fail(new ConfirmImagesResponse(), error);
                 var pages = (r.BlobLocations ?? new Dictionary<int, string>()).OrderBy(p => p.Key).Select(p => ReadBlob("midiimages", p.Value) ?? Array.Empty<byte>());
                 song.Upload = pages.SelectMany(p => p).ToArray();
-                Unrecognised(song);
+                Unrecognised(c.Store, song);
                 return new ConfirmImagesResponse();
             });
 
@@ -304,10 +305,15 @@ namespace EvsaRix.ApiServer
             return song;
         }
 
-        static void Unrecognised(Song song)
+        // Recognition runs after the reply, as on the real backend, so the song shows as Processing
+        // for a while; printed music cannot be recognised here, so it then ends as Failed.
+        static void Unrecognised(Store store, Song song)
         {
-            song.State = SongState.Failed;
-            Console.WriteLine($"[songs] '{song.Name}' ({song.Upload?.Length ?? 0} bytes) stored; printed music cannot be recognised here, set to Failed");
+            Task.Delay(TimeSpan.FromSeconds(2)).ContinueWith(_ =>
+            {
+                lock (store.Gate) song.State = SongState.Failed;
+                Console.WriteLine($"[songs] '{song.Name}' ({song.Upload?.Length ?? 0} bytes) stored; printed music cannot be recognised here, set to Failed");
+            });
         }
 
         static byte[] ReadBlob(string container, string name)
