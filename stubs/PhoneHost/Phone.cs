@@ -24,12 +24,49 @@ namespace PhoneHost
             phone.App = phone.Ui.Invoke(() =>
             {
                 var app = new EvsaRix.App.App();
+                FollowPages(app);
                 app.SendStart();
                 app.MainPage.SendAppearing();
                 return app;
             });
             phone.Settle();
             return phone;
+        }
+
+        /// <summary>
+        /// What the phone's navigation does: the page that leaves the top of the stack disappears
+        /// and the one that reaches it appears.
+        /// </summary>
+        static void FollowPages(Application app)
+        {
+            void Follow(Page main)
+            {
+                if (main is NavigationPage navigation)
+                {
+                    navigation.PropertyChanging += (s, e) =>
+                    {
+                        if (e.PropertyName == nameof(NavigationPage.CurrentPage))
+                        {
+                            navigation.CurrentPage?.SendDisappearing();
+                        }
+                    };
+                    navigation.PropertyChanged += (s, e) =>
+                    {
+                        if (e.PropertyName == nameof(NavigationPage.CurrentPage))
+                        {
+                            navigation.CurrentPage?.SendAppearing();
+                        }
+                    };
+                }
+            }
+            Follow(app.MainPage);
+            app.PropertyChanged += (s, e) =>
+            {
+                if (e.PropertyName == nameof(Application.MainPage))
+                {
+                    Follow(app.MainPage);
+                }
+            };
         }
 
         /// <summary>
