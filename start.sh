@@ -8,13 +8,16 @@ API_PORT="${EVSARIX_API_PORT:-5080}"
 mkdir -p "$RUN"
 (cd stubs && npm ci --no-audit --no-fund --loglevel=error >/dev/null)
 dotnet build EvsaRix.sln -v q -nologo >/dev/null
-trap 'kill $(jobs -p) 2>/dev/null || true' EXIT
 stubs/node_modules/.bin/azurite-blob --silent --skipApiVersionCheck --blobHost 127.0.0.1 --blobPort 10000 --location "$RUN/azurite" >"$RUN/azurite.log" 2>&1 &
+AZURITE=$!
+API=
+trap 'kill $AZURITE $API 2>/dev/null || true' EXIT
 export EVSARIX_API="http://127.0.0.1:$API_PORT"
 export EVSARIX_KWS="$EVSARIX_API/kws"
 export EVSARIX_BLOB="UseDevelopmentStorage=true"
 export EVSARIX_SYSLOG="${EVSARIX_SYSLOG:-127.0.0.1:5514}"
 dotnet stubs/ApiServer/bin/Debug/net10.0/ApiServer.dll --urls "$EVSARIX_API" >"$RUN/apiserver.log" 2>&1 &
+API=$!
 for i in $(seq 1 100); do
   (exec 3<>"/dev/tcp/127.0.0.1/$API_PORT") 2>/dev/null && break
   sleep 0.2
