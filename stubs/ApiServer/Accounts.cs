@@ -5,9 +5,11 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using EvsaRix.Models.Enums;
 using Microsoft.AspNetCore.Builder;
 using ObsaVia.DTO.Device;
 using ObsaVia.DTO.SongLibrary;
+using Plan = EvsaRix.Models.Enums.Subscription;
 
 namespace EvsaRix.ApiServer
 {
@@ -18,6 +20,9 @@ namespace EvsaRix.ApiServer
         const string Terms = "EvsaRix terms of use (local stand-in). By using the app you agree to use it for personal singing practice, to upload only music you have the right to use, and that your uploads are processed to build practice parts.";
         // Key that the admin call CreateSpecialSubscription must carry (EVSARIX_ADMIN_KEY overrides it).
         public static readonly string AdminKey = Environment.GetEnvironmentVariable("EVSARIX_ADMIN_KEY") ?? "local-admin-key";
+        // The store products that make their buyer a director.
+        static readonly string[] DirectorProducts = new[] { Plan.MonthlyDirector, Plan.AnnuallyDirector, Plan.Director_Subscription, Plan.Bundle, Plan.Special_Director_Subscription }
+            .Select(p => p.ExtendedDescriptionAttribute()).ToArray();
 
         public static DateTime? ParseDate(string text)
         {
@@ -191,6 +196,7 @@ namespace EvsaRix.ApiServer
                 u.SubscriptionId = "sub-" + c.Store.NextId();
                 u.ProductId = r.ProductId ?? r.Code;
                 u.PurchaseToken = r.PurchaseToken;
+                u.IsDirector = DirectorProducts.Contains(u.ProductId);
                 u.SubscriptionEnd = r.EndDate ?? DateTime.UtcNow.AddMonths(1);
                 u.IsSpecial = false;
                 Console.WriteLine($"[subscription] {u.Email}: {u.ProductId} until {u.SubscriptionEnd:u}");

@@ -552,12 +552,12 @@ namespace EvsaRix.Models.Enums
         None,
 
         [Label("$59.99/YEAR")]
-        [ExtendedDescription("evsarix8")]
+        [ExtendedDescription("evsarix4")]
         [Description("SA")]
         AnnualShareableSubWeb,
 
         [Label("$49.99/YEAR")]
-        [ExtendedDescription("evsarix7")]
+        [ExtendedDescription("evsarix2")]
         [Description("WA")]
         AnnualSubWeb,
 
@@ -572,12 +572,12 @@ namespace EvsaRix.Models.Enums
         Director_Subscription,
 
         [Label("$5.99/MONTH")]
-        [ExtendedDescription("evsarix6")]
+        [ExtendedDescription("evsarix3")]
         [Description("SM")]
         MonthlyShareableSubWeb,
 
         [Label("$4.99/MONTH")]
-        [ExtendedDescription("evsarix5")]
+        [ExtendedDescription("evsarix1")]
         [Description("WM")]
         MonthlySubWeb,
 
