@@ -96,7 +96,7 @@ namespace EvsaRix.App
 
         /// <summary>
         /// Resets the tap guard each time the pop-up is shown, then enables options by song state.
-        /// NotProcessed and WizardUploaded disable both options. AiProcessed allows only creating a
+        /// Proccessing and WizardUploaded disable both options. QuestionsPending allows only creating a
         /// vocal part. Any other state allows practice and editing.
         /// </summary>
         protected override void OnAppearing()
@@ -110,7 +110,7 @@ namespace EvsaRix.App
             // Gesture recognizers and colours are changed on the UI thread.
             Device.BeginInvokeOnMainThread(() =>
             {
-                if (selectedSong.State == SongState.NotProcessed ||
+                if (selectedSong.State == SongState.Proccessing ||
                     selectedSong.State == SongState.WizardUploaded)
                 {
                     lblPractice.IsEnabled = false;
@@ -126,7 +126,7 @@ namespace EvsaRix.App
                     imgPractice.Source = HarmonySongPopup.Mic.DescriptionAttribute();
                     imgWizard.Source = HarmonySongPopup.WizardUploading.DescriptionAttribute();
                 }
-                else if (selectedSong.State == SongState.AiProcessed)
+                else if (selectedSong.State == SongState.QuestionsPending)
                 {
                     lblPractice.IsEnabled = false;
                     lblWizard.IsEnabled = true;
@@ -316,7 +316,7 @@ namespace EvsaRix.App
                 UniversalPopUpConstructor popup = new UniversalPopUpConstructor();
                 // Same state test as DeleteSongPopupCall uses; the two must agree on which button
                 // means delete.
-                if (selectedSong != null && selectedSong.State != SongState.NotProcessed && selectedSong.State != SongState.WizardUploaded)
+                if (selectedSong != null && selectedSong.State != SongState.Proccessing && selectedSong.State != SongState.WizardUploaded)
                 {
                     popup.ButtonOneText = @"Edit my vocal part";
                     popup.ButtonTwoText = @"Delete song";
@@ -364,7 +364,7 @@ namespace EvsaRix.App
             {
                 try               
                 {
-                    if (selectedSong != null && selectedSong.State != SongState.NotProcessed && selectedSong.State != SongState.WizardUploaded)
+                    if (selectedSong != null && selectedSong.State != SongState.Proccessing && selectedSong.State != SongState.WizardUploaded)
                     {
                         Navigation.PopPopupAsync(true);
                         App.CurrentEvsaRix.ExecuteWhileLoadingScreen(() =>

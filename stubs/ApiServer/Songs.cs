@@ -45,9 +45,7 @@ namespace EvsaRix.ApiServer
                 if (book == null || !CanOpen(book, user)) return Api.Fail(new SongBookSongsResponse { SongList = new List<SongLibraryDTO>() }, "Songbook not found");
                 return new SongBookSongsResponse
                 {
-                    SongList = book.SongIds.Select(id => c.Store.Songs.First(s => s.Id == id))
-                        .Where(s => book.CreatedById == user?.Id || s.State == SongState.DefaultOrCompleted)
-                        .Select(s => ToDto(s, book.Name)).ToList()
+                    SongList = Visible(c.Store, book, user).Select(s => ToDto(s, book.Name)).ToList()
                 };
             });
 
@@ -327,6 +325,10 @@ namespace EvsaRix.ApiServer
         static bool CanOpen(Songbook book, User user) =>
             book.IsDefault || (user != null && (book.CreatedById == user.Id || (book.Members.TryGetValue(user.Id, out var accepted) && accepted)));
 
+        // The songs of a book its owner sees; the other members see only the ready ones.
+        static IEnumerable<Song> Visible(Store store, Songbook book, User user) =>
+            book.SongIds.Select(id => store.Songs.First(s => s.Id == id)).Where(s => book.CreatedById == user?.Id || s.State == SongState.DefaultOrCompleted);
+
         static List<MySongbookDTO> MySongbooks(Store store, User user) =>
             store.Songbooks.Where(b => !b.IsDefault && (b.CreatedById == user.Id || b.Members.ContainsKey(user.Id))).Select(b =>
             {
@@ -334,7 +336,7 @@ namespace EvsaRix.ApiServer
                 return new MySongbookDTO
                 {
                     SongbookID = b.Id, SongbookName = b.Name, CreatedByID = b.CreatedById, Owner = $"{owner?.FirstName} {owner?.LastName}".Trim(),
-                    SongCount = b.SongIds.Count, IsAccepted = b.CreatedById == user.Id || b.Members[user.Id], SharedMessage = b.SharedMessage
+                    SongCount = Visible(store, b, user).Count(), IsAccepted = b.CreatedById == user.Id || b.Members[user.Id], SharedMessage = b.SharedMessage
                 };
             }).ToList();
 

@@ -10,8 +10,6 @@ namespace ObsaVia.DTO.SongLibrary
     QuestionsPending = 3,
     Proccessing = 4,
     Warning = 5,
-    NotProcessed = 6,
-    WizardUploaded = 7,
-    AiProcessed = 8
+    WizardUploaded = 7
   }
 }
