@@ -92,7 +92,8 @@ namespace EvsaRix.App
             //Add to recently Practiced.
             SongViewModel songVM = new SongViewModel()
             {
-                ID = song.ID,
+                // A PraiseCharts song has no library id; its file name keys the record instead.
+                ID = song.ID ?? song.SongMediaName,
                 SongMediaName = song.SongMediaName,
                 Title = song.Title,
                 Downloaded = song.Downloaded,
@@ -114,10 +115,16 @@ namespace EvsaRix.App
                 path = System.IO.Path.Combine(DependencyService.Get<IFileHandler>().GetAppDataPath(SessionHandler.Use<SessionUser>().UserId), title, selectedSong.SongMediaName);
                 string tempPath = DependencyService.Get<IFileHandler>().GetAppDataPath(SessionHandler.Use<SessionUser>().UserId + "/" + title);
 
+                // A song with part-specific MIDIs (a PraiseCharts part and key) is fetched through
+                // MidiHelper, which keeps its own copy.
+                if (selectedSong.HasPartSpecificMidis)
+                {
+                    path = MidiHelper.DownloadMidi(selectedSong.ID, selectedSong.Title, null, false, selectedSong.PraisechartsDownloadUrl);
+                }
                 // When the server answers, the song is fetched again every time and overwrites the
                 // local copy. If the download fails, the error is only tracked and the existing
                 // file is used.
-                if (Manager.CommsManager.PingServer())
+                else if (Manager.CommsManager.PingServer())
                 {
                     try
                     {
