@@ -307,7 +307,7 @@ namespace EvsaRix.ApiServer
         // for a while; printed music cannot be recognised here, so it then ends as Failed.
         static void Unrecognised(Store store, Song song)
         {
-            Task.Delay(TimeSpan.FromSeconds(2)).ContinueWith(_ =>
+            Task.Delay(TimeSpan.FromSeconds(5)).ContinueWith(_ =>
             {
                 lock (store.Gate) song.State = SongState.Failed;
                 Console.WriteLine($"[songs] '{song.Name}' ({song.Upload?.Length ?? 0} bytes) stored; printed music cannot be recognised here, set to Failed");

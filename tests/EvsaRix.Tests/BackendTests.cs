@@ -133,7 +133,7 @@ namespace EvsaRix.Tests
                 return stream.ToArray().SequenceEqual(pdf);
             });
             Assert.Equal(SongState.Proccessing, StateOf("Scanned Anthem"));
-            var deadline = DateTime.UtcNow.AddSeconds(10);
+            var deadline = DateTime.UtcNow.AddSeconds(15);
             while (StateOf("Scanned Anthem") == SongState.Proccessing && DateTime.UtcNow < deadline)
             {
                 Thread.Sleep(200);

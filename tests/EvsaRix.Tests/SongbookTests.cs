@@ -211,14 +211,27 @@ namespace EvsaRix.Tests
         {
             Register("ann@example.com", subscribed: true);
             UploadXml("ann@example.com", "My Hymn");
-            UploadPdf("ann@example.com", "Bad Scan");
             SignIn("ann@example.com");
+            UploadPdf("ann@example.com", "Bad Scan");
 
+            // The backend stand-in takes a few seconds to give up on printed music.
             var screen = Tap("My Songbook");
             Assert.StartsWith("=== SongListPage ===", screen);
             Assert.Contains("\"Success! Let's create your vocal part.\"", screen);
-            Assert.Contains("\"Eek! Your song isn't working.\"", screen);
             Assert.DoesNotContain("Evening Hymn", screen);
+            screen = Tap("Bad Scan");
+            Assert.Contains("\"What's taking so long?\"", screen);
+
+            var deadline = DateTime.UtcNow.AddSeconds(15);
+            while ((int)MySongs("ann@example.com").Single(s => (string)s["SongLibraryName"] == "Bad Scan")["State"] != 2
+                && DateTime.UtcNow < deadline)
+            {
+                System.Threading.Thread.Sleep(200);
+            }
+            Tap("hh_popup_close_white.png");
+            Phone.Run("back");
+            screen = Tap("My Songbook");
+            Assert.Contains("\"Eek! Your song isn't working.\"", screen);
 
             screen = Tap("Bad Scan");
             Assert.Contains("What happened?", screen);
