@@ -229,7 +229,7 @@ namespace EvsaRix.Tests
                 System.Threading.Thread.Sleep(200);
             }
             Tap("hh_popup_close_white.png");
-            Phone.Run("back");
+            Assert.StartsWith("=== SongBookPage ===", Tap("hh_arrow.png"));
             screen = Tap("My Songbook");
             Assert.Contains("\"Eek! Your song isn't working.\"", screen);
 
