@@ -1,5 +1,6 @@
 // Backend stand-in: the "KWS" child-account service under /kws/ (age gate, minors' accounts,
-// login, profile, parent permission requests, password reset). JSON in and out, field names as in
+// login, profile, parent permission requests, password reset); a new child gets a generated
+// display name. JSON in and out, field names as in
 // the app's view models (AgeGateViewModel, CreateMinorsAccountViewModel, AuthorizationDetailsViewModel,
 // KWSUserProfileViewModel). Mail to parents is kept in memory and logged; the link in a permission
 // mail grants the permission.
@@ -43,13 +44,13 @@ namespace EvsaRix.ApiServer
                 else if (Accounts.Age(dob.Value) >= Accounts.ConsentAge) errors.Add("Only children under 13 need a child account");
                 if (string.IsNullOrEmpty(parentEmail) || !parentEmail.Contains('@')) errors.Add("Invalid parent e-mail");
                 if (errors.Any()) return new { Success = false, ErrorMessage = errors };
-                var kid = new KwsAccount { Id = 100000 + store.NextId(), Username = username, Password = password, DateOfBirth = dob.Value, ParentEmail = parentEmail, CreatedAt = DateTime.UtcNow };
+                var kid = new KwsAccount { Id = 100000 + store.NextId(), Username = username, Password = password, DateOfBirth = dob.Value, ParentEmail = parentEmail, CreatedAt = DateTime.UtcNow, DisplayName = NewDisplayName(store) };
                 store.KwsAccounts.Add(kid);
                 store.Mail(parentEmail, "Your child created an EvsaRix account", $"{username} signed up to EvsaRix with this address as the parent's e-mail.");
                 var token = Issue(store, kid);
                 return new
                 {
-                    Success = true, access_token = token, code = Guid.NewGuid().ToString("N"), DisplayName = username, exp = Now() + ExpiresIn, expires_in = ExpiresIn,
+                    Success = true, access_token = token, code = Guid.NewGuid().ToString("N"), DisplayName = kid.DisplayName, exp = Now() + ExpiresIn, expires_in = ExpiresIn,
                     iat = Now(), parentEmail, refresh_token = Guid.NewGuid().ToString("N"), userId = kid.Id, scope = "user", signUpCountry = kid.Country,
                     token_type = "bearer", ErrorMessage = new List<string>(), PushNotificatoinsEnabled = kid.Permissions.Contains("enablenotifications")
                 };
@@ -75,7 +76,7 @@ namespace EvsaRix.ApiServer
                 if (kid == null) return Error("Not authorised");
                 return new
                 {
-                    Success = true, email = (string)null, firstName = (string)null, lastName = (string)null, country = kid.Country, id = kid.Id,
+                    Success = true, email = kid.Email, firstName = (string)null, lastName = (string)null, country = kid.Country, id = kid.Id,
                     dateOfBirth = kid.DateOfBirth.ToString("yyyy-MM-dd"), language = "en", username = kid.Username,
                     permissions = new { addSong = kid.Permissions.Contains("addSong"), groupSharing = kid.Permissions.Contains("groupSharing"), pushNotifications = kid.Permissions.Contains("enablenotifications") },
                     actionPushNotification = kid.Permissions.Contains("enablenotifications"), activationCreatedAt = kid.CreatedAt, createdAt = kid.CreatedAt,
@@ -110,16 +111,14 @@ namespace EvsaRix.ApiServer
                 return new { Success = true, ErrorMessage = new List<string>() };
             }));
 
-            // Change the parent e-mail of the token's account: { email }.
+            // The child's own e-mail address, for the token's account: { email }.
             Map(app, store, "/kws/users/{id:int}/email", (b, ctx) =>
             {
                 var kid = Authorised(store, ctx, int.Parse((string)ctx.Request.RouteValues["id"]));
                 if (kid == null) return Error("Not authorised");
                 var email = ((string)b["email"])?.Trim();
                 if (string.IsNullOrEmpty(email) || !email.Contains('@')) return Error("Invalid e-mail");
-                kid.ParentEmail = email;
-                var user = store.UserByLogin(kid.Username);
-                if (user != null) user.ParentEmail = email;
+                kid.Email = email;
                 return new { Success = true, ErrorMessage = new List<string>() };
             });
 
@@ -149,6 +148,20 @@ namespace EvsaRix.ApiServer
             lock (store.Gate) result = handler();
             var success = (bool)JObject.FromObject(result)["Success"];
             return Results.Text(JsonConvert.SerializeObject(result), "application/json", statusCode: success ? 200 : 400);
+        }
+
+        // The service names a child's account itself, so that the name shown to others says
+        // nothing about the child: a word pair and a number, not yet given to another child.
+        static readonly string[] Adjectives = { "Bright", "Happy", "Brave", "Calm", "Lucky", "Swift", "Merry", "Sunny" };
+        static readonly string[] Nouns = { "Alto", "Tenor", "Robin", "Lark", "Melody", "Chorus", "Echo", "Harmony" };
+        static readonly Random Names = new();
+
+        static string NewDisplayName(Store store)
+        {
+            string name;
+            do name = Adjectives[Names.Next(Adjectives.Length)] + Nouns[Names.Next(Nouns.Length)] + Names.Next(10, 100);
+            while (store.KwsAccounts.Any(k => k.DisplayName == name));
+            return name;
         }
 
         static object Error(string message) => new { Success = false, ErrorMessage = new List<string> { message } };

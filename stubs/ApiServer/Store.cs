@@ -55,7 +55,7 @@ namespace EvsaRix.ApiServer
     public class KwsAccount
     {
         public int Id;
-        public string Username, Password, ParentEmail, Country = "US";
+        public string Username, Password, Email, ParentEmail, DisplayName, Country = "US";
         public DateTime DateOfBirth;
         public DateTime CreatedAt;
         public List<string> Permissions = new();

@@ -89,7 +89,8 @@ namespace PhoneHost
         {
             switch (view)
             {
-                case Label label: return label.FormattedText?.ToString() ?? label.Text;
+                // Text drawn in a transparent colour is not seen (pages hide messages that way).
+                case Label label: return label.TextColor == Color.Transparent ? "" : label.FormattedText?.ToString() ?? label.Text;
                 case Button button: return button.Text;
                 case ImageButton imageButton: return SourceName(imageButton.Source);
                 case Entry entry: return string.IsNullOrEmpty(entry.Text) ? entry.Placeholder : entry.Text;
@@ -150,16 +151,22 @@ namespace PhoneHost
             }
         }
 
+        /// <summary>An entry or editor is focused while the text goes in and loses the focus after it, as when typed into on the phone.</summary>
         public void Type(int number, string text)
         {
-            switch (Element(number))
+            var view = Element(number);
+            switch (view)
             {
                 case Entry entry:
+                    Focus(entry, true);
                     entry.Text = text;
                     entry.SendCompleted();
+                    Focus(entry, false);
                     break;
                 case Editor editor:
+                    Focus(editor, true);
                     editor.Text = text;
+                    Focus(editor, false);
                     break;
                 case Slider slider:
                     slider.Value = double.Parse(text, System.Globalization.CultureInfo.InvariantCulture);
@@ -168,6 +175,9 @@ namespace PhoneHost
                     throw new ArgumentException($"element {number} takes no text");
             }
         }
+
+        static void Focus(VisualElement view, bool focused) =>
+            ((IElementController)view).SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, focused);
 
         public void Back()
         {

@@ -189,6 +189,7 @@ namespace EvsaRix.BLL.Account
                     SessionHandler.Use<SessionUser>().Access_Token = userDetails.access_token;
                     SessionHandler.Use<SessionUser>().EmailConfirmed = true;
                     SessionHandler.Use<SessionUser>().GetStarted = false;
+                    SessionHandler.Use<SessionUser>().TermsAccepted = true;
 
                     var hhEmail = new ObsaVia.DTO.Device.LogInRequest
                     {
@@ -228,7 +229,8 @@ namespace EvsaRix.BLL.Account
                         Device.BeginInvokeOnMainThread(() => DependencyService.Get<IKochavaNotifications>().SetDeviceToken(refreshCall?.FCMToken));
                     }
 
-                    // Children are always reported as having agreed to the terms.
+                    // Children are always reported as having agreed to the terms, here and in
+                    // the session the login page reads.
                     return new LogInViewModel
                     {
                         ErrorMessage = userDetails.ErrorMessage,
