@@ -124,6 +124,11 @@ namespace PhoneHost
         public void Tap(int number)
         {
             var view = Element(number);
+            // A disabled view takes no taps.
+            if (!view.IsEnabled)
+            {
+                return;
+            }
             if (view is Button button)
             {
                 ((IButtonController)button).SendClicked();
@@ -145,6 +150,10 @@ namespace PhoneHost
                 var recognizers = (target as View)?.GestureRecognizers.OfType<TapGestureRecognizer>().ToList();
                 if (recognizers != null && recognizers.Count > 0)
                 {
+                    if (!((View)target).IsEnabled)
+                    {
+                        return;
+                    }
                     recognizers.ForEach(r => r.SendTapped((View)target));
                     return;
                 }
