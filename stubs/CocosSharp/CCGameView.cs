@@ -1,6 +1,6 @@
 // Stand-in for CocosSharp's CCGameView and CocosSharp.Forms' CocosSharpView. Nothing is rendered:
-// the Forms view raises ViewCreated with a CCGameView once it has been placed on a page, as the
-// native view does once it exists, and the game view keeps the scene it was asked to run.
+// the Forms view raises ViewCreated with a CCGameView once its page is on screen, as the native
+// view does once it exists, and the game view keeps the scene it was asked to run.
 using System;
 using Xamarin.Forms;
 
@@ -29,21 +29,33 @@ namespace CocosSharp
         protected override void OnParentSet()
         {
             base.OnParentSet();
-            if (Parent == null || created)
+            Element page = Parent;
+            while (page != null && !(page is Page))
+            {
+                page = page.Parent;
+            }
+            if (page == null || created)
             {
                 return;
             }
             created = true;
-            // The native view comes into being after the code that placed this view has finished,
-            // so the event is raised from the UI thread's queue; a view removed meanwhile raises
-            // nothing.
-            Device.BeginInvokeOnMainThread(() =>
+            // The native view comes into being when its page is on screen: after the page's
+            // Appearing (a view placed during OnAppearing comes with that same appearance), and
+            // after the code that placed it has finished, so the event is raised from the UI
+            // thread's queue; a view removed meanwhile raises nothing.
+            EventHandler appearing = null;
+            appearing = (sender, e) =>
             {
-                if (Parent != null)
+                ((Page)page).Appearing -= appearing;
+                Device.BeginInvokeOnMainThread(() =>
                 {
-                    ViewCreated?.Invoke(new CCGameView(), EventArgs.Empty);
-                }
-            });
+                    if (Parent != null)
+                    {
+                        ViewCreated?.Invoke(new CCGameView(), EventArgs.Empty);
+                    }
+                });
+            };
+            ((Page)page).Appearing += appearing;
         }
     }
 }

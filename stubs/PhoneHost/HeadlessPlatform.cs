@@ -52,6 +52,15 @@ namespace PhoneHost
             return done.Task.GetAwaiter().GetResult();
         }
 
+        /// <summary>How many actions have run.</summary>
+        public long Actions => Interlocked.Read(ref actions);
+
+        /// <summary>How long actions have run in all.</summary>
+        public TimeSpan Busy => TimeSpan.FromSeconds(Interlocked.Read(ref busyTicks) / (double)Stopwatch.Frequency);
+
+        long actions;
+        long busyTicks;
+
         /// <summary>How long the queue has been empty and nothing has run.</summary>
         public TimeSpan Quiet => queue.Count > 0 || busy > 0 ? TimeSpan.Zero
             : TimeSpan.FromSeconds((Stopwatch.GetTimestamp() - Interlocked.Read(ref lastActivity)) / (double)Stopwatch.Frequency);
@@ -61,6 +70,7 @@ namespace PhoneHost
             SynchronizationContext.SetSynchronizationContext(new UiContext(this));
             foreach (var action in queue.GetConsumingEnumerable())
             {
+                long started = Stopwatch.GetTimestamp();
                 Interlocked.Exchange(ref busy, 1);
                 try
                 {
@@ -71,6 +81,8 @@ namespace PhoneHost
                     Console.Error.WriteLine("[ui] " + ex);
                 }
                 Interlocked.Exchange(ref lastActivity, Stopwatch.GetTimestamp());
+                Interlocked.Add(ref busyTicks, Stopwatch.GetTimestamp() - started);
+                Interlocked.Increment(ref actions);
                 Interlocked.Exchange(ref busy, 0);
             }
         }

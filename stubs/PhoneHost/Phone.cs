@@ -18,6 +18,10 @@ namespace PhoneHost
         public static Phone Start()
         {
             var phone = new Phone();
+            // The phone's app data and documents folders exist before the app runs; a folder
+            // that does not exist reads as "" and files would land in the working directory.
+            Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create);
+            Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments, Environment.SpecialFolderOption.Create);
             Device.PlatformServices = new HeadlessPlatformServices(phone.Ui);
             Device.Info = new HeadlessDeviceInfo();
             HostServices.Register();
@@ -70,17 +74,31 @@ namespace PhoneHost
         }
 
         /// <summary>
-        /// Lets queued work run until the UI thread has been quiet for a moment and no loader is
-        /// showing, or the time is up.
+        /// Lets queued work run until the UI thread has been quiet for a moment and no loader (nor
+        /// the rehearsal-space TempoLoader) is showing, or the time is up. A screen that keeps
+        /// moving (playback posting a frame every few milliseconds) counts as settled once it has
+        /// done only that for 1.5 s: every 50 ms something ran, yet the UI thread was mostly idle.
         /// </summary>
         public void Settle(double maxSeconds = 30)
         {
             var deadline = DateTime.UtcNow.AddSeconds(maxSeconds);
+            long actions = Ui.Actions;
+            TimeSpan busy = Ui.Busy;
+            int steady = 0;
             while (DateTime.UtcNow < deadline)
             {
                 Thread.Sleep(50);
-                bool loading = PopupNavigation.Instance.PopupStack.LastOrDefault() is EvsaRix.App.Loader;
+                var top = PopupNavigation.Instance.PopupStack.LastOrDefault();
+                bool loading = top is EvsaRix.App.Loader || top is EvsaRix.App.TempoLoader;
                 if (!loading && Ui.Quiet > TimeSpan.FromMilliseconds(400))
+                {
+                    return;
+                }
+                bool framed = Ui.Actions > actions && Ui.Busy - busy < TimeSpan.FromMilliseconds(15);
+                steady = framed ? steady + 1 : 0;
+                actions = Ui.Actions;
+                busy = Ui.Busy;
+                if (!loading && steady >= 30)
                 {
                     return;
                 }

@@ -155,8 +155,12 @@ namespace PhoneHost
             switch (Element(number))
             {
                 case Entry entry:
+                    // As on the phone: the entry takes the focus, gets the text, and the keyboard's
+                    // Done completes it and takes the focus away.
+                    entry.SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, true);
                     entry.Text = text;
                     entry.SendCompleted();
+                    entry.SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, false);
                     break;
                 case Editor editor:
                     editor.Text = text;

@@ -37,6 +37,12 @@ namespace Rg.Plugins.Popup.Pages
         {
         }
 
+        // The back button closes a popup unless the popup answers true (the Loader does, to stay).
+        protected override bool OnBackButtonPressed()
+        {
+            return false;
+        }
+
         // Whether a tap on the background closes this popup.
         protected virtual bool OnBackgroundClicked()
         {

@@ -165,21 +165,12 @@ namespace EvsaRix.Sound
         {
             MidiSong loaded = MidiSong.Read(midi, dto.BpmOverride);
 
-            dto.ppqn = loaded.Ppqn;
-            dto.totalTicks = (int)loaded.TotalTicks;
-            dto.song_length = loaded.TicksToSeconds(loaded.TotalTicks);
-            dto.numerator = loaded.Numerator;
-            dto.bpmChanges = new Dictionary<float, float>();
-            foreach (var tempo in loaded.Tempos())
-                dto.bpmChanges[tempo.Key * 100f / loaded.Ppqn] = tempo.Value;
-            dto.bpm = dto.bpmChanges.First().Value;
-            mixerDenomiator = loaded.Denominator;
-
+            // The parts are rendered before the DTO is touched: a page on screen may draw from
+            // the same DTO while this runs (SongPage rebuilds its scene when it appears again).
             var soundFont = new SoundFont(soundFontPath);
-            var visual = new TrackInfo(dto);
             var names = new HashSet<string>();
             var parts = new List<AudioTrack>();
-            int visualIndex = 0;
+            var visualTracks = new List<KeyValuePair<string, List<Note>>>();
             foreach (MidiSong.Part part in loaded.Parts)
             {
                 bool accompaniment = part.Name == TrackName.Piano.DescriptionAttribute() || part.Name == TrackName.Accompaniment.DescriptionAttribute();
@@ -201,10 +192,9 @@ namespace EvsaRix.Sound
                         MidiNoteNumber = n.NoteNumber,
                         IsRestNote = false
                     }).ToList();
-                    visual.AddVisualTrack(unique, notes);
-                    if (visualIndex == dto.index)
+                    if (visualTracks.Count == dto.index)
                         transpose = 12 * dto.shiftAmount;
-                    visualIndex++;
+                    visualTracks.Add(new KeyValuePair<string, List<Note>>(unique, notes));
                 }
 
                 parts.Add(new AudioTrack
@@ -216,6 +206,20 @@ namespace EvsaRix.Sound
                     isAccompaniment = accompaniment
                 });
             }
+
+            var bpmChanges = new Dictionary<float, float>();
+            foreach (var tempo in loaded.Tempos())
+                bpmChanges[tempo.Key * 100f / loaded.Ppqn] = tempo.Value;
+            dto.ppqn = loaded.Ppqn;
+            dto.totalTicks = (int)loaded.TotalTicks;
+            dto.song_length = loaded.TicksToSeconds(loaded.TotalTicks);
+            dto.numerator = loaded.Numerator;
+            dto.bpmChanges = bpmChanges;
+            dto.bpm = bpmChanges.First().Value;
+            mixerDenomiator = loaded.Denominator;
+            var visual = new TrackInfo(dto);
+            foreach (var track in visualTracks)
+                visual.AddVisualTrack(track.Key, track.Value);
 
             // The metronome sounds on every beat of the time signature, to the end of the song.
             var beats = new List<long>();
@@ -448,7 +452,7 @@ namespace EvsaRix.Sound
             return Task.Run(() =>
             {
                 foreach (AudioTrack track in list)
-                    Console.WriteLine($"Mixer track {track.name}: {(double)track.samples.Length / SampleRate:0.00}s from {(double)track.start / SampleRate:0.00}s, volume {track.volume:0.00}");
+                    Console.Error.WriteLine($"Mixer track {track.name}: {(double)track.samples.Length / SampleRate:0.00}s from {(double)track.start / SampleRate:0.00}s, volume {track.volume:0.00}");
             });
         }
 
