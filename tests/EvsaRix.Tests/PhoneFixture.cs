@@ -31,6 +31,8 @@ namespace EvsaRix.Tests
             var home = Path.Combine(Path.GetTempPath(), "evsarix-tests-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(home);
             Environment.SetEnvironmentVariable("HOME", home);
+            // A backend is built for every test: no file watchers on its settings.
+            Environment.SetEnvironmentVariable("DOTNET_hostBuilder__reloadConfigOnChange", "false");
             ApiUrl = "http://127.0.0.1:" + FreePort();
             Environment.SetEnvironmentVariable("EVSARIX_API", ApiUrl);
             Environment.SetEnvironmentVariable("EVSARIX_KWS", ApiUrl + "/kws");
@@ -80,7 +82,11 @@ namespace EvsaRix.Tests
 
         public void StopBackend()
         {
-            backend?.StopAsync().GetAwaiter().GetResult();
+            if (backend != null)
+            {
+                backend.StopAsync().GetAwaiter().GetResult();
+                backend.DisposeAsync().AsTask().GetAwaiter().GetResult();
+            }
             backend = null;
         }
 
