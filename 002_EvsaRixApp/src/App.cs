@@ -134,12 +134,24 @@ namespace EvsaRix.App
             {
                 if (page.skipSelectPartPage)
                 {
+                    // With one part there is nothing to choose: it is selected as a tap on it
+                    // would, since SelectPartContinue goes on only with a selected part.
+                    var part = PartFrames(page).FirstOrDefault();
+                    if (part != null)
+                    {
+                        page.selectPart(part);
+                    }
                     page.SelectPartContinue();
                     return Task.CompletedTask;
                 }
                 return Navigation.PushAsync(page);
             });
         }
+
+        // The part rows of SelectPartPage: frames holding the part's image and then its title.
+        static System.Collections.Generic.IEnumerable<Frame> PartFrames(Element element) =>
+            ((IElementController)element).LogicalChildren.SelectMany(child =>
+                child is Frame frame && frame.Content is StackLayout row && row.Children.FirstOrDefault() is Image ? new[] { frame } : PartFrames(child));
 
         public void RemovePageSafe(Page page)
         {

@@ -5,6 +5,7 @@ using System;
 using System.IO;
 using System.Threading.Tasks;
 using Plugin.Media.Abstractions;
+using Xamarin.Forms;
 
 namespace Plugin.Media
 {
@@ -16,18 +17,24 @@ namespace Plugin.Media
         {
             public Task<MediaFile> TakePhotoAsync(StoreCameraMediaOptions options)
             {
+                // The camera is another app: while it is open the app's page is hidden, and it
+                // appears again when the camera returns, as Xamarin.Forms does on Android.
+                var page = Application.Current?.MainPage;
+                Device.BeginInvokeOnMainThread(() => page?.SendDisappearing());
                 return Task.Run(() =>
                 {
                     var source = Environment.GetEnvironmentVariable("EVSARIX_CAMERA");
-                    if (string.IsNullOrEmpty(source))
+                    MediaFile photo = null;
+                    if (!string.IsNullOrEmpty(source))
                     {
-                        return null;
+                        var folder = Path.Combine(Path.GetTempPath(), "EvsaRixCamera");
+                        Directory.CreateDirectory(folder);
+                        var path = Path.Combine(folder, (options.Name ?? "photo") + Path.GetExtension(source));
+                        File.Copy(source, path, true);
+                        photo = new MediaFile(path);
                     }
-                    var folder = Path.Combine(Path.GetTempPath(), "EvsaRixCamera");
-                    Directory.CreateDirectory(folder);
-                    var path = Path.Combine(folder, (options.Name ?? "photo") + Path.GetExtension(source));
-                    File.Copy(source, path, true);
-                    return new MediaFile(path);
+                    Device.InvokeOnMainThreadAsync(() => page?.SendAppearing()).Wait();
+                    return photo;
                 });
             }
         }

@@ -36,10 +36,29 @@ namespace PhoneHost
             text.AppendLine($"=== {page?.GetType().Name} ===");
             if (page != null)
             {
+                // The phone lays the page out on its screen; sizes the pages read (an image's
+                // height) come from this.
+                EnablePlatform(page);
+                page.Layout(new Rectangle(Point.Zero, Device.Info.ScaledScreenSize));
+                page.ForceLayout();
                 Walk(page, text);
             }
             text.AppendLine("===");
             return text.ToString();
+        }
+
+        // Each element shown on the phone has its native view; without one Xamarin.Forms neither
+        // measures nor lays it out.
+        static void EnablePlatform(Element element)
+        {
+            if (element is VisualElement visual && !visual.IsPlatformEnabled)
+            {
+                visual.IsPlatformEnabled = true;
+            }
+            foreach (var child in ((IElementController)element).LogicalChildren.ToList())
+            {
+                EnablePlatform(child);
+            }
         }
 
         void Walk(Element element, StringBuilder text)
@@ -123,6 +142,14 @@ namespace PhoneHost
         public void Tap(int number)
         {
             var view = Element(number);
+            // A disabled view, or one inside a disabled layout, takes no taps.
+            for (Element e = view; e is VisualElement v; e = e.Parent)
+            {
+                if (!v.IsEnabled)
+                {
+                    return;
+                }
+            }
             if (view is Button button)
             {
                 ((IButtonController)button).SendClicked();
@@ -155,11 +182,17 @@ namespace PhoneHost
             switch (Element(number))
             {
                 case Entry entry:
+                    // The keyboard focuses the box, the text goes in, Done completes it and the
+                    // focus then leaves it.
+                    Focus(entry, true);
                     entry.Text = text;
                     entry.SendCompleted();
+                    Focus(entry, false);
                     break;
                 case Editor editor:
+                    Focus(editor, true);
                     editor.Text = text;
+                    Focus(editor, false);
                     break;
                 case Slider slider:
                     slider.Value = double.Parse(text, System.Globalization.CultureInfo.InvariantCulture);
@@ -168,6 +201,9 @@ namespace PhoneHost
                     throw new ArgumentException($"element {number} takes no text");
             }
         }
+
+        static void Focus(VisualElement view, bool focused) =>
+            ((IVisualElementController)view).SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, focused);
 
         public void Back()
         {

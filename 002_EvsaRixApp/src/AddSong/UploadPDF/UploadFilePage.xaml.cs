@@ -347,7 +347,7 @@ namespace EvsaRix.App.AddSong.UploadPDF
 
                 // Any other extension, such as ".docx", or a name with none, ends up here, and
                 // nothing is uploaded or logged.
-                App.CurrentEvsaRix.PushToNavigationSafeWithConstructor<UploadErrorPage, UploadPDFViewModel>(Upload);
+                App.CurrentEvsaRix.PushToNavigationSafeWithConstructor<UploadErrorPage, SongBookViewModel>(new SongBookViewModel { SongNameForPhoto = Upload.SongName, UploadSongBPM = Upload.InitialTempo, SongbookID = Upload.SongBookID });
             });
         }
 
