@@ -8,6 +8,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Threading.Tasks;
 using System.Xml.Linq;
 using EvsaRix.Sheetmusic;
 using Microsoft.AspNetCore.Builder;
@@ -45,9 +46,7 @@ namespace EvsaRix.ApiServer
                 if (book == null || !CanOpen(book, user)) return Api.Fail(new SongBookSongsResponse { SongList = new List<SongLibraryDTO>() }, "Songbook not found");
                 return new SongBookSongsResponse
                 {
-                    SongList = book.SongIds.Select(id => c.Store.Songs.First(s => s.Id == id))
-                        .Where(s => book.CreatedById == user?.Id || s.State == SongState.DefaultOrCompleted)
-                        .Select(s => ToDto(s, book.Name)).ToList()
+                    SongList = Visible(c.Store, book, user).Select(s => ToDto(s, book.Name)).ToList()
                 };
             });
 
@@ -206,7 +205,7 @@ namespace EvsaRix.ApiServer
                 var song = NewSong(c, r.SongName, r.SongbookID, out var error);
                 if (song == null) return Api.Fail(new PDFUploadResponse(), error);
                 song.Upload = ReadBlob("songs", r.BlobLocation);
-                Unrecognised(song);
+                Unrecognised(c.Store, song);
                 return new PDFUploadResponse();
             });
 
@@ -215,7 +214,7 @@ namespace EvsaRix.ApiServer
                 var song = NewSong(c, r.SongName ?? r.FileName, "-1", out var error);
                 if (song == null) return Api.Fail(new PDFUploadResponse(), error);
                 try { song.Upload = Convert.FromBase64String(r.PdfString ?? ""); } catch (FormatException) { }
-                Unrecognised(song);
+                Unrecognised(c.Store, song);
                 return new PDFUploadResponse();
             });
 
@@ -232,7 +231,7 @@ namespace EvsaRix.ApiServer
                 if (song == null) return Api.Fail(new ConfirmImagesResponse(), error);
                 var pages = (r.BlobLocations ?? new Dictionary<int, string>()).OrderBy(p => p.Key).Select(p => ReadBlob("midiimages", p.Value) ?? Array.Empty<byte>());
                 song.Upload = pages.SelectMany(p => p).ToArray();
-                Unrecognised(song);
+                Unrecognised(c.Store, song);
                 return new ConfirmImagesResponse();
             });
 
@@ -304,10 +303,15 @@ namespace EvsaRix.ApiServer
             return song;
         }
 
-        static void Unrecognised(Song song)
+        // Recognition runs after the reply, as on the real backend, so the song shows as Processing
+        // for a while; printed music cannot be recognised here, so it then ends as Failed.
+        static void Unrecognised(Store store, Song song)
         {
-            song.State = SongState.Failed;
-            Console.WriteLine($"[songs] '{song.Name}' ({song.Upload?.Length ?? 0} bytes) stored; printed music cannot be recognised here, set to Failed");
+            Task.Delay(TimeSpan.FromSeconds(5)).ContinueWith(_ =>
+            {
+                lock (store.Gate) song.State = SongState.Failed;
+                Console.WriteLine($"[songs] '{song.Name}' ({song.Upload?.Length ?? 0} bytes) stored; printed music cannot be recognised here, set to Failed");
+            });
         }
 
         static byte[] ReadBlob(string container, string name)
@@ -327,6 +331,10 @@ namespace EvsaRix.ApiServer
         static bool CanOpen(Songbook book, User user) =>
             book.IsDefault || (user != null && (book.CreatedById == user.Id || (book.Members.TryGetValue(user.Id, out var accepted) && accepted)));
 
+        // The songs of a book its owner sees; the other members see only the ready ones.
+        static IEnumerable<Song> Visible(Store store, Songbook book, User user) =>
+            book.SongIds.Select(id => store.Songs.First(s => s.Id == id)).Where(s => book.CreatedById == user?.Id || s.State == SongState.DefaultOrCompleted);
+
         static List<MySongbookDTO> MySongbooks(Store store, User user) =>
             store.Songbooks.Where(b => !b.IsDefault && (b.CreatedById == user.Id || b.Members.ContainsKey(user.Id))).Select(b =>
             {
@@ -334,7 +342,7 @@ namespace EvsaRix.ApiServer
                 return new MySongbookDTO
                 {
                     SongbookID = b.Id, SongbookName = b.Name, CreatedByID = b.CreatedById, Owner = $"{owner?.FirstName} {owner?.LastName}".Trim(),
-                    SongCount = b.SongIds.Count, IsAccepted = b.CreatedById == user.Id || b.Members[user.Id], SharedMessage = b.SharedMessage
+                    SongCount = Visible(store, b, user).Count(), IsAccepted = b.CreatedById == user.Id || b.Members[user.Id], SharedMessage = b.SharedMessage
                 };
             }).ToList();
 
