@@ -27,7 +27,7 @@ namespace EvsaRix.Tests
         static readonly HttpClient Http = new HttpClient();
         static readonly string Files = Directory.CreateTempSubdirectory("evsarix-addsong").FullName;
 
-        // Two single-staff parts, one note each beat; "C+E" is a two-note chord.
+        // Single-staff parts, measures split by spaces, one note a beat; "G+B" is a two-note chord.
         static readonly string Duet = Score("CDEF GABG", "EFGA BCDE");
         static readonly string HarmonyDuet = Score("CDEF G+BA+CG+BG+B", "EFGA BCDE");
         static readonly string Solo = Score("CDEF GABG");
@@ -274,6 +274,10 @@ namespace EvsaRix.Tests
 
             Assert.StartsWith("=== UploadProcessingPage ===", Tap("Save Song"));
             Assert.Equal(blobs + 1, BlobCount("songs"));
+            for (var end = DateTime.UtcNow.AddSeconds(10); OnlySongState("pdf@example.com") != SongState.Failed && DateTime.UtcNow < end;)
+            {
+                Wait(0.5);
+            }
             Assert.Equal(SongState.Failed, OnlySongState("pdf@example.com"));
 
             Tap("Go to Songbook");
@@ -283,7 +287,7 @@ namespace EvsaRix.Tests
         }
 
         [Fact]
-        public void TakePhotosUploadsEachPageAndOpensReview()
+        public void TakePhotosReviewRetakeDeleteAndSave()
         {
             var camera = SaveFile("page.jpg", "\u00ff\u00d8 photo of a page \u00ff\u00d9");
             Environment.SetEnvironmentVariable("EVSARIX_CAMERA", camera);
@@ -305,9 +309,24 @@ namespace EvsaRix.Tests
                 Assert.Contains("Scan Page 2", Tap("hh_Add_song_take_photo"));
                 Wait(4);
                 Tap("Done");
+                Assert.StartsWith("=== ScanAndPlayHelp ===", WaitFor("=== ScanAndPlayHelp ==="));
+                Assert.Contains("Page 1 of 2", Tap("Review My Scan"));
 
-                Assert.StartsWith("=== TakeReviewSelectionPage ===", WaitFor("=== TakeReviewSelectionPage ==="));
-                Assert.Equal(blobs + 2, BlobCount("midiimages"));
+                Tap("RETAKE PAGE");
+                Phone.Run("tap " + Phone.Find("\"Retake\""));
+                Assert.Contains("Page 1 of 2", WaitFor("=== TakeReviewSelectionPage ==="));
+                Tap("next_arrow");
+                Tap("RETAKE PAGE");
+                Assert.Contains("Are you certain you would like to delete this photo?", Tap("hh_Add_song_delete"));
+                Phone.Run("tap " + Phone.Find("\"Delete\""));
+                Assert.Contains("Page 1 of 1", WaitFor("Page 1 of 1"));
+
+                screen = Tap("SAVE SONG");
+                Assert.StartsWith("=== TakeProcessingPage ===", screen);
+                Assert.Contains("You'll receive a notification when it's ready.", screen);
+                Assert.Equal(blobs + 3, BlobCount("midiimages"));
+                Assert.Contains("Label \"Hymn\"", Tap("Go to Songbook"));
+                Assert.Equal("Hymn", Songs("photos@example.com").Single()["SongLibraryName"].ToString());
             }
             finally
             {
