@@ -36,10 +36,29 @@ namespace PhoneHost
             text.AppendLine($"=== {page?.GetType().Name} ===");
             if (page != null)
             {
+                // The phone lays the page out on its screen; sizes the pages read (an image's
+                // height) come from this.
+                EnablePlatform(page);
+                page.Layout(new Rectangle(Point.Zero, Device.Info.ScaledScreenSize));
+                page.ForceLayout();
                 Walk(page, text);
             }
             text.AppendLine("===");
             return text.ToString();
+        }
+
+        // Each element shown on the phone has its native view; without one Xamarin.Forms neither
+        // measures nor lays it out.
+        static void EnablePlatform(Element element)
+        {
+            if (element is VisualElement visual && !visual.IsPlatformEnabled)
+            {
+                visual.IsPlatformEnabled = true;
+            }
+            foreach (var child in ((IElementController)element).LogicalChildren.ToList())
+            {
+                EnablePlatform(child);
+            }
         }
 
         void Walk(Element element, StringBuilder text)
@@ -124,10 +143,13 @@ namespace PhoneHost
         public void Tap(int number)
         {
             var view = Element(number);
-            // A disabled view takes no taps.
-            if (!view.IsEnabled)
+            // A disabled view, or one inside a disabled layout, takes no taps.
+            for (Element e = view; e is VisualElement v; e = e.Parent)
             {
-                return;
+                if (!v.IsEnabled)
+                {
+                    return;
+                }
             }
             if (view is Button button)
             {
@@ -150,10 +172,6 @@ namespace PhoneHost
                 var recognizers = (target as View)?.GestureRecognizers.OfType<TapGestureRecognizer>().ToList();
                 if (recognizers != null && recognizers.Count > 0)
                 {
-                    if (!((View)target).IsEnabled)
-                    {
-                        return;
-                    }
                     recognizers.ForEach(r => r.SendTapped((View)target));
                     return;
                 }
@@ -167,6 +185,8 @@ namespace PhoneHost
             switch (view)
             {
                 case Entry entry:
+                    // The keyboard focuses the box, the text goes in, Done completes it and the
+                    // focus then leaves it.
                     Focus(entry, true);
                     entry.Text = text;
                     entry.SendCompleted();
@@ -186,7 +206,7 @@ namespace PhoneHost
         }
 
         static void Focus(VisualElement view, bool focused) =>
-            ((IElementController)view).SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, focused);
+            ((IVisualElementController)view).SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, focused);
 
         public void Back()
         {
