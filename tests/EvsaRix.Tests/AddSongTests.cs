@@ -253,6 +253,29 @@ namespace EvsaRix.Tests
         }
 
         [Fact]
+        public void TempoChangeOfOwnSongIsSavedToTheServer()
+        {
+            SignInTo(Subscriber("tempo@example.com"), null);
+            Calibrated();
+            AddScore("Solo", Solo);
+            Tap("Let's create your vocal part");
+            Tap("Create my part");
+            WaitFor("=== PracticeHelp ===");
+            Assert.StartsWith("=== SongPage", Tap("Let's do this"));
+
+            Tap("hh_bpm.png");
+            Tap("Change Tempo");
+            Tap("[ ]");
+            Phone.Run($"type {Entry(0)} 150");
+            Assert.StartsWith("=== SongPage", Tap("Save Tempo"));
+
+            var song = Songs("tempo@example.com").Single();
+            var info = JObject.Parse(Post("/api/SongLibrary/SongInfo", new { SongLibraryId = (string)song["SongLibraryID"], FileName = "Solo" }, Token("tempo@example.com")));
+            var midi = new MidiFile(new MemoryStream(Convert.FromBase64String((string)info["FileString"])), false);
+            Assert.Contains(midi.Events.SelectMany(track => track).OfType<TempoEvent>(), tempo => Math.Round(tempo.Tempo) == 150);
+        }
+
+        [Fact]
         public void OtherFileTypeShowsErrorAndTryAgainReturnsToUpload()
         {
             SignInTo(Subscriber("text@example.com"));
