@@ -443,62 +443,39 @@ namespace EvsaRix.App.TakePhoto
                 MinimumHeightRequest = UIHelper.ConvertPxToDip(270),
             };
 
-            Frame saveBtn = new Frame
-            {
-                Padding = new Thickness(0, 0, 0, 0),
-                BackgroundColor = Color.FromHex("#FDA739"),
-                HeightRequest = UIHelper.ConvertPxToDip(90),
-                WidthRequest = UIHelper.ConvertPxToDip(560),
-                CornerRadius = (float)UIHelper.ConvertPxToDip(45),
-                VerticalOptions = LayoutOptions.EndAndExpand,
-                HasShadow = false,
-                Content = new CustomLabelMedium
-                {
-                    Text = "SAVE SONG",
-                    TextColor = Color.White,
-                    FontSize = UIHelper.FontSizeScaleConverter(16),
-                    HorizontalOptions = LayoutOptions.Center,
-                    VerticalOptions = LayoutOptions.Center,
-                }
-            };
-
-            Frame addPageBtn = new Frame
-            {
-                Padding = new Thickness(0, 0, 0, 0),
-                BackgroundColor = Color.FromHex("#6899E0"),
-                HeightRequest = UIHelper.ConvertPxToDip(90),
-                WidthRequest = UIHelper.ConvertPxToDip(560),
-                CornerRadius = (float)UIHelper.ConvertPxToDip(45),
-                VerticalOptions = LayoutOptions.EndAndExpand,
-                HasShadow = false,
-                Content = new CustomLabelMedium
-                {
-                    Text = "ADD A PAGE",
-                    TextColor = Color.White,
-                    FontSize = UIHelper.FontSizeScaleConverter(16),
-                    HorizontalOptions = LayoutOptions.Center,
-                    VerticalOptions = LayoutOptions.Center,
-                }
-            };
-
-            TapGestureRecognizer saveTap = new TapGestureRecognizer();
-            saveTap.Tapped += (s, e) =>
-            {
-                OnSaveSong(s, e);
-            };
-            saveBtn.GestureRecognizers.Add(saveTap);
-
-            TapGestureRecognizer addPageTap = new TapGestureRecognizer();
-            addPageTap.Tapped += (s, e) =>
-            {
-                OnAddPage(s, e);
-            };
-            addPageBtn.GestureRecognizers.Add(addPageTap);
+            Frame saveBtn = PillButton("SAVE SONG", "#FDA739", OnSaveSong);
+            Frame addPageBtn = PillButton("ADD A PAGE", "#6899E0", OnAddPage);
 
             footer.Children.Add(saveBtn);
             footer.Children.Add(addPageBtn);
 
             MainContainer.Children.Add(footer);
+        }
+
+        static Frame PillButton(string text, string hexColor, EventHandler tapped)
+        {
+            Frame button = new Frame
+            {
+                Padding = new Thickness(0, 0, 0, 0),
+                BackgroundColor = Color.FromHex(hexColor),
+                HeightRequest = UIHelper.ConvertPxToDip(90),
+                WidthRequest = UIHelper.ConvertPxToDip(560),
+                CornerRadius = (float)UIHelper.ConvertPxToDip(45),
+                VerticalOptions = LayoutOptions.EndAndExpand,
+                HasShadow = false,
+                Content = new CustomLabelMedium
+                {
+                    Text = text,
+                    TextColor = Color.White,
+                    FontSize = UIHelper.FontSizeScaleConverter(16),
+                    HorizontalOptions = LayoutOptions.Center,
+                    VerticalOptions = LayoutOptions.Center,
+                }
+            };
+            TapGestureRecognizer tap = new TapGestureRecognizer();
+            tap.Tapped += tapped;
+            button.GestureRecognizers.Add(tap);
+            return button;
         }
 
         /// <summary>
