@@ -45,7 +45,7 @@ namespace Akavache
         }
 
         // Read on every call, so an ApplicationName set later still counts.
-        private string Folder => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create), BlobCache.ApplicationName ?? "app", name);
+        private string Folder => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), BlobCache.ApplicationName ?? "app", name);
 
         private string FileFor(string key) => Path.Combine(Folder, Uri.EscapeDataString(key) + ".json");
 

@@ -49,7 +49,7 @@ namespace PhoneHost
     /// </summary>
     public class FileHandler : IFileHandler
     {
-        static string Root => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create), "EvsaRix", "files");
+        static string Root => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "EvsaRix", "files");
 
         public string GetAppDataPath(string userId)
         {

@@ -31,7 +31,7 @@ namespace Plugin.SecureStorage
     {
         private readonly object locker = new object();
 
-        private static string FilePath => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create), "SecureStorage.json");
+        private static string FilePath => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "SecureStorage.json");
 
         public string GetValue(string key, string defaultValue = null)
         {
