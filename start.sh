@@ -11,7 +11,13 @@ dotnet build EvsaRix.sln -v q -nologo >/dev/null
 stubs/node_modules/.bin/azurite-blob --silent --skipApiVersionCheck --blobHost 127.0.0.1 --blobPort 10000 --location "$RUN/azurite" >"$RUN/azurite.log" 2>&1 &
 AZURITE=$!
 API=
-trap 'kill $AZURITE $API 2>/dev/null || true' EXIT
+# Azurite closes its port on the first TERM and only ends on a second one.
+stop() {
+  kill $API $AZURITE 2>/dev/null || true
+  for i in $(seq 1 50); do kill -0 $AZURITE 2>/dev/null || break; sleep 0.2; kill $AZURITE 2>/dev/null || true; done
+  wait 2>/dev/null || true
+}
+trap stop EXIT
 export EVSARIX_API="http://127.0.0.1:$API_PORT"
 export EVSARIX_KWS="$EVSARIX_API/kws"
 export EVSARIX_BLOB="UseDevelopmentStorage=true"

@@ -1298,12 +1298,13 @@ namespace EvsaRix.App
                 try
                 {
                     var kws = new KwsApiManager();
-                    var Id = SessionHandler.Use<SessionUser>().UserId;
+                    var Id = SessionHandler.Use<SessionUser>().KidUserId;
                     var Hash = SessionHandler.Use<SessionUser>().Access_Token;
                     var Permission = "addSong";
 
-                    // The user id is stored as a string. A non-numeric id makes Convert.ToInt32
-                    // throw, which the catch below logs, and the popup then stays open.
+                    // The child-account id (KidUserId, from the child's login) is stored as a
+                    // string. A non-numeric id makes Convert.ToInt32 throw, which the catch below
+                    // logs, and the popup then stays open.
                     kws.RequestPermission(Convert.ToInt32(Id), Hash, Permission);
 
 

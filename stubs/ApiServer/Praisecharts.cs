@@ -1,7 +1,8 @@
 // Backend stand-in: the PraiseCharts link of the app's backend. Connecting is a local page
 // (/praisecharts/connect?user=CODE) that marks the account connected when opened; the catalogue is
-// two items made from the seeded songs: one owned by every connected account, one public (buy only).
-// A download is the MIDI of the item's song.
+// two items made from the seeded songs. PraiseCharts sells the charts and nothing has been bought
+// here: every item is public (buy only) and a download is refused, unless a test's own call has put
+// that account's purchase of the song in TestPurchases. A bought item's download is its song's MIDI.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -15,6 +16,9 @@ namespace EvsaRix.ApiServer
     public static class Praisecharts
     {
         const int ItemBase = 5000;
+
+        /// <summary>Purchases (account e-mail, song title); only a test adds to it.</summary>
+        public static readonly List<(string Email, string Title)> TestPurchases = new List<(string Email, string Title)>();
 
         public static void Register(WebApplication app, Store store)
         {
@@ -72,7 +76,7 @@ namespace EvsaRix.ApiServer
         }
 
         static List<PraisechartsItem> Catalogue(Call c) =>
-            c.Store.Songs.Where(s => s.IsDefault).Select((s, index) => new PraisechartsItem
+            c.Store.Songs.Where(s => s.IsDefault).Select(s => new PraisechartsItem
             {
                 id = ItemBase + s.Id,
                 details = new PraisechartsDetails { title = s.Name, artists = new PraisechartsArtists { names = "EvsaRix Singers" } },
@@ -81,7 +85,7 @@ namespace EvsaRix.ApiServer
                     new PraisechartsProduct
                     {
                         sku = $"PC-{ItemBase + s.Id}",
-                        permissions = new PraisechartsPermissions { can_download = index == 0 },
+                        permissions = new PraisechartsPermissions { can_download = Bought(c.User, s.Name) },
                         parts = new List<PraisechartsPart>
                         {
                             new PraisechartsPart
@@ -93,5 +97,13 @@ namespace EvsaRix.ApiServer
                     }
                 }
             }).ToList();
+
+        static bool Bought(User user, string title)
+        {
+            lock (TestPurchases)
+            {
+                return user != null && TestPurchases.Contains((user.Email, title));
+            }
+        }
     }
 }

@@ -1,7 +1,8 @@
 // Stands in for the OpenAL output device (native "openal32") the phone played the mixer's sound
 // through: a source fed with queued 16-bit mono PCM. Here a background thread consumes the queue at
 // the sample rate in real time; when the environment variable EVSARIX_SPEAKER names a file, what
-// was played is written there as a WAV file.
+// was played is written there as a WAV file. StartedAt tells the microphone stand-in when playback
+// last started, as a phone's microphone hears its speaker.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -19,6 +20,13 @@ namespace OpenAL
         private long played;
         private readonly FileStream wav;
         private long wavBytes;
+        private bool cleared = true;
+
+        /// <summary>
+        /// When a device last began to play after being opened or cleared (a Stopwatch timestamp,
+        /// 0 before any).
+        /// </summary>
+        public static long StartedAt { get; private set; }
 
         public int SampleRate { get; }
 
@@ -61,6 +69,7 @@ namespace OpenAL
                 queue.Clear();
                 headOffset = 0;
                 queued = 0;
+                cleared = true;
             }
         }
 
@@ -99,6 +108,11 @@ namespace OpenAL
                     }
                     queued -= n;
                     played += n;
+                    if (n > 0 && cleared)
+                    {
+                        cleared = false;
+                        StartedAt = Stopwatch.GetTimestamp();
+                    }
                 }
                 if (wav != null && taken.Length > 0)
                     AppendWav(taken);

@@ -1,11 +1,14 @@
-// Stand-in for the phone's microphone recorder: after Restart it plays the WAV file named by
-// EVSARIX_MIC (then silence), or only silence, into OnBroadcast in real time, 20 ms a buffer.
+// Stand-in for the phone's microphone recorder: after Restart it sends OnBroadcast 20 ms buffers in
+// real time. It hears the speaker: the WAV file named by EVSARIX_MIC plays from the moment the
+// speaker stand-in starts playing, again each time playback starts; silence before and after it,
+// and silence without EVSARIX_MIC.
 // Permission is granted; the headphones are plugged in when EVSARIX_HEADPHONES is "on".
 using System;
 using System.Diagnostics;
 using System.Threading;
 using EvsaRix.Platform.Interfaces.Sound;
 using NAudio.Wave;
+using OpenAL;
 
 namespace PhoneHost
 {
@@ -36,13 +39,20 @@ namespace PhoneHost
         {
             short[] input = Read(Environment.GetEnvironmentVariable("EVSARIX_MIC"), out int rate);
             int bufferSize = rate / 50;
+            long begun = Stopwatch.GetTimestamp();
             var clock = Stopwatch.StartNew();
             for (long sent = 0; run == generation; sent += bufferSize)
             {
                 var buffer = new short[bufferSize];
-                if (sent < input.Length)
+                long speaker = OutputDevice.StartedAt;
+                // The WAV's sample heard first in this buffer: samples since the speaker started.
+                long at = sent - (speaker - begun) * rate / Stopwatch.Frequency;
+                for (int i = 0; speaker != 0 && i < bufferSize; i++)
                 {
-                    Array.Copy(input, sent, buffer, 0, Math.Min(bufferSize, input.Length - sent));
+                    if (at + i >= 0 && at + i < input.Length)
+                    {
+                        buffer[i] = input[at + i];
+                    }
                 }
                 OnBroadcast?.Invoke(buffer, rate);
                 long due = (sent + bufferSize) * 1000 / rate - clock.ElapsedMilliseconds;

@@ -603,6 +603,17 @@ namespace EvsaRix.Tests
         }
 
         [Fact]
+        public void ChildResendsThePermissionRequestFromTheProfileSubscription()
+        {
+            SignInNewChild();
+            OpenProfile();
+            Tap("Subscription");
+            Assert.Contains("You haven't received permission yet to subscribe to EvsaRix.", WaitFor("UniversalPopup"));
+            var log = Captured(() => { Tap("Resend Email"); WaitFor("UserAccountPage"); });
+            Assert.Contains("[mail] to mom@example.com: kiddo asks for permission - Grant addSong", log);
+        }
+
+        [Fact]
         public void ChildGivesOwnEmailAddress()
         {
             SignInNewChild();

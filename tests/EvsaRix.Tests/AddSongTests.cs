@@ -32,6 +32,14 @@ namespace EvsaRix.Tests
         static readonly string HarmonyDuet = Score("CDEF G+BA+CG+BG+B", "EFGA BCDE");
         static readonly string Solo = Score("CDEF GABG");
 
+        // A voice part and a two-staff piano part (right hand chords, left hand bass).
+        static readonly string WithPiano = Score("CDEF GABG").Replace("</part-list>", "<score-part id=\"P9\"><part-name>Piano</part-name></score-part></part-list>")
+            .Replace("</score-partwise>", "<part id=\"P9\"><measure number=\"1\"><attributes><divisions>1</divisions><staves>2</staves><clef number=\"1\"><sign>G</sign><line>2</line></clef><clef number=\"2\"><sign>F</sign><line>4</line></clef></attributes>"
+                + "<note default-x=\"20\"><pitch><step>E</step><octave>4</octave></pitch><duration>4</duration><voice>1</voice><type>whole</type><staff>1</staff></note><backup><duration>4</duration></backup>"
+                + "<note default-x=\"20\"><pitch><step>C</step><octave>3</octave></pitch><duration>4</duration><voice>5</voice><type>whole</type><staff>2</staff></note></measure>"
+                + "<measure number=\"2\"><note default-x=\"20\"><pitch><step>D</step><octave>4</octave></pitch><duration>4</duration><voice>1</voice><type>whole</type><staff>1</staff></note><backup><duration>4</duration></backup>"
+                + "<note default-x=\"20\"><pitch><step>G</step><octave>2</octave></pitch><duration>4</duration><voice>5</voice><type>whole</type><staff>2</staff></note></measure></part></score-partwise>");
+
         public AddSongTests(PhoneFixture fixture) : base(fixture)
         {
         }
@@ -250,6 +258,29 @@ namespace EvsaRix.Tests
 
             Assert.StartsWith(next, WaitFor(next));
             Assert.Equal(chords ? SongState.QuestionsPending : SongState.DefaultOrCompleted, OnlySongState("solo@example.com"));
+        }
+
+        [Fact]
+        public void PianoOfAnUploadedScoreIsTheAccompanimentWithItsOwnVolumeAndMute()
+        {
+            SignInTo(Subscriber("piano@example.com"), null);
+            Calibrated();
+            AddScore("With Piano", WithPiano);
+            Tap("Let's create your vocal part");
+            Tap("Create my part");
+            WaitFor("=== PracticeHelp ===");
+            Assert.StartsWith("=== SongPage", Tap("Let's do this"));
+            Assert.Contains(Manager.SoundMixer.audioTracks, t => t.name == "Piano" && t.isAccompaniment);
+
+            var popup = Tap("\"hh_midi.png\"");
+            Assert.StartsWith("=== NonVocalVolumeControlPopup ===", popup);
+            Assert.Contains("Label \"Accompaniment\"", popup);
+            Phone.Run("type " + popup.Split('\n').First(l => l.Contains("] Slider ")).Split(']')[0].TrimStart('[') + " 50");
+            Assert.Equal(50f, Manager.SoundMixer.GetAccompanimentVolume());
+            Tap("hh_mute_selected_part.png");
+            Assert.Equal(0f, Manager.SoundMixer.GetAccompanimentVolume());
+            Tap("hh_mute_selected_part.png");
+            Assert.Equal(100f, Manager.SoundMixer.GetAccompanimentVolume());
         }
 
         [Fact]

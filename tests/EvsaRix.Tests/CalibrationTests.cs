@@ -45,8 +45,9 @@ namespace EvsaRix.Tests
             OpenSong("Morning Round");
             var result = StartCalibration();
             Assert.Contains("You're all set!", result);
+            // The microphone hears the tone 500 ms after the speaker starts playing it.
             float measured = Mixer.GetRecordingDelay();
-            Assert.InRange(measured, 100f, 800f);
+            Assert.InRange(measured, 470f, 530f);
 
             Assert.StartsWith("=== SelectPartPage", Tap("Practice"));
             Assert.Equal(measured, SavedDelay);

@@ -110,6 +110,7 @@ namespace EvsaRix.Tests
             Practise("Morning Round", "Voice 1");
             Tap("hh_parts_logo.png");
             var sliders = Numbers("Slider");
+            Assert.Equal(100f, Mixer.GetTrackVolume("Voice 2"));
             Phone.Run($"type {sliders[1]} 60");
             Assert.Equal(50f, Mixer.GetTrackVolume("Voice 2"));
             TapNumber(Phone.Find("hh_mute_part_3.png"));

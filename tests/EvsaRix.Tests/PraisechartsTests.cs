@@ -51,7 +51,7 @@ namespace EvsaRix.Tests
 
             string screen = WaitFor("Compatible Songs on PraiseCharts");
             Assert.StartsWith("=== PraisechartsSongbook ===", screen);
-            Assert.Contains("\"Ready to Practice\"", screen);
+            Assert.DoesNotContain("Ready to Practice", screen);
             Assert.DoesNotContain(Phone.Ui.Invoke(() => Phone.App.MainPage.Navigation.NavigationStack.ToList()), p => p is PraisechartsIntroPage);
         }
 
@@ -64,7 +64,7 @@ namespace EvsaRix.Tests
             Assert.DoesNotContain("Ready to Practice", Screen);
 
             Connect("Connect your Praisecharts Account");
-            Assert.DoesNotContain("Connect your Praisecharts Account", WaitFor("Ready to Practice"));
+            Assert.DoesNotContain("Connect your Praisecharts Account", WaitFor("Compatible Songs on PraiseCharts"));
         }
 
         [Fact]
@@ -83,6 +83,7 @@ namespace EvsaRix.Tests
         [InlineData(120f, "Which part do you want to practice?")]
         public void OwnedSongRowOpensCalibrationOrPracticeWithDownloadedMidi(float recordDelay, string expected)
         {
+            EvsaRix.ApiServer.Praisecharts.TestPurchases.Add(("owned@example.com", "Evening Hymn"));
             OpenConnectedSongbook("owned@example.com");
             string page = Tap(FirstSongAfter("Ready to Practice"));
             Assert.StartsWith("=== PraisechartsSongPage ===", page);
@@ -103,6 +104,7 @@ namespace EvsaRix.Tests
             }
             finally
             {
+                EvsaRix.ApiServer.Praisecharts.TestPurchases.Clear();
                 Phone.Ui.Invoke(() => { Manager.CommsManager.SetRecordDelay(0f); return 0; });
             }
         }
@@ -130,7 +132,7 @@ namespace EvsaRix.Tests
             SignIn(email);
             Open(() => new PraisechartsSongbook());
             Connect("Connect your Praisecharts Account");
-            WaitFor("Ready to Practice");
+            WaitFor("Compatible Songs on PraiseCharts");
         }
 
         /// <summary>

@@ -28,8 +28,9 @@ namespace EvsaRix.Sound
         private const int BlockSamples = 1024;
         private const int LeadSamples = SampleRate / 10;
         private const int PitchWindow = 2048;
-        // MIDI parts start at half volume: ResetTrackVolumes brings them back to it.
-        private const float PartDefaultVolume = 0.5f;
+        // MIDI parts start at the volume the practice page shows for them (100, full);
+        // ResetTrackVolumes brings them back to it.
+        private const float PartDefaultVolume = 1f;
 
         public class AudioTrack
         {
