@@ -134,7 +134,10 @@ namespace EvsaRix.Tests
 
         SongState OnlySongState(string email) => (SongState)(int)Songs(email).Single()["State"];
 
-        int Entry(int nth) => Screen.Split('\n').Where(l => l.Contains("] Entry ")).Select(l => int.Parse(l.Substring(1, l.IndexOf(']') - 1))).ElementAt(nth);
+        /// <summary>The number of the nth element of one kind (Entry, Slider, ...) on screen.</summary>
+        int Element(string kind, int nth = 0) => Screen.Split('\n').Where(l => l.Contains("] " + kind + " ")).Select(l => int.Parse(l.Substring(1, l.IndexOf(']') - 1))).ElementAt(nth);
+
+        int Entry(int nth) => Element("Entry", nth);
 
         void Wait(double seconds) => Phone.Run("wait " + seconds.ToString(System.Globalization.CultureInfo.InvariantCulture));
 
@@ -275,7 +278,7 @@ namespace EvsaRix.Tests
             var popup = Tap("\"hh_midi.png\"");
             Assert.StartsWith("=== NonVocalVolumeControlPopup ===", popup);
             Assert.Contains("Label \"Accompaniment\"", popup);
-            Phone.Run("type " + popup.Split('\n').First(l => l.Contains("] Slider ")).Split(']')[0].TrimStart('[') + " 50");
+            Phone.Run($"type {Element("Slider")} 50");
             Assert.Equal(50f, Manager.SoundMixer.GetAccompanimentVolume());
             Tap("hh_mute_selected_part.png");
             Assert.Equal(0f, Manager.SoundMixer.GetAccompanimentVolume());

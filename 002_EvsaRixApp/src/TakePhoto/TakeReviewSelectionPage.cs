@@ -316,17 +316,7 @@ namespace EvsaRix.App.TakePhoto
             pageNav.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(70, GridUnitType.Star) });
             pageNav.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(15, GridUnitType.Star) });
 
-            imgPrev = new Image
-            {
-                Source = UniversalImages.SongReviewPrevArrow.DescriptionAttribute<UniversalImages>(),
-                HeightRequest = UIHelper.ConvertPxToDip(60),
-                WidthRequest = UIHelper.ConvertPxToDip(60),
-                HorizontalOptions = LayoutOptions.Start,
-                VerticalOptions = LayoutOptions.Center,
-            };
-            TapGestureRecognizer prevTap = new TapGestureRecognizer();
-            prevTap.Tapped += (s, e) => OnPrevTapped(s, e);
-            imgPrev.GestureRecognizers.Add(prevTap);
+            imgPrev = PageArrow(UniversalImages.SongReviewPrevArrow, LayoutOptions.Start, OnPrevTapped);
 
             lblPageNumber = new CustomLabelMedium
             {
@@ -337,17 +327,7 @@ namespace EvsaRix.App.TakePhoto
                 VerticalOptions = LayoutOptions.Center,
             };
 
-            imgNext = new Image
-            {
-                Source = UniversalImages.SongReviewNextArrow.DescriptionAttribute<UniversalImages>(),
-                HeightRequest = UIHelper.ConvertPxToDip(60),
-                WidthRequest = UIHelper.ConvertPxToDip(60),
-                HorizontalOptions = LayoutOptions.End,
-                VerticalOptions = LayoutOptions.Center,
-            };
-            TapGestureRecognizer nextTap = new TapGestureRecognizer();
-            nextTap.Tapped += (s, e) => OnNextTapped(s, e);
-            imgNext.GestureRecognizers.Add(nextTap);
+            imgNext = PageArrow(UniversalImages.SongReviewNextArrow, LayoutOptions.End, OnNextTapped);
 
             pageNav.Children.Add(imgPrev, 0, 0);
             pageNav.Children.Add(lblPageNumber, 1, 0);
@@ -450,6 +430,22 @@ namespace EvsaRix.App.TakePhoto
             footer.Children.Add(addPageBtn);
 
             MainContainer.Children.Add(footer);
+        }
+
+        static Image PageArrow(UniversalImages arrow, LayoutOptions side, EventHandler tapped)
+        {
+            Image image = new Image
+            {
+                Source = arrow.DescriptionAttribute<UniversalImages>(),
+                HeightRequest = UIHelper.ConvertPxToDip(60),
+                WidthRequest = UIHelper.ConvertPxToDip(60),
+                HorizontalOptions = side,
+                VerticalOptions = LayoutOptions.Center,
+            };
+            TapGestureRecognizer tap = new TapGestureRecognizer();
+            tap.Tapped += tapped;
+            image.GestureRecognizers.Add(tap);
+            return image;
         }
 
         static Frame PillButton(string text, string hexColor, EventHandler tapped)
