@@ -365,7 +365,7 @@ namespace EvsaRix.App.AddSong.TakePhoto
                     new CustomLabelMedium
                     {
                         Text = "Add another song",
-                        TextColor = Color.White,
+                        TextColor = Color.FromHex(HarmonyStandards.SecondaryRed.DescriptionAttribute()),
                         FontSize = UIHelper.FontSizeScaleConverter(17)
                     }
                 }
