@@ -155,8 +155,6 @@ namespace EvsaRix.App.AddSong.UploadPDF
                 BodyGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(80, GridUnitType.Star) });
                 BodyGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(10, GridUnitType.Star) });
 
-                MainContainer.Children.Add(BodyGrid);
-
                 Image attachmentImage = new Image()
                 {
                     Source = UniversalImages.GarrariaAppLogo.DescriptionAttribute(),
