@@ -275,8 +275,16 @@ namespace EvsaRix.App.AddSong.UploadPDF
                     else if (fileName.EndsWith(".mxl", StringComparison.OrdinalIgnoreCase))
                     {
                         // A .mxl file is read as a zip archive; if it is not a valid zip the
-                        // constructor throws here, outside the try around the picker.
-                        var archive = new ZipArchive(stream);
+                        // page is left as it is without pushing the next step.
+                        ZipArchive archive;
+                        try
+                        {
+                            archive = new ZipArchive(stream);
+                        }
+                        catch (InvalidDataException)
+                        {
+                            return;
+                        }
 
                         // Find first valid MusicXML file inside the archive
                         var entry = archive.Entries.FirstOrDefault(f =>
