@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -44,9 +45,8 @@ namespace EvsaRix.App.AddSong.UploadPDF
             this.AbsoluteContainer.BackgroundColor = Color.FromHex(HarmonyStandards.BackgroundBaseColor.DescriptionAttribute());
             this.MainContainer.BackgroundColor = Color.FromHex(HarmonyStandards.BackgroundBaseColor.DescriptionAttribute());
 
-            // Order matters: the navbar adds the body grid to MainContainer through
-            // ConstructHeader before the navbar itself, then the footer and spacer follow, giving
-            // the vertical order body, navbar, footer, spacer.
+            // Order matters: the navbar holds the body grid built by ConstructHeader, then the
+            // footer and spacer follow, giving the vertical order navbar, footer, spacer.
             this.ConstructNavbar();
             this.ConstructFooter();
             this.ConstructFooterSpacing();
@@ -147,8 +147,6 @@ namespace EvsaRix.App.AddSong.UploadPDF
             BodyGrid.ColumnDefinitions.Add(new ColumnDefinition() { Width = new GridLength(10, GridUnitType.Star) });
             BodyGrid.ColumnDefinitions.Add(new ColumnDefinition() { Width = new GridLength(80, GridUnitType.Star) });
             BodyGrid.ColumnDefinitions.Add(new ColumnDefinition() { Width = new GridLength(10, GridUnitType.Star) });
-
-            this.MainContainer.Children.Add(BodyGrid);
 
             var topImage = new Image { Source = "HH_Add_Song_Name.png", WidthRequest = UIHelper.UIHelper.ConvertPxToDip(180), HeightRequest = UIHelper.UIHelper.ConvertPxToDip(180), HorizontalOptions = LayoutOptions.Center, VerticalOptions = LayoutOptions.StartAndExpand };
             // The image spans columns 0 to 3 so it centres across the full width rather than in
@@ -294,8 +292,9 @@ namespace EvsaRix.App.AddSong.UploadPDF
                 if (ispopped)
                 {
                     // RemovePage runs from a timer five seconds later; if the page has already
-                    // left the stack by then some other way, this call still runs against it.
-                    this.Navigation.RemovePage(this);
+                    // left the stack by then some other way, it is skipped.
+                    if (this.Navigation.NavigationStack.Contains(this))
+                        this.Navigation.RemovePage(this);
                     return false; // False not to repeat the timer
                 }
 
