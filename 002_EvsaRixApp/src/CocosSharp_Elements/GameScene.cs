@@ -324,10 +324,10 @@ namespace EvsaRix.App.CocosSharp_Elements
                 if (confidence >= loudMid && pitch != 0)
                 {
                     // The sung pitch matches within 1.25 semitones of the expected note, and the
-                    // halved and doubled values are tested too.
+                    // values shifted by an octave (12 semitones) either way are tested too.
                     bool match = pitch > index - bleedFactor && pitch < index + bleedFactor;
-                    bool double_below_match = (pitch / 2) > index - bleedFactor && (pitch / 2) < index + bleedFactor;
-                    bool double_above_match = (pitch * 2) > index - bleedFactor && (pitch * 2) < index + bleedFactor;
+                    bool double_below_match = (pitch - 12) > index - bleedFactor && (pitch - 12) < index + bleedFactor;
+                    bool double_above_match = (pitch + 12) > index - bleedFactor && (pitch + 12) < index + bleedFactor;
 
                     if (match || double_below_match || double_above_match)
                     {
