@@ -22,7 +22,7 @@ namespace EvsaRix.App.CustomControls
         void HandleTextChanged(object sender, TextChangedEventArgs e)
         {
             // Runs on every keystroke: black text while the rule holds, red otherwise.
-            bool isValid = Regex.IsMatch(e.NewTextValue, passwordRegex);
+            bool isValid = Regex.IsMatch(e.NewTextValue ?? string.Empty, passwordRegex);
             ((Entry)sender).TextColor = isValid ? Color.FromHex("#000000") : Color.Red;
 
             Xamarin.Forms.Label errorMessageLabel =
