@@ -48,11 +48,11 @@ namespace EvsaRix.App.CustomControls.UIHelper
         public static double FontSizeScaleConverter(int fontSize)
         {
             //Device Width
-            double width = Application.Current.MainPage == null ? Math.Min(mainDisplayWidth, mainDisplayHeight) : Application.Current.MainPage.Width * mainDisplayDensity;
+            double width = Application.Current.MainPage == null || Application.Current.MainPage.Width <= 0 ? Math.Min(mainDisplayWidth, mainDisplayHeight) : Application.Current.MainPage.Width * mainDisplayDensity;
 
             // When the page is not laid out yet, a landscape display under 800 px high uses a
             // fixed 412.
-            if (Application.Current.MainPage?.Width == 0 && mainDisplayWidth > mainDisplayHeight && mainDisplayHeight < 800)
+            if (Application.Current.MainPage?.Width <= 0 && mainDisplayWidth > mainDisplayHeight && mainDisplayHeight < 800)
             {
                 width = 412;
             }
