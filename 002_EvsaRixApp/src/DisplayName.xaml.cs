@@ -460,13 +460,22 @@ namespace EvsaRix.App
             this.Entry.PlaceholderColor = Color.Gray;
         }
         /// <summary>
+        /// Clears the navigation flag and restores the button colour each time the page is shown.
+        /// </summary>
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            isNavigating = false;
+            btnFrame.BackgroundColor = Color.FromHex("#FF9100");
+        }
+        /// <summary>
         /// Handles the Continue tap and moves on to genre selection, guarded by the same flag as
         /// the back button.
         /// </summary>
         void HandleTap(object sender, EventArgs e)
         {
-            // Back and Continue share one flag, so after either one starts, both are ignored on
-            // this page instance.
+            // Back and Continue share one flag, so after either one starts, both are ignored until
+            // the page appears again.
             if (isNavigating)
             {
                 return;

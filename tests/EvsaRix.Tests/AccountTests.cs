@@ -368,6 +368,11 @@ namespace EvsaRix.Tests
 
             Tap("Continue");
             WaitFor("SelectGenre");
+            // Back from the genres, Continue goes on again.
+            Phone.Run("back");
+            WaitFor("DisplayName");
+            Tap("Continue");
+            WaitFor("SelectGenre");
             Tap("Continue");
             WaitFor("SongBookPage");
 
