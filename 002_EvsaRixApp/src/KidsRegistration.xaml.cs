@@ -89,7 +89,7 @@ namespace EvsaRix.App
         
         /// <summary>
         /// Builds the top grid: back button and progress dots in row 0, with the body grid spanning
-        /// all nine columns in row 2.
+        /// all ten columns in row 2.
         /// </summary>
         private void ConstructNavbar()
         {
@@ -171,9 +171,9 @@ namespace EvsaRix.App
             navBarGrid.Children.Add(backButtonContainer, 0, 0);
             navBarGrid.Children.Add(backButton, 0, 0);
             var contentView = ConstructContentView();
-            // Spans columns 0 to 8 (span 9) and row 2 only, so the body takes the star-height row
+            // Spans columns 0 to 9 (span 10) and row 2 only, so the body takes the star-height row
             // under the dots.
-            navBarGrid.Children.Add(contentView, 0, 9, 2, 3);
+            navBarGrid.Children.Add(contentView, 0, 10, 2, 3);
             MainContainer.Children.Add(navBarGrid);
         }
         string tempUsername;
@@ -823,7 +823,8 @@ namespace EvsaRix.App
 
         /// <summary>
         /// Shows the waiting state on the button, then runs the account calls on a background task
-        /// so the UI stays responsive; errors raised inside that task are not caught here.
+        /// so the UI stays responsive; errors raised inside that task are logged and the button is
+        /// restored.
         /// </summary>
         public async void OnSendRequestTapped()
         {
@@ -835,14 +836,20 @@ namespace EvsaRix.App
 
                 Device.BeginInvokeOnMainThread(ReadyForServer);
 
-                // new Task plus Start() queues the work on the thread pool; nothing awaits it, so
-                // its exceptions are not observed by this method.
-                Task task = new Task(DoRestCallOnNewThread);
-                task.Start();
+                // Task.Run queues the work on the thread pool; awaiting it lets this method
+                // observe its exceptions.
+                await Task.Run(DoRestCallOnNewThread);
             }
             catch (Exception ex)
             {
                 Crashes.TrackError(ex);
+                Device.BeginInvokeOnMainThread(() =>
+                {
+                    btnFrame.BackgroundColor = Color.FromHex(ExtensionEnums.DescriptionAttribute(HarmonyStandards.ButtonGold));
+                    btnFrame.IsEnabled = true;
+                    btnText.Text = "SEND REQUEST";
+                    DisplayAlert("Error", "Something went wrong. Please try again.", "Okay");
+                });
             }
         }
 
@@ -1062,16 +1069,22 @@ namespace EvsaRix.App
                     }
                     else
                     {
-                        // Unlike the other failure branches, this popup is built off the main
-                        // thread and leaves the button disabled and reading "Please wait...".
-                        UniversalPopUpConstructor universalPopUpConstructor = new UniversalPopUpConstructor()
+                        // Like the other failure branches, this popup is built on the main thread
+                        // and the button is restored.
+                        Device.BeginInvokeOnMainThread(() =>
                         {
-                            Heading = rm.ErrorMessage.ToString(),
-                            Image = ExtensionEnums.DescriptionAttribute(CalibrationPopup.LogoIcon),
-                            ButtonOneText = "OK",
-                            MessagingCenterMethod = ExtensionEnums.DescriptionAttribute(PopupMessagingEnums.AccountMessagingCenterFunction)
-                        };
-                        App.CurrentEvsaRix.PushUniversalPopUp<UniversalPopup>(universalPopUpConstructor);
+                            btnFrame.BackgroundColor = Color.FromHex(ExtensionEnums.DescriptionAttribute(HarmonyStandards.ButtonGold));
+                            btnFrame.IsEnabled = true;
+                            btnText.Text = "SEND REQUEST";
+                            UniversalPopUpConstructor universalPopUpConstructor = new UniversalPopUpConstructor()
+                            {
+                                Heading = rm.ErrorMessage.ToString(),
+                                Image = ExtensionEnums.DescriptionAttribute(CalibrationPopup.LogoIcon),
+                                ButtonOneText = "OK",
+                                MessagingCenterMethod = ExtensionEnums.DescriptionAttribute(PopupMessagingEnums.AccountMessagingCenterFunction)
+                            };
+                            App.CurrentEvsaRix.PushUniversalPopUp<UniversalPopup>(universalPopUpConstructor);
+                        });
                     }
                 }
                 else
