@@ -402,6 +402,9 @@ namespace EvsaRix.App
         /// </summary>
         async void ProceedToSteps(object sender, EventArgs e)
         {
+            if (isProceeding)
+                return;
+            isProceeding = true;
             Device.BeginInvokeOnMainThread(async () =>
             {
                 fireAnalyticalEvents.LogEvent(FireBaseAnalyticEvents.LearnHarmoniesScreentButtonTapped.DescriptionAttribute());
@@ -486,6 +489,7 @@ namespace EvsaRix.App
         /// reassigns it.
         /// </summary>
         private int Steps = 1;
+        private bool isProceeding;
         /// <summary>
         /// The recognizers are shared between views and handlers. Replacing any of these fields
         /// after the constructor would detach the views from their handler.
