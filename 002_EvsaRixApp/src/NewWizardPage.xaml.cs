@@ -798,7 +798,7 @@ namespace EvsaRix.App
             var answer = mySong.WizzardSession.AutomapAnswers.FirstOrDefault(x => x.StaffCount == staffCount);
 
             // StyleId "0" is the "No" / "Not applicable" frame. In that case no answer entry is
-            // made, and CurrentQuestionStaff is set to null so HandleTap will skip the harmonies.
+            // kept, and CurrentQuestionStaff is set to null so HandleTap will skip the harmonies.
             if (Choice > 0)
             {
 
@@ -828,6 +828,10 @@ namespace EvsaRix.App
             }
             else
             {
+                if (answer != null)
+                {
+                    mySong.WizzardSession.AutomapAnswers.Remove(answer);
+                }
                 CurrentQuestionStaff = null;       
             }
 
@@ -882,10 +886,14 @@ namespace EvsaRix.App
                     // Reached only when the current set is not the first, so CurrentIndex is at
                     // least 1 here.
                     CurrentQuestionSet = mySong.WizzardSession.AutomapQuestions[CurrentIndex-1];
-                    // Answers are read by the same index as the question set, so this assumes
-                    // AutomapAnswers holds one entry per earlier set, in the same order as
-                    // AutomapQuestions.
-                    Sheetmusic.AutomapAnswers PrevQuestionAnswer = mySong.WizzardSession.AutomapAnswers[CurrentIndex - 1];
+                    // Answers are matched to the set by its staff count, as in SelectedOption. A set
+                    // answered "Not applicable" has no entry, so its staff question is shown again.
+                    Sheetmusic.AutomapAnswers PrevQuestionAnswer = mySong.WizzardSession.AutomapAnswers.FirstOrDefault(x => x.StaffCount == CurrentQuestionSet.Staves.Count);
+                    if (PrevQuestionAnswer == null)
+                    {
+                        RenderStaffQuestions();
+                        return true;
+                    }
                     CurrentQuestionSet.Staves.Insert(0, new Sheetmusic.Staff());
 
                     // A blank staff is put at index 0 so the 1-based StaffChoice indexes the
