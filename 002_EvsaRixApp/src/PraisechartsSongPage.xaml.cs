@@ -80,6 +80,7 @@ namespace EvsaRix.App
 
         public void DoOnAppearing()
         {
+            isRunning = false;
         }
 
         public void DevicePaddingCheck()
@@ -495,8 +496,7 @@ namespace EvsaRix.App
             try
             {
                 // isRunning is set before the work starts and reset only on failure here; on the
-                // calibration path nothing in this page clears it, so later taps on this page stay
-                // ignored.
+                // calibration path it is cleared when this page appears again.
                 isRunning = true;
                 Song serverSong = new Song
                 {

@@ -101,6 +101,15 @@ namespace EvsaRix.Tests
                     Assert.Contains("\"Soprano\"", screen);
                     Assert.Contains("\"Bass\"", screen);
                 }
+                else
+                {
+                    // With the calibration popup closed and the page left, the song opens calibration again.
+                    Phone.Run("tap " + (Phone.Find("hh_popup_close_white.png") + 1));
+                    Phone.Run("back");
+                    WaitFor("PraisechartsSongPage");
+                    Tap("Choir in C");
+                    WaitFor(expected);
+                }
             }
             finally
             {
