@@ -58,6 +58,7 @@ namespace EvsaRix.App
             bool isLoginDeatilsScreen;
             BoxView bViewInfo;
             bool isNavigating;
+            bool isSubmitting;
             bool viewDateOfBirth;
             bool viewDirectorSubscriptionOptions;
 
@@ -1344,13 +1345,21 @@ namespace EvsaRix.App
             {
                 // Success() runs on a thread-pool task, not the UI thread. That is why it sends
                 // its control changes through Device.BeginInvokeOnMainThread.
+                if (isSubmitting)
+                {
+                    return;
+                }
+                isSubmitting = true;
                 var taskSave = new Task(Success);
+                // The flag is cleared on the main thread, after any step change that Success queued.
+                taskSave.ContinueWith(t => Device.BeginInvokeOnMainThread(() => isSubmitting = false));
                 taskSave.Start();
             }
             catch (Exception ex)
             {
                 // This catch only covers creating and starting the task. Exceptions thrown inside
                 // Success() are caught and tracked there.
+                isSubmitting = false;
                 Crashes.TrackError(ex);
             }
         }
@@ -1488,7 +1497,7 @@ namespace EvsaRix.App
                     entryFrameConfirmEmail.BorderColor = Color.FromHex(HarmonyStandards.Tertiary.DescriptionAttribute());
                     entryIconConfirmEmail.Source = (TextBoxIcons.Email.DescriptionAttribute());
                     labelValidationConfirmEmail.TextColor = Color.Transparent;
-                    emailError = false;
+                    emailError = string.IsNullOrEmpty(textboxEmail.Text.Trim()) || !ValidationHelper.IsValidEmail(textboxEmail.Text.Trim()) || string.IsNullOrEmpty(textBoxConfirmEmail.Text);
                 }
                 
             }
@@ -1773,11 +1782,11 @@ namespace EvsaRix.App
 
             age = DateTime.Now.Year - dob.Year;
 
-            if (age == 13 && DateTime.Now.Month - dob.Month > 0)
+            if (age == 13 && dob.Month - DateTime.Now.Month > 0)
             {
                 age += -1;
             }
-            else if (age == 13 && DateTime.Now.Month - dob.Month == 0 && DateTime.Now.Day - dob.Day > 0)
+            else if (age == 13 && DateTime.Now.Month - dob.Month == 0 && dob.Day - DateTime.Now.Day > 0)
             {
                 age += -1;
             }
@@ -1873,9 +1882,9 @@ namespace EvsaRix.App
 
         async void OnSavePasswordTapped()
         {
-            // The whole registration call runs on the main thread, inside a dispatch queued from
-            // the background task.
-            Device.BeginInvokeOnMainThread(() =>
+            // The registration call runs off the main thread, and the calling background task
+            // waits for it. Only the navigation is queued to the main thread.
+            Task.Run(() =>
             {
                 try
                 {
@@ -1909,11 +1918,11 @@ namespace EvsaRix.App
 
 
 
-                        App.CurrentEvsaRix.ExecuteWhileLoadingScreen(() =>
+                        Device.BeginInvokeOnMainThread(() => App.CurrentEvsaRix.ExecuteWhileLoadingScreen(() =>
                        {
                            App.CurrentEvsaRix.PushToNavigationSafeWithConstructor<SubscriptionPage, RegisterViewModel>(LoginAccount);
 
-                       });
+                       }));
 
 
                     }
@@ -1928,7 +1937,7 @@ namespace EvsaRix.App
                             MessagingCenterMethod = PopupMessagingEnums.LoginTransitionError.DescriptionAttribute()
                         };
 
-                        App.CurrentEvsaRix.PushPopupToNavigationSafeWithConstructor<UniversalPopup, UniversalPopUpConstructor>(popVM);
+                        Device.BeginInvokeOnMainThread(() => App.CurrentEvsaRix.PushPopupToNavigationSafeWithConstructor<UniversalPopup, UniversalPopUpConstructor>(popVM));
 
                         // The counter goes back to the login step so that another email can be
                         // submitted, and the button is re-enabled for it.
@@ -1939,9 +1948,11 @@ namespace EvsaRix.App
                     }
                     else
                     {
-                        // All other failures are joined into one message and passed to the catch
-                        // below, which only tracks them. The button is left in its disabled
-                        // "Account Created" state.
+                        // All other failures are shown to the user, the login step is re-enabled,
+                        // and the joined message is passed to the catch below for tracking.
+                        registrationTracker = 2;
+                        EnableContinueButton(registrationTracker);
+                        Device.BeginInvokeOnMainThread(() => DisplayAlert("Error", String.Join(" ", RVM.ErrorMessage), "OK"));
                         throw new Exception(String.Join("|", RVM.ErrorMessage));
                     }
 
@@ -1950,7 +1961,7 @@ namespace EvsaRix.App
                 {
                     Crashes.TrackError(argEx);
                 }
-            });
+            }).Wait();
         }
 
         /// <summary>
@@ -2019,11 +2030,18 @@ namespace EvsaRix.App
                                 }
                                 else { RegistrationProgressSetup(); }
                             }
-                            else { DisplayAlert("Error", ageGateVM.ErrorMessage.FirstOrDefault()?.ToString(), "Cancel"); }
+                            else
+                            {
+                                registrationTracker = 0;
+                                EnableContinueButton(registrationTracker);
+                                DisplayAlert("Error", ageGateVM.ErrorMessage.FirstOrDefault()?.ToString(), "Cancel");
+                            }
                         }
                         catch (Exception ex)
                         {
                             Crashes.TrackError(ex);
+                            registrationTracker = 0;
+                            EnableContinueButton(registrationTracker);
                         }
                     }
                     else
