@@ -184,7 +184,7 @@ namespace EvsaRix.App
             catch (Exception ex)
             {
                 Crashes.TrackError(ex);
-                parts = null;
+                parts = new ObservableCollection<SelectPartsViewModel>();
             }
 
             switch (Device.RuntimePlatform)
@@ -616,11 +616,11 @@ namespace EvsaRix.App
 
         protected override bool OnBackButtonPressed()
         {
-            // While a navigation is already running, false is returned without removing the page a
+            // While a navigation is already running, true is returned without removing the page a
             // second time.
             if (isNavigating)
             {
-                return false;
+                return true;
             }
             isNavigating = true;
 
@@ -628,7 +628,7 @@ namespace EvsaRix.App
             SelectPartLabel.TextColor = Color.FromHex(HarmonyStandards.ColorOne.DescriptionAttribute());
             App.CurrentEvsaRix.RemovePageSafe(this);
 
-            return base.OnBackButtonPressed();
+            return true;
         }
 
         /// <summary>
