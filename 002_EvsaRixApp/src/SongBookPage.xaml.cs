@@ -1034,8 +1034,8 @@ namespace EvsaRix.App
         {
             // Reentrancy guard shared by every tap handler on this page: a second tap is ignored
             // until isRunning is cleared. The flag is cleared in OnAppearing, in the catch blocks,
-            // and when the popup replies, so a handler that navigates away leaves it set until the
-            // page appears again.
+            // and once the shared-book popup is shown, so a handler that navigates away leaves it
+            // set until the page appears again.
             if (isRunning) { return; }
             isRunning = true;
 
@@ -1070,9 +1070,10 @@ namespace EvsaRix.App
                             };
 
                             // The handler is registered just before the popup opens and removes
-                            // itself on the first reply. If the popup closes without sending the
-                            // message, the subscription stays registered and isRunning stays true
-                            // until OnAppearing resets it.
+                            // itself on the first reply. A handler left by an earlier popup that
+                            // closed without replying is removed first, and isRunning is cleared
+                            // once the popup is shown.
+                            MessagingCenter.Unsubscribe<UniversalPopup, string>(this, PopupMessagingEnums.SongbookRequest.DescriptionAttribute());
                             MessagingCenter.Subscribe<UniversalPopup, string>(this, PopupMessagingEnums.SongbookRequest.DescriptionAttribute(), (_msgSender, value) =>
                             {
                                 // The selected book's id, name and song count are captured here,
@@ -1084,6 +1085,7 @@ namespace EvsaRix.App
                             });
 
                             App.CurrentEvsaRix.PushPopupToNavigationSafeWithConstructor<UniversalPopup, UniversalPopUpConstructor>(ConfirmSubscriptionCancellationPopupConstructor);
+                            isRunning = false;
 
                             // This return leaves only the lambda. No navigation to the song list
                             // happens until the user accepts the shared book.
