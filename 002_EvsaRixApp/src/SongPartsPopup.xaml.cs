@@ -390,10 +390,10 @@ namespace EvsaRix.App
                 HorizontalOptions = LayoutOptions.End,
             };
 
-            // PartName is always the raw Title, even for the own-part and recording rows whose
-            // label shows MyPart or MyRecording. OnVolumeChanged looks up a part by this name, so
-            // the special rows resolve through that same title match.
-            slider.PartName = partVolume.Title;
+            // PartName is the displayed name, so the own-part and recording rows carry MyPart or
+            // MyRecording. OnVolumeChanged looks up a part by this name, so the special rows
+            // resolve through their flags.
+            slider.PartName = displaypart;
 
             this.sliders.Add(slider);
 
