@@ -1123,6 +1123,7 @@ namespace EvsaRix.App
                 if (!CommsManager.PingServer())
                 {
                     CommsManager.TriggerInternetIssuePopup();
+                    isNavigating = false;
                     return;
                 }
                 // Subscribed users go straight to adding a song. Everyone else is sent to the
@@ -1436,6 +1437,7 @@ namespace EvsaRix.App
                     if (!CommsManager.PingServer() && !File.Exists(previousFilePath) && !File.Exists(mediaPath))
                     {
                         CommsManager.TriggerInternetIssuePopup();
+                        isRunning = false;
                         return;
                     }
                     // A record delay of zero sends the user through calibration before practising.
@@ -1681,7 +1683,7 @@ namespace EvsaRix.App
 
             // A view model with no song list yields an empty list, so the page renders with no
             // rows instead of failing on the mapping below.
-            if (songLibraryViewModel.SongList == null)
+            if (songLibraryViewModel?.SongList == null)
             {
                 return new List<Song>();
             }
@@ -1844,8 +1846,8 @@ namespace EvsaRix.App
         }
 
         /// <summary>
-        /// The guard is the same isRunning flag, but ExecuteEmptySongbookPopUp sets it before
-        /// calling this. When reached from there, this method returns straight away.
+        /// The guard is the same isRunning flag. ExecuteEmptySongbookPopUp clears it before
+        /// calling this, so the call from there goes through.
         /// </summary>
         private async void OnSubscribeTapped(RegisterViewModel RegisterViewModel)
         {
@@ -1908,6 +1910,7 @@ namespace EvsaRix.App
                     ViewDirectorsSubscriptionOptions = false
                 };
 
+                isRunning = false;
                 OnSubscribeTapped(RegisterViewModel);
             }
 
