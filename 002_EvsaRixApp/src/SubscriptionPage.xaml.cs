@@ -64,6 +64,7 @@ namespace EvsaRix.App
         string localPricingMonthlyDirector;
         string localPricingAnnually;
         string localPricingAnnuallyDirector;
+        int autoNavigationGeneration;
         #endregion
         #region SubscriptionPage
         public SubscriptionPage()
@@ -1730,6 +1731,11 @@ namespace EvsaRix.App
             CurrentUserDirectorSubscription = SessionHandler.Use<SessionUser>().IsDirectorSubscribed;
             MainContainer.BackgroundColor = Color.FromHex(Extensions.DescriptionAttribute(HarmonyStandards.PapayaWhip));
 
+            if (cardsView != null)
+            {
+                StartAutoNavigation();
+            }
+
             if (viewModel != null)
             {
                 if (!viewModel.LoadMarketing)
@@ -1743,6 +1749,13 @@ namespace EvsaRix.App
                     Application.Current.MainPage.Navigation.InsertPageBefore(songBook, subscriptionPage);
                 }
             }
+        }
+
+        protected override void OnDisappearing()
+        {
+            base.OnDisappearing();
+
+            autoNavigationGeneration++;
         }
 
         /// <summary>
@@ -1774,9 +1787,9 @@ namespace EvsaRix.App
                     RegisterViewModel newViewModel = new RegisterViewModel();
                     // This replaces the fresh instance, so the flag below is set on the view model
                     // this page was built with. That object is passed to the new page, so both
-                    // pages share it. On the parameterless constructor viewModel is null and this
-                    // line throws inside the loading-screen action.
-                    newViewModel = viewModel;
+                    // pages share it. On the parameterless constructor viewModel is null, so the
+                    // fresh instance is kept.
+                    newViewModel = viewModel ?? newViewModel;
                     // Flips between member and director plans. The new page reads the flag in its
                     // constructor and renders the other set of cards and prices.
                     newViewModel.ViewDirectorsSubscriptionOptions = !viewDirectorSubsciptionOptions;
@@ -1789,6 +1802,7 @@ namespace EvsaRix.App
             catch (Exception er)
             {
                 Crashes.TrackError(er);
+                isNavigating = false;
             }
         }
 
@@ -1805,11 +1819,16 @@ namespace EvsaRix.App
 
         void StartAutoNavigation()
         {
-            // Each call starts a timer that never stops, because the callback always returns true.
-            // It keeps advancing the carousel while the page is off screen. Director cards advance
-            // every 8 seconds, member cards every 6.
+            // Each call starts a timer that replaces any earlier one. It stops when the page
+            // disappears or a newer timer is started. Director cards advance every 8 seconds,
+            // member cards every 6.
+            var generation = ++autoNavigationGeneration;
             Device.StartTimer(TimeSpan.FromSeconds(viewDirectorSubsciptionOptions ? 8 : 6), () =>
             {
+                if (generation != autoNavigationGeneration)
+                {
+                    return false;
+                }
                 Device.BeginInvokeOnMainThread(() =>
                 {
                     // Wraps to the first card after the last. For example, with 3 member cards the
