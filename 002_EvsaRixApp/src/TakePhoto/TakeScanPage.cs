@@ -545,19 +545,22 @@ namespace EvsaRix.App.TakePhoto
                 // is saved.
                 if (photo == null)
                 {
+                    isRunning = false;
                     acceptLocked = false;
                     ToggleAcceptButton(acceptLocked);
                     return;
                 }
 
                 // A new page takes the next zero-based index, which equals the number of saved
-                // pages. For example, 3 saved pages gives index 3 and file "3.jpg". A retake keeps
-                // the index chosen on the review page.
+                // pages. For example, 3 saved pages gives index 3 and file "3.jpg". An index whose
+                // file is already listed is skipped. A retake keeps the index chosen on the review page.
                 if (PhotoScan.AlbumPaths.Count != 0 && !IsRetakePhoto)
                 {
 
                     int count = PhotoScan.AlbumPaths.Count;
                     imageNumber = count;
+                    while (PhotoScan.AlbumPaths.Contains(System.IO.Path.Combine(filePath, imageNumber.ToString() + ".jpg")))
+                        imageNumber++;
                 }
 
                 var PhotoByteArray = ArrayHelpers.ToByteArray(photo.GetStream());
@@ -716,6 +719,7 @@ namespace EvsaRix.App.TakePhoto
                 Crashes.TrackError(e);
                 isRunning = false;
             }
+            isRunning = false;
             acceptLocked = false;
             ToggleAcceptButton(acceptLocked);
         }
