@@ -707,9 +707,6 @@ namespace EvsaRix.App
             BodyGrid.Children.Add(BPMstack, 1, 8);
             BodyGrid.Children.Add(sliderStackLayout,1, 10);
 
-
-            MainContainer.Children.Add(BodyGrid);
-
         }
 
         /// <summary>
