@@ -35,12 +35,13 @@ namespace EvsaRix.App
             // placeholder text set in XAML.
             lblTermsText.Text = termsandconditions.TermsAndConditionText;
 
-            // Keeps the button's enabled state and the session's TermsAccepted in step with the
-            // box, so unticking withdraws acceptance.
+            // Keeps the button's enabled state in step with the box; unticking withdraws the
+            // session's TermsAccepted.
             cbxAgree.CheckedChanged += (s, e) =>
             {
                 btnAccept.IsEnabled = cbxAgree.Checked.Value;
-                SessionHandler.Use<SessionUser>().TermsAccepted = cbxAgree.Checked.Value;
+                if (!cbxAgree.Checked.Value)
+                    SessionHandler.Use<SessionUser>().TermsAccepted = false;
             };
 
             cbxAgree.Text = "I read and agree to the Terms of Use *" + System.Environment.NewLine + "and Privacy Policy";
@@ -62,6 +63,7 @@ namespace EvsaRix.App
                 if (AccountExists)
                 {
                     new TermsAndConditions().AcceptTerms(SessionHandler.Use<SessionUser>().Email);
+                    SessionHandler.Use<SessionUser>().TermsAccepted = true;
                     App.CurrentEvsaRix.PushToNavigationSafe<SongBookPage>(null);
                 }
                 else
