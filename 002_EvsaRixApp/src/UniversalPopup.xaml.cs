@@ -509,15 +509,18 @@ namespace EvsaRix.App
                 Footer.RowDefinitions.Add(new RowDefinition() { Height = UIHelper.ConvertPxToDip(100) });
                 Footer.Children.Add(OneButtonFrame, 1, 0);
 
-                // In the one-button layout the secondary link is placed but no tap recognizer is
-                // attached to it here, so tapping it sends no SecondaryLink message from this
-                // page.
+                // In the one-button layout the secondary link is placed in row 2 and gets a tap
+                // recognizer that sends the SecondaryLink message from this page.
                 if (Constructor.SecondaryLink != null)
                 {
                     Footer.RowDefinitions.Add(new RowDefinition() { Height = UIHelper.ConvertPxToDip(35) });
                     Footer.RowDefinitions.Add(new RowDefinition() { Height = UIHelper.ConvertPxToDip(100) });
                     Footer.RowDefinitions.Add(new RowDefinition() { Height = UIHelper.ConvertPxToDip(75) });
                     Footer.Children.Add(Constructor.SecondaryLink, 1, 2);
+                    Constructor.SecondaryLink.GestureRecognizers.Add(new TapGestureRecognizer
+                    {
+                        Command = new Command(() => SecondaryLinkTapped(null, null))
+                    });
                 }
                 else
                 {
