@@ -753,7 +753,6 @@ namespace EvsaRix.App
 
             BodyGrid.Children.Add(SlidingOutTempoHolder, 1, 8);
             BodyGrid.Children.Add(SlidingContainer, 1, 10);
-            MainContainer.Children.Add(BodyGrid);
 
         }
 
@@ -882,10 +881,9 @@ namespace EvsaRix.App
         /// </summary>
         async void SaveTapped(object sender, EventArgs e)
         {
-            // The saved tempo is read from the text box, not from the bpm field, so whatever text
-            // the box holds at this moment is what gets stored. Convert.ToInt32 runs before the
-            // try block, so a throw from it is not reported through Crashes.
-            songbookModel.UploadSongBPM = Convert.ToInt32(BpmTextBox.Text);
+            // The saved tempo is read from the text box when it holds a whole number within the
+            // slider range (40 to 220); otherwise the bpm field is stored.
+            songbookModel.UploadSongBPM = int.TryParse(BpmTextBox.Text, out int typedBpm) && typedBpm >= 40 && typedBpm <= 220 ? typedBpm : bpm;
             try
             {
                 fireAnalyticalEvents.LogEvent(FireBaseAnalyticEvents.UploadBPMDone.DescriptionAttribute());
