@@ -1512,7 +1512,7 @@ namespace EvsaRix.App
 
         /// <summary>
         /// Starts from the plain year difference. It is adjusted only when that difference is
-        /// exactly 13. Example: with a difference of 13 and a current month later than the birth
+        /// exactly 13. Example: with a difference of 13 and a current month earlier than the birth
         /// month, the result is 12. Any other difference is returned unchanged.
         /// </summary>
         public int CalculateAge(DateTime dob)
@@ -1521,11 +1521,11 @@ namespace EvsaRix.App
             int currentMonth = DateTime.Now.Month - dob.Month;
             int currentDay = DateTime.Now.Day - dob.Day;
 
-            if (calculatedAge == 13 && currentMonth > 0)
+            if (calculatedAge == 13 && currentMonth < 0)
             {
                 calculatedAge = calculatedAge + (-1);
             }
-            else if (calculatedAge == 13 && currentMonth == 0 && currentDay > 0)
+            else if (calculatedAge == 13 && currentMonth == 0 && currentDay < 0)
             {
                 calculatedAge = calculatedAge + (-1);
             }
