@@ -70,7 +70,8 @@ namespace EvsaRix.App
                 {
                     ExecuteWhileWelcomeBackLoader(() =>
                     {
-
+                        try
+                        {
                         var response = new Login().CheckLocalLogin();
                         if (response != null && response.Success)
                         {
@@ -88,9 +89,13 @@ namespace EvsaRix.App
                             }
                             App.CurrentEvsaRix.PushToNavigationSafe<SongBookPage>();
                         }
-                        // Re-enabled whether or not the local log-in succeeded, so a failed
-                        // welcome-back check still leaves Get Started usable.
-                        btnFrame.IsEnabled = true;
+                        }
+                        finally
+                        {
+                            // Re-enabled whether or not the local log-in succeeded, so a failed
+                            // welcome-back check still leaves Get Started usable.
+                            Device.BeginInvokeOnMainThread(() => btnFrame.IsEnabled = true);
+                        }
                     });
 
                 }
@@ -315,7 +320,7 @@ namespace EvsaRix.App
             // Disabled before the ping so a second tap cannot start another trial or stack another
             // popup. The offline path re-enables it only through the popup reply.
             btnFrame.IsEnabled = false;
-            if (Manager.CommsManager.PingServer())
+            if (Manager.CommsManager != null && Manager.CommsManager.PingServer())
             {
                 fireAnalyticalEvents.LogEvent(FireBaseAnalyticEvents.WalkThroughPageGetStartedTapped.DescriptionAttribute<FireBaseAnalyticEvents>());
                 App.CurrentEvsaRix.ExecuteWhileLoadingScreen(() =>
