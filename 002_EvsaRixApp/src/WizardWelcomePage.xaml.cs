@@ -447,6 +447,10 @@ namespace EvsaRix.App
                             () => Application.Current.MainPage.Navigation.PushPopupAsync(loadingPage));
                 Task.Run(job).ContinueWith((e) =>
                 {
+                    if (e.IsFaulted)
+                    {
+                        Crashes.TrackError(e.Exception);
+                    }
                     Device.BeginInvokeOnMainThread(
                                 () =>
                                 {
