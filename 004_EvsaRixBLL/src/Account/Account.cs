@@ -23,9 +23,9 @@ namespace EvsaRix.BLL.Account
                 var request = new AccountRequest() { Email = SessionHandler.Use<SessionUser>().Email };
                 var response = CommsManager.SendAndReceive<AccountResponse, AccountRequest>(request, 240);
 
-                // Overwrites the session email with the server's value, which becomes null if the
-                // response is null.
-                SessionHandler.Use<SessionUser>().Email = response?.Email;
+                // Overwrites the session email with the server's value when a response is received.
+                if (response != null)
+                    SessionHandler.Use<SessionUser>().Email = response.Email;
 
                 return new AccountViewModel
                 {
@@ -33,15 +33,15 @@ namespace EvsaRix.BLL.Account
                     Email = response?.Email,
                     FirstName = response?.FirstName,
                     LastName = response?.LastName,
-                    DateOfBirth = response?.DateOfBirth
-
+                    DateOfBirth = response?.DateOfBirth,
+                    Success = true
                 };
             }
             catch (Exception e)
             {
                 Crashes.TrackError(e);
             }
-            // Success is never set on the happy path, so it stays at its default.
+            // Reached only when the lookup failed.
             return new AccountViewModel { Success = false };
         }
 
