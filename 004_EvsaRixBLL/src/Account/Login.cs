@@ -46,7 +46,7 @@ namespace EvsaRix.BLL.Account
 
             // The "@" test alone picks the branch: adults sign in with an e-mail address, children
             // with a username.
-            if (email.Contains("@"))
+            if (email == null || email.Contains("@"))
             {
 
                 // The empty-field messages block the server call only on this adult path. The
@@ -204,9 +204,9 @@ namespace EvsaRix.BLL.Account
                     SessionHandler.Use<SessionUser>().UserId = refreshCall.UserId;
                     SessionHandler.Use<SessionUser>().ParentPermissionEmailSent = refreshCall.ParentEmailSent;
                     var fcmToken = CrossFirebasePushNotification.Current.Token;
-                    // With "||" the update runs whenever the device has a token. The else branch
-                    // runs only when the device token is empty and equal to the server's token.
-                    if (!string.IsNullOrEmpty(fcmToken) || refreshCall?.FCMToken != CrossFirebasePushNotification.Current.Token)
+                    // The update runs only when the device has a token that differs from the
+                    // server's. Otherwise the server's token is kept.
+                    if (!string.IsNullOrEmpty(fcmToken) && refreshCall?.FCMToken != fcmToken)
                     {
                         SessionHandler.Use<SessionUser>().FCMToken = CrossFirebasePushNotification.Current.Token;
 
@@ -315,8 +315,8 @@ namespace EvsaRix.BLL.Account
                         {
                             var userDetails = kwsApi.Login(response.Login_Email, response.Auth_Password);
                             var profileDetails = kwsApi.GetUserProfile(userDetails.userId, userDetails.access_token);
-                            // If the child service login fails, the session is left unfilled, yet
-                            // the result below still reports the stored Login_Success.
+                            // If the child service login fails, the session is left unfilled and
+                            // the restore reports failure.
                             if (userDetails.Success)
                             {
                                 RequestKidPushNotificationUpdate(response.Login_Email, userDetails);
@@ -332,6 +332,14 @@ namespace EvsaRix.BLL.Account
                                 SessionHandler.Use<SessionUser>().DOB = Convert.ToDateTime(profileDetails.dateOfBirth);
                                 SessionHandler.Use<SessionUser>().Access_Token = userDetails.access_token;
                                 SessionHandler.Use<SessionUser>().EmailConfirmed = true;
+                            }
+                            else
+                            {
+                                return new LogInViewModel
+                                {
+                                    ErrorMessage = userDetails.ErrorMessage,
+                                    Success = false
+                                };
                             }
                         }
                         else
@@ -366,7 +374,8 @@ namespace EvsaRix.BLL.Account
                         }
 
                     }
-                    // Success reflects the stored login, not the child service result.
+                    // Success reflects the stored login; a failed child service login returns
+                    // earlier.
                     return new LogInViewModel
                     {
                         Success = response.Login_Success,
