@@ -14,8 +14,8 @@ namespace EvsaRix.BLL.Practice
     public class UploadPractice
     {
         /// <summary>
-        /// Sends the whole recording as a byte array in one request. A failure gives an empty error
-        /// list rather than a reported error.
+        /// Sends the whole recording as a byte array in one request. A failure gives an error
+        /// list holding the exception message.
         /// </summary>
         public UploadPracticeViewModel UploadRecording(byte[] FileBytes, string SongName)
         {
@@ -33,7 +33,7 @@ namespace EvsaRix.BLL.Practice
             catch (Exception e)
             {
                 Crashes.TrackError(e);
-                return new UploadPracticeViewModel { ErrorMessage = new List<string>() };
+                return new UploadPracticeViewModel { ErrorMessage = new List<string> { e.Message } };
             }
         }
     }
