@@ -52,7 +52,8 @@ namespace EvsaRix.BLL.SongLibrary
             var storage = new Storage(Enums.AzureContainer.Songs);
             // The blob is uploaded before the server is told its location. The server request
             // therefore refers to a blob that already exists.
-            storage.UploadBlob(fileName, new MemoryStream(Convert.FromBase64String(pdfString)));
+            if (!storage.UploadBlob(fileName, new MemoryStream(Convert.FromBase64String(pdfString))))
+                return;
 
             var request = new PDFUploadRequest_Blob
             {
