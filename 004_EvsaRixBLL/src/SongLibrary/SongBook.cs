@@ -11,8 +11,8 @@ using System.Collections.Generic;
 namespace EvsaRix.BLL.SongLibrary
 {
     /// <summary>
-    /// Songbook queries for the signed-in user. Every failure returns a view model with an empty
-    /// error list and no data.
+    /// Songbook queries for the signed-in user. Every failure returns a view model with no data; the
+    /// error list is empty, except for removal and accept/decline, which carry the exception message.
     /// </summary>
     public class SongBook
     {
@@ -108,7 +108,7 @@ namespace EvsaRix.BLL.SongLibrary
                 Crashes.TrackError(ex);
                 return new SongLibraryViewModel
                 {
-                    ErrorMessage = new List<string>()
+                    ErrorMessage = new List<string> { ex.Message }
                 };
             }
         }
@@ -173,7 +173,7 @@ namespace EvsaRix.BLL.SongLibrary
                 Crashes.TrackError(ex);
                 return new SongBookViewModel
                 {
-                    ErrorMessage = new List<string>()
+                    ErrorMessage = new List<string> { ex.Message }
                 };
             }
         }
