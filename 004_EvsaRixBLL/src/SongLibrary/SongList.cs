@@ -369,8 +369,17 @@ namespace EvsaRix.BLL.SongLibrary
 				};
 				var response = CommsManager.SendAndReceive<DeleteSongReponse, DeleteSongRequest>(request);
 
-				// Success returns a model with no error list set. The server response is not
-				// inspected.
+				if (response == null || (response.Errors != null && response.Errors.Any()))
+				{
+					errorMessages.Add("Unable to delete song");
+					return new SongLibraryMediaViewModel
+					{
+						ErrorMessage = errorMessages
+					};
+				}
+
+				// Success returns a model with no error list set. A null response or server
+				// errors are reported as "Unable to delete song".
 				return  new SongLibraryMediaViewModel
 				{
 				};
