@@ -67,9 +67,9 @@ namespace EvsaRix.BLL.SongLibrary
             catch (Exception e)
             {
                 Crashes.TrackError(e);
-                // On failure the error list is empty, not null, so callers cannot tell a crash
-                // from success by ErrorMessage alone.
-                return new UploadImageViewModel { ErrorMessage = new List<string>() };
+                // On failure the error list carries the exception message, so callers can tell a
+                // crash from success by ErrorMessage alone.
+                return new UploadImageViewModel { ErrorMessage = new List<string> { e.Message } };
             }
         }
     }
