@@ -196,7 +196,7 @@ namespace EvsaRix.Communications
                     if (task.IsFaulted)
                     {
                         Exception e = task.Exception;
-                        return;
+                        throw e;
                     }
                     result = task.Result;
                 }).Wait();
@@ -206,7 +206,7 @@ namespace EvsaRix.Communications
                     if (SendModel.Retry_Count < 3)
                     {
                         SendModel.Retry_Count += 1;
-                        OutgoingQueue.Enqueue(SendModel);
+                        return CallApi(SendModel);
                     }
                     return null;
                 }
@@ -479,7 +479,7 @@ namespace EvsaRix.Communications
 
 
                         //Check if the Response is ok to cache
-                        if (typeof(R).GetInterfaces().Contains(typeof(Offlineable)))
+                        if (removed.Message != null && typeof(R).GetInterfaces().Contains(typeof(Offlineable)))
                         {
                             if (SendModel.GetType() == typeof(LogInRequest))
                             {
