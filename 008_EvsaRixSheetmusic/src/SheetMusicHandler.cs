@@ -558,6 +558,8 @@ namespace EvsaRix.Sheetmusic
                 
                 // This pass works on the copy in "MP" and keeps the chosen note. Every other note
                 // in the set is deleted if the set contains a chord, or turned into a rest if not.
+                lastUsedVoice = -1;
+                hasChord = false;
                 foreach (var set in subStaffNotes_mstaff)
                 {
                     var hph = currentAnswer.Harmonies.FirstOrDefault((e) => e.Part == set.Value.Count());
@@ -830,7 +832,7 @@ namespace EvsaRix.Sheetmusic
                     var hph = answer.Harmonies.FirstOrDefault((e) => e.Part == set.Value.Count());
                     // Choice 0 leaves the set as it is, unless the previous set had mixed
                     // durations.
-                    if (hph.Choice > 0 || hasChord)
+                    if ((hph != null && hph.Choice > 0) || hasChord)
                     {
                         // Notes are ordered highest first: by octave, then by step using
                         // NoteOrder. A rest has no pitch, so its octave converts to 0 and its step
@@ -876,6 +878,8 @@ namespace EvsaRix.Sheetmusic
 
                 }
                 
+                lastUsedVoice = -1;
+                hasChord = false;
                 foreach (var set in subStaffNotes_mstaff)
                 {
                     var hph = answer.Harmonies.FirstOrDefault((e) => e.Part == set.Value.Count());
@@ -884,7 +888,7 @@ namespace EvsaRix.Sheetmusic
                                                    .ToList();
                     // This pass follows the same rules as the coordinate path's second pass,
                     // applied to the copy in "MP".
-                    if (hph.Choice > 0 || hasChord)
+                    if ((hph != null && hph.Choice > 0) || hasChord)
                     {
                         var chosenNote = !hasChord ? formattedSet[hph.Choice - 1] : set.Value.FirstOrDefault();
                         hasChord = set.Value.Select(e => Convert.ToInt32(e.Element(XName.Get("duration")).Value)).Distinct().Count() > 1;
