@@ -534,7 +534,10 @@ namespace EvsaRix.Sheetmusic
                             // number holds the rewind still left after a backup. Each following
                             // element subtracts its duration, and elements without a duration
                             // subtract 0.
-                            number -= GetNoteDuration(grandChild);
+                            if (!isChordNote(grandChild))
+                            {
+                                number -= GetNoteDuration(grandChild);
+                            }
 
                             if (number >= 0)
                             {
@@ -695,7 +698,7 @@ namespace EvsaRix.Sheetmusic
                 for (int j = 0; j < notationContainerArray[i].Count; j++)
                 {
                     NotationStructure n = (NotationStructure)notationContainerArray[i][j];
-                    if (!HasSlur((XmlNode)containerArray[i][n.getIndex()]))
+                    if (n.getIndex() < containerArray[i].Count && !HasSlur((XmlNode)containerArray[i][n.getIndex()]))
                     {
                         ((XmlNode)containerArray[i][n.getIndex()]).AppendChild(xmlDoc.ImportNode(n.getNotationNode(), true));
                     }
