@@ -188,8 +188,8 @@ namespace EvsaRix.LocalDB
         public void WriteEncryptedFile(byte[] fileBytes, string path)
         {
             Stream f = new MemoryStream(fileBytes);
-            // OpenWrite does not truncate, so a shorter new file leaves old bytes at its end.
-            Stream FileToEncryptTo = File.OpenWrite(path);
+            // Create truncates, so a shorter new file leaves no old bytes at its end.
+            Stream FileToEncryptTo = File.Create(path);
             WriteEncryptedFile(f, FileToEncryptTo);
         }
 
@@ -211,8 +211,13 @@ namespace EvsaRix.LocalDB
                     lock (obj)
                     {
                         Stream fileread = file.OpenRead();
-                        Model = ((T)serializer.Deserialize(fileread));
+                        object Loaded = serializer.Deserialize(fileread);
                         fileread.Close();
+                        if (Loaded != null && !(Loaded is T))
+                        {
+                            continue;
+                        }
+                        Model = (T)Loaded;
                     }
 
                 }
@@ -242,9 +247,8 @@ namespace EvsaRix.LocalDB
             {
                 lock (obj)
                 {
-                    // OpenOrCreate keeps the old length; writing less data than before leaves
-                    // trailing bytes, which the retry avoids by deleting first.
-                    Stream writer = new FileStream(path, FileMode.OpenOrCreate);
+                    // Create truncates any old file; the retry also deletes the file first.
+                    Stream writer = new FileStream(path, FileMode.Create);
                     serializer.Serialize(Model, writer);
                     writer.Flush();
                     writer.Close();
@@ -319,7 +323,7 @@ namespace EvsaRix.LocalDB
                 string path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), name);
                 if (File.Exists(path))
                 {
-                    // A new file holds "0" plus a newline; long.TryParse accepts the trailing
+                    // A new file holds "1" plus a newline; long.TryParse accepts the trailing
                     // whitespace.
                     if (!long.TryParse(File.ReadAllText(path), out retvalue))
                     {
@@ -334,9 +338,9 @@ namespace EvsaRix.LocalDB
                 {
                     using (var counterWriter = File.CreateText(path))
                     {
-                        counterWriter.WriteLine("0");
+                        counterWriter.WriteLine("1");
                     }
-                    // The first call writes "0" and returns 0, so the next call also returns 0.
+                    // The first call writes "1" and returns 0, so the next call returns 1.
                     return 0;
                 }
             }
