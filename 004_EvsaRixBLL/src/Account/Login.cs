@@ -91,10 +91,10 @@ namespace EvsaRix.BLL.Account
                         SessionHandler.Use<SessionUser>().GetStarted = false;
                         SessionHandler.Use<SessionUser>().TermsAccepted = response.TermsAgreed;
                         //Update FCM token on Login!!!
-                        if (string.IsNullOrEmpty(response.FCMToken) || response?.FCMToken != CrossFirebasePushNotification.Current.Token)
+                        if (!string.IsNullOrEmpty(CrossFirebasePushNotification.Current.Token) && response?.FCMToken != CrossFirebasePushNotification.Current.Token)
                         {
-                            // The device token is adopted when the server holds none or a
-                            // different one, so the server and the analytics SDK both follow the
+                            // The device token is adopted when the device has one that the server
+                            // does not hold, so the server and the analytics SDK both follow the
                             // current device.
                             SessionHandler.Use<SessionUser>().FCMToken = CrossFirebasePushNotification.Current.Token;
                             // This call is queued to the main thread, so it may run after this
@@ -114,8 +114,8 @@ namespace EvsaRix.BLL.Account
                         }
                         else
                         {
-                            // The server already holds the device token, so no update call is
-                            // made.
+                            // The server already holds the device token, or the device has
+                            // none, so no update call is made.
                             SessionHandler.Use<SessionUser>().FCMToken = response?.FCMToken;
                             Device.BeginInvokeOnMainThread(() => DependencyService.Get<IKochavaNotifications>().SetDeviceToken(response?.FCMToken));
                         }
