@@ -628,11 +628,15 @@ namespace EvsaRix.App.TakePhoto
                         }
 
                         // Each upload gets a new random blob name, so a retake never overwrites an
-                        // earlier blob.
+                        // earlier blob. A failed upload marks the page Fail and records no blob.
                         string fileToSendName = $"{Guid.NewGuid()}.jpg";
 
 
-                        new Storage(ObsaVia.DTO.Enum.Enums.AzureContainer.MidiImages).UploadBlob(fileToSendName, new MemoryStream(PhotoByteArray));
+                        if (!new Storage(ObsaVia.DTO.Enum.Enums.AzureContainer.MidiImages).UploadBlob(fileToSendName, new MemoryStream(PhotoByteArray)))
+                        {
+                            PhotoScan.ScansReady[currentImage] = ScanAndPlayStatus.Fail;
+                            return;
+                        }
 
 
 
