@@ -425,13 +425,14 @@ namespace EvsaRix.App
 			});
 		}
         /// <summary>
-        /// The page removes itself before the base handling runs; the tap spots in the navbar call
-        /// this method directly, so they follow the same path as the hardware back button.
+        /// The page removes itself and returns true, so the platform does not pop another page; the
+        /// tap spots in the navbar call this method directly, so they follow the same path as the
+        /// hardware back button.
         /// </summary>
         protected override bool OnBackButtonPressed()
         {
             App.CurrentEvsaRix.RemovePageSafe(this);
-            return base.OnBackButtonPressed();
+            return true;
         }
 
         /// <summary>
