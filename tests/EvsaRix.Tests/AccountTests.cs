@@ -176,7 +176,7 @@ namespace EvsaRix.Tests
             Phone.Settle();
         }
 
-        // ---- log in (J3, J5) ----
+        // ---- log in ----
 
         [Fact]
         public void LogInWithWrongPasswordShowsMismatchPopup()
@@ -234,7 +234,7 @@ namespace EvsaRix.Tests
             Assert.False(ServerLogin("tom@example.com", out _).TermsAgreed);
         }
 
-        // ---- welcome back (J1), guest (J2), sign out (J13) ----
+        // ---- welcome back, guest, sign out ----
 
         [Fact]
         public void SavedSessionSignsInWithWelcomeBackAfterRestart()
@@ -285,7 +285,7 @@ namespace EvsaRix.Tests
             Assert.False(CommsManager.GetSessionSet());
         }
 
-        // ---- register (J4, J6, J8) ----
+        // ---- register ----
 
         [Fact]
         public void RegisterAdultThenSubscriptionGenresAndSongbooks()
@@ -392,7 +392,7 @@ namespace EvsaRix.Tests
             Assert.Equal(tiles.OrderBy(n => n), genres);
         }
 
-        // ---- forgot password (J10) ----
+        // ---- forgot password ----
 
         [Theory]
         [InlineData("ann@example.com", "Request Sent!", "ann@example.com")]
@@ -414,7 +414,7 @@ namespace EvsaRix.Tests
             Assert.Equal(mailTo != null, log.Contains($"[mail] to {mailTo}: ") && log.Contains("eset"));
         }
 
-        // ---- profile (J11), support (J14), menu (J44-J46) ----
+        // ---- profile, support, menu ----
 
         void OpenProfile()
         {
@@ -510,7 +510,7 @@ namespace EvsaRix.Tests
             Assert.Contains("Need help with something?", WaitFor("UniversalPopup"));
         }
 
-        // ---- notifications (J15) ----
+        // ---- notifications ----
 
         void Share(string owner, string member, string name) =>
             Assert.Contains("songbookid", Post("/admin/songbook", new { Key = "local-admin-key", OwnerEmail = owner, Name = name, ShareWith = new[] { member } }).ToLowerInvariant());
@@ -583,7 +583,7 @@ namespace EvsaRix.Tests
             Assert.Empty(Unread("ann@example.com"));
         }
 
-        // ---- parent permission (J7), child e-mail (J9), unwired pages ----
+        // ---- parent permission, child e-mail, unwired pages ----
 
         void SignInNewChild()
         {

@@ -14,7 +14,7 @@ using Xunit;
 namespace EvsaRix.Tests
 {
     /// <summary>
-    /// Issue 10, jobs J42-J43: the PraiseCharts intro, songbook and song pages. Nothing in the app
+    /// The PraiseCharts intro, songbook and song pages. Nothing in the app
     /// opens the intro or the songbook, so the tests push them as the missing entry would.
     /// </summary>
     public class PraisechartsTests : PhoneTest

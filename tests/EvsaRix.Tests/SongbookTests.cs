@@ -16,7 +16,7 @@ using Xunit;
 
 namespace EvsaRix.Tests
 {
-    /// <summary>Songbooks and songs (issue 4, jobs J20-J27) on the real pages against the backend stand-in.</summary>
+    /// <summary>Songbooks and songs on the real pages against the backend stand-in.</summary>
     public class SongbookTests : PhoneTest
     {
         const string Password = "Passw0rd!";
