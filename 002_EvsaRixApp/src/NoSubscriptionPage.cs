@@ -115,7 +115,7 @@ namespace EvsaRix.App
             // This transparent box enlarges the tap area around the small back icon. The negative
             // margins let it extend past the grid cell. It shares the same recognizer as the icon,
             // so both run BtnBackTapped.
-            BoxView tapRealmb = new BoxView
+            BoxView backTapArea = new BoxView
             {
                 HeightRequest = UIHelper.UIHelper.ConvertPxToDip(60),
                 WidthRequest = UIHelper.UIHelper.ConvertPxToDip(60),
@@ -131,18 +131,18 @@ namespace EvsaRix.App
 
             if (Device.RuntimePlatform == "iOS")
             {
-                tapRealmb.Margin = new Thickness(0, 20, 0, 0);
+                backTapArea.Margin = new Thickness(0, 20, 0, 0);
             }
 
             
 
-            tapRealmb.GestureRecognizers.Add(btnBack);
+            backTapArea.GestureRecognizers.Add(btnBack);
             btnTapBack.GestureRecognizers.Add(btnBack);
 
             // The icon and its hit area share cell (0,0). The hit area is added second, so it sits
             // above the icon.
             navBarGrid.Children.Add(btnTapBack, 0, 0);
-            navBarGrid.Children.Add(tapRealmb, 0, 0);
+            navBarGrid.Children.Add(backTapArea, 0, 0);
 
             Grid header = ConstructHeader();
             // The header spans columns 0–2 and rows 1–2; the right and bottom arguments are

@@ -326,10 +326,10 @@ namespace EvsaRix.App.CocosSharp_Elements
                     // The sung pitch matches within 1.25 semitones of the expected note, and the
                     // values shifted by an octave (12 semitones) either way are tested too.
                     bool match = pitch > index - bleedFactor && pitch < index + bleedFactor;
-                    bool double_below_match = (pitch - 12) > index - bleedFactor && (pitch - 12) < index + bleedFactor;
-                    bool double_above_match = (pitch + 12) > index - bleedFactor && (pitch + 12) < index + bleedFactor;
+                    bool octave_down_match = (pitch - 12) > index - bleedFactor && (pitch - 12) < index + bleedFactor;
+                    bool octave_up_match = (pitch + 12) > index - bleedFactor && (pitch + 12) < index + bleedFactor;
 
-                    if (match || double_below_match || double_above_match)
+                    if (match || octave_down_match || octave_up_match)
                     {
                         Draw(index, (int)counter, true, prevNote, debugColor);
                     }
