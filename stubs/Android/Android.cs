@@ -1,4 +1,4 @@
-// Stand-in for the Android pieces the Android part (003) calls: Bundle, Context, Drawable, the
+// Stand-in for the Android pieces the Android part (EvsaRix.App.Droid) calls: Bundle, Context, Drawable, the
 // native progress bar, and Xamarin.Forms' Android renderer base. Plain holders with no device behind
 // them; nothing here draws.
 using System;

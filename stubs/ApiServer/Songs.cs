@@ -1,6 +1,6 @@
 // Backend stand-in: the song library and songbooks of the app's backend. Songs are MusicXML; the
 // vocal-part questions, the answers and tempo changes go through the project's own
-// SheetMusicHandler (008), and the MIDI the app downloads is rebuilt by MusicXmlToMidi before the
+// SheetMusicHandler (EvsaRix.Sheetmusic), and the MIDI the app downloads is rebuilt by MusicXmlToMidi before the
 // reply. Uploaded PDFs and photos are read from blob storage (Azurite) and kept, but recognising
 // printed music is not something this stand-in can do, so those songs end as Failed.
 using System;

@@ -45,7 +45,7 @@ namespace PhoneHost
 
     /// <summary>
     /// App data under the user's local data folder; the common assets are the files shipped in
-    /// 002_EvsaRixApp/assets, copied next to the program by the build.
+    /// EvsaRix.App/assets, copied next to the program by the build.
     /// </summary>
     public class FileHandler : IFileHandler
     {
