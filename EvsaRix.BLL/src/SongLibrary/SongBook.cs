@@ -23,7 +23,6 @@ namespace EvsaRix.BLL.SongLibrary
         {
             try
             {
-                var errorMessages = new List<string>();
                 var request = new SongBookRequest
                 {
                     Email = email
@@ -57,7 +56,6 @@ namespace EvsaRix.BLL.SongLibrary
         {
             try
             {
-                var errorMessages = new List<string>();
                 var request = new SongBookSongsRequest
                 {
                     Email = SessionHandler.Use<SessionUser>().Email,
@@ -89,7 +87,6 @@ namespace EvsaRix.BLL.SongLibrary
         {
             try
             {
-                var errorMessages = new List<string>();
                 var request = new RemoveSongBookRequest
                 {
                     Email = SessionHandler.Use<SessionUser>().Email,
@@ -119,7 +116,6 @@ namespace EvsaRix.BLL.SongLibrary
         {
             try
             {
-                var errorMessages = new List<string>();
                 var request = new SongBookByIDRequest
                 {
                     Email = SessionHandler.Use<SessionUser>().Email,
@@ -152,7 +148,6 @@ namespace EvsaRix.BLL.SongLibrary
         {
             try
             {
-                var errorMessages = new List<string>();
                 var request = new AcceptDeclineSongBookRequest
                 {
                     SongBookId = songBookId,
