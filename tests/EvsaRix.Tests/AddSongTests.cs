@@ -134,10 +134,7 @@ namespace EvsaRix.Tests
 
         SongState OnlySongState(string email) => (SongState)(int)Songs(email).Single()["State"];
 
-        /// <summary>The number of the nth element of one kind (Entry, Slider, ...) on screen.</summary>
-        int Element(string kind, int nth = 0) => Screen.Split('\n').Where(l => l.Contains("] " + kind + " ")).Select(l => int.Parse(l.Substring(1, l.IndexOf(']') - 1))).ElementAt(nth);
-
-        int Entry(int nth) => Element("Entry", nth);
+        int Entry(int nth) => Numbers("Entry")[nth];
 
         void Wait(double seconds) => Phone.Run("wait " + seconds.ToString(System.Globalization.CultureInfo.InvariantCulture));
 
@@ -278,7 +275,7 @@ namespace EvsaRix.Tests
             var popup = Tap("\"hh_midi.png\"");
             Assert.StartsWith("=== NonVocalVolumeControlPopup ===", popup);
             Assert.Contains("Label \"Accompaniment\"", popup);
-            Phone.Run($"type {Element("Slider")} 50");
+            Phone.Run($"type {Numbers("Slider")[0]} 50");
             Assert.Equal(50f, Manager.SoundMixer.GetAccompanimentVolume());
             Tap("hh_mute_selected_part.png");
             Assert.Equal(0f, Manager.SoundMixer.GetAccompanimentVolume());

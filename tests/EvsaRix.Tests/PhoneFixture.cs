@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -148,5 +149,12 @@ namespace EvsaRix.Tests
         }
 
         protected string Screen => Phone.Render();
+
+        /// <summary>The numbers of the elements of one kind on screen (Slider, Entry, ...).</summary>
+        protected List<int> Numbers(string kind)
+        {
+            return Screen.Split('\n').Where(l => l.StartsWith("[") && l.Contains("] " + kind + " "))
+                .Select(l => int.Parse(l.Substring(1, l.IndexOf(']') - 1))).ToList();
+        }
     }
 }

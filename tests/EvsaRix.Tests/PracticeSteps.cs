@@ -80,13 +80,6 @@ namespace EvsaRix.Tests
 
         protected void TapNumber(int number) => Phone.Run("tap " + number);
 
-        /// <summary>The numbers of the elements of one kind on screen (Slider, Entry, ...).</summary>
-        protected List<int> Numbers(string kind)
-        {
-            return Screen.Split('\n').Where(l => l.StartsWith("[") && l.Contains("] " + kind + " "))
-                .Select(l => int.Parse(l.Substring(1, l.IndexOf(']') - 1))).ToList();
-        }
-
         /// <summary>Waits (up to the time given) until the screen holds the text.</summary>
         protected string WaitFor(string text, double seconds = 20)
         {
