@@ -395,8 +395,6 @@ namespace EvsaRix.App
 
             bodyGrid.Children.Add(cardsView, 1, 0);
 
-            StartAutoNavigation();
-
             MainContainer.Children.Add(bodyGrid);
 
             var bottomRow = new Grid
@@ -836,8 +834,6 @@ namespace EvsaRix.App
                 cardsView.ItemsSource = itemSource;
 
                 bodyGrid.Children.Add(cardsView, 1, 0);
-
-                StartAutoNavigation();
 
                 MainContainer.Children.Add(bodyGrid);
             }
@@ -1819,9 +1815,8 @@ namespace EvsaRix.App
 
         void StartAutoNavigation()
         {
-            // Each call starts a timer that replaces any earlier one. It stops when the page
-            // disappears or a newer timer is started. Director cards advance every 8 seconds,
-            // member cards every 6.
+            // Called each time the page appears. The timer stops when the page disappears or a
+            // newer timer is started. Director cards advance every 8 seconds, member cards every 6.
             var generation = ++autoNavigationGeneration;
             Device.StartTimer(TimeSpan.FromSeconds(viewDirectorSubsciptionOptions ? 8 : 6), () =>
             {
