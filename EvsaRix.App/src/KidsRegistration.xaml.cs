@@ -845,9 +845,7 @@ namespace EvsaRix.App
                 Crashes.TrackError(ex);
                 Device.BeginInvokeOnMainThread(() =>
                 {
-                    btnFrame.BackgroundColor = Color.FromHex(ExtensionEnums.DescriptionAttribute(HarmonyStandards.ButtonGold));
-                    btnFrame.IsEnabled = true;
-                    btnText.Text = "SEND REQUEST";
+                    RestoreSendRequestButton();
                     DisplayAlert("Error", "Something went wrong. Please try again.", "Okay");
                 });
             }
@@ -981,6 +979,15 @@ namespace EvsaRix.App
             btnFrame.IsEnabled = false;
         }
         /// <summary>
+        /// Runs on the main thread after a failed request, so the child can send it again.
+        /// </summary>
+        void RestoreSendRequestButton()
+        {
+            btnFrame.BackgroundColor = Color.FromHex(ExtensionEnums.DescriptionAttribute(HarmonyStandards.ButtonGold));
+            btnFrame.IsEnabled = true;
+            btnText.Text = "SEND REQUEST";
+        }
+        /// <summary>
         /// Runs on a thread-pool task started by OnSendRequestTapped, so any change to page
         /// controls here must go through Device.BeginInvokeOnMainThread, as the failure branches
         /// do.
@@ -1073,9 +1080,7 @@ namespace EvsaRix.App
                         // and the button is restored.
                         Device.BeginInvokeOnMainThread(() =>
                         {
-                            btnFrame.BackgroundColor = Color.FromHex(ExtensionEnums.DescriptionAttribute(HarmonyStandards.ButtonGold));
-                            btnFrame.IsEnabled = true;
-                            btnText.Text = "SEND REQUEST";
+                            RestoreSendRequestButton();
                             UniversalPopUpConstructor universalPopUpConstructor = new UniversalPopUpConstructor()
                             {
                                 Heading = rm.ErrorMessage.ToString(),
@@ -1094,9 +1099,7 @@ namespace EvsaRix.App
                     // commas into one popup heading.
                     Device.BeginInvokeOnMainThread(() =>
                     {
-                        btnFrame.BackgroundColor = Color.FromHex(ExtensionEnums.DescriptionAttribute(HarmonyStandards.ButtonGold));
-                        btnFrame.IsEnabled = true;
-                        btnText.Text = "SEND REQUEST";
+                        RestoreSendRequestButton();
                         KWSAuthBll = new KwsApiManager();
                         // Joins the messages, e.g. two entries "Name taken" and "Bad date" show as
                         // "Name taken,Bad date".
