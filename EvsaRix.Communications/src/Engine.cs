@@ -8,6 +8,7 @@ using EvsaRix.Models.SongLibrary;
 using ObsaVia.DTO.Device;
 using Microsoft.AppCenter.Crashes;
 using Newtonsoft.Json;
+using Plugin.SecureStorage;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -481,14 +482,20 @@ namespace EvsaRix.Communications
                         //Check if the Response is ok to cache
                         if (removed.Message != null && typeof(R).GetInterfaces().Contains(typeof(Offlineable)))
                         {
+                            // The password goes to secure storage; only the returned answer
+                            // carries it, after the cached copy is written.
                             if (SendModel.GetType() == typeof(LogInRequest))
                             {
                                 removed.Message.Auth_Username = SendModel.Auth_Username;
-                                removed.Message.Auth_Password = SendModel.Auth_Password;
+                                CrossSecureStorage.Current.SetValue(nameof(Message.Auth_Password), SendModel.Auth_Password);
                             }
                             OfflineResponse<R> OfflineModel = new OfflineResponse<R>((R)removed.Message);
                             var blob = BlobCache.UserAccount;
                             blob.InsertObject<OfflineResponse<R>>(typeof(OfflineResponse<R>).FullName, OfflineModel);
+                            if (SendModel.GetType() == typeof(LogInRequest))
+                            {
+                                removed.Message.Auth_Password = SendModel.Auth_Password;
+                            }
 
                         }
                         return (R)removed.Message;
@@ -597,6 +604,8 @@ namespace EvsaRix.Communications
             {
                 return null;
             }
+            // A login cached before the password moved to secure storage still holds it.
+            LocalData.Auth_Password = CrossSecureStorage.Current.GetValue(nameof(Message.Auth_Password), LocalData.Auth_Password);
 
             //If there is no internet connection, and there is local data, allow the login
 
@@ -627,6 +636,7 @@ namespace EvsaRix.Communications
         {
             var blob = BlobCache.UserAccount;
             blob.InvalidateAll();
+            CrossSecureStorage.Current.DeleteKey(nameof(Message.Auth_Password));
             this.ClearNotifications();
             http = CreateHttpClient();
             return true;

@@ -15,6 +15,8 @@ namespace Plugin.SecureStorage.Abstractions
         bool SetValue(string key, string value);
 
         bool HasKey(string key);
+
+        bool DeleteKey(string key);
     }
 }
 
@@ -58,6 +60,20 @@ namespace Plugin.SecureStorage
             lock (locker)
             {
                 return Read().ContainsKey(key);
+            }
+        }
+
+        public bool DeleteKey(string key)
+        {
+            lock (locker)
+            {
+                var values = Read();
+                if (!values.Remove(key))
+                {
+                    return false;
+                }
+                File.WriteAllText(FilePath, JsonConvert.SerializeObject(values));
+                return true;
             }
         }
 

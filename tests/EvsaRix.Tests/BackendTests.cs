@@ -150,6 +150,10 @@ namespace EvsaRix.Tests
             RegisterAdult("ada@example.org");
             var userId = new Login().LogIn("ada@example.org", Password).UserId;
             Assert.True(CommsManager.GetSessionSet());
+            // The password is kept in secure storage, not in the cached login.
+            var appData = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
+            Assert.DoesNotContain(Directory.GetFiles(appData, "*.json", SearchOption.AllDirectories),
+                f => Path.GetFileName(f) != "SecureStorage.json" && File.ReadAllText(f).Contains(Password));
 
             SessionHandler.ClearAll();
             Assert.True(new Login().CheckLocalLogin().Success);
