@@ -118,10 +118,6 @@ namespace EvsaRix.App
             BodyGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(80, GridUnitType.Star) });
             BodyGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(10, GridUnitType.Star) });
 
-            // BodyGrid is placed in MainContainer here, even though ConstructNavbar also places
-            // the returned grid in navBarGrid.
-            MainContainer.Children.Add(BodyGrid);
-
             Image titleBoxGraphic = new Image { Source = "hh_walkthrough_welcome.png", WidthRequest = UIHelper.ConvertPxToDip(250), HeightRequest = UIHelper.ConvertPxToDip(250),
                                                 HorizontalOptions = LayoutOptions.Center, VerticalOptions = LayoutOptions.StartAndExpand};
 

@@ -176,8 +176,6 @@ namespace EvsaRix.App
             BodyGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(80, GridUnitType.Star) });
             BodyGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(10, GridUnitType.Star) });
 
-            MainContainer.Children.Add(BodyGrid);
-
             Image sheetMusicSName = new Image
             {
                 Source = SubscriptionImages.NoSubscription.DescriptionAttribute(),

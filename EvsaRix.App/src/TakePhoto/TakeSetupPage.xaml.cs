@@ -144,9 +144,6 @@ namespace EvsaRix.App.TakePhoto
         /// <returns></returns>
         Grid ConstructHeader()
         {
-
-            // ConstructHeader adds BodyGrid to MainContainer itself and also returns it to the
-            // caller.
             BodyGrid = new Grid
             {
                 HorizontalOptions = LayoutOptions.FillAndExpand,
@@ -171,8 +168,6 @@ namespace EvsaRix.App.TakePhoto
             BodyGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(10, GridUnitType.Star) });
             BodyGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(80, GridUnitType.Star) });
             BodyGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(10, GridUnitType.Star) });
-
-            MainContainer.Children.Add(BodyGrid);
 
             //Add SOng
             Image img = new Image

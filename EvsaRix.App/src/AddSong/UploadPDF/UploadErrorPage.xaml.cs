@@ -131,8 +131,7 @@ namespace EvsaRix.App.AddSong.UploadPDF
             MainContainer.Children.Add(navBarGrid);
         }
         /// <summary>
-        /// Builds the body with the error image and the file-type message. It also adds the grid to
-        /// MainContainer before returning it.
+        /// Builds the body with the error image and the file-type message.
         /// </summary>
         Grid ConstructHeader()
         {
@@ -154,8 +153,6 @@ namespace EvsaRix.App.AddSong.UploadPDF
             BodyGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(10, GridUnitType.Star) });
             BodyGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(80, GridUnitType.Star) });
             BodyGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(10, GridUnitType.Star) });
-
-            MainContainer.Children.Add(BodyGrid);
 
             Image ErrorImage = new Image
             {
