@@ -369,11 +369,14 @@ namespace EvsaRix.Tests
                 Tap("RETAKE PAGE");
                 Phone.Run("tap " + Phone.Find("\"Retake\""));
                 Assert.Contains("Page 1 of 2", WaitFor("=== TakeReviewSelectionPage ==="));
-                Tap("next_arrow");
                 Tap("RETAKE PAGE");
                 Assert.Contains("Are you certain you would like to delete this photo?", Tap("hh_Add_song_delete"));
                 Phone.Run("tap " + Phone.Find("\"Delete\""));
                 Assert.Contains("Page 1 of 1", WaitFor("Page 1 of 1"));
+                // The page left after deleting the first is still the second photo.
+                Assert.Contains("/1.jpg\"", Tap("RETAKE PAGE"));
+                Tap("hh_Add_song_confirm_tick");
+                Assert.Contains("Page 1 of 1", WaitFor("=== TakeReviewSelectionPage ==="));
 
                 screen = Tap("SAVE SONG");
                 Assert.StartsWith("=== TakeProcessingPage ===", screen);

@@ -36,7 +36,7 @@ namespace EvsaRix.App.TakePhoto
         CustomLabelMedium lblPreviewStatus;
         CustomLabelMedium lblError;
 
-        // Zero-based index of the page on screen; it is what "RetakeImage" sends.
+        // Zero-based position of the page on screen; "RetakeImage" sends its number in PhotoList.
         int pageIndex;
         bool isRunning = false;
         bool isPlaying = false;
@@ -48,8 +48,9 @@ namespace EvsaRix.App.TakePhoto
             fireAnalyticalEvents = DependencyService.Get<IFireAnalyticalEvents>();
             NavigationPage.SetHasNavigationBar(this, false);
 
-            // After a retake TakeScanPage sets returnToIdx, so the review opens on that page.
-            pageIndex = PhotoScan.returnToIdx >= 0 && PhotoScan.returnToIdx < PhotoScan.AlbumPaths.Count ? PhotoScan.returnToIdx : 0;
+            // After a retake TakeScanPage sets returnToIdx to the page's number, so the review
+            // opens on that page.
+            pageIndex = Math.Max(0, PhotoScan.PhotoList.IndexOf(PhotoScan.returnToIdx));
 
             absLayout = new AbsoluteLayout
             {
@@ -514,15 +515,15 @@ namespace EvsaRix.App.TakePhoto
 
             lblPageNumber.Text = "Page " + (pageIndex + 1).ToString() + " of " + count.ToString();
             pageImage.Source = ImageSource.FromFile(PhotoScan.AlbumPaths[pageIndex]);
-            // TakeScanPage records a landscape photo as its index plus one.
-            pageImage.Rotation = PhotoScan.RotatedImages != null && PhotoScan.RotatedImages.Contains(pageIndex + 1) ? 90 : 0;
+            // TakeScanPage records a landscape photo as its number plus one.
+            pageImage.Rotation = PhotoScan.RotatedImages != null && PhotoScan.RotatedImages.Contains(PhotoScan.PhotoList[pageIndex] + 1) ? 90 : 0;
             UpdatePreviewStatus();
         }
 
         ScanAndPlayStatus PreviewStatus()
         {
             ScanAndPlayStatus status;
-            if (PhotoScan.ScansReady != null && PhotoScan.ScansReady.TryGetValue(pageIndex, out status))
+            if (PhotoScan.ScansReady != null && PhotoScan.ScansReady.TryGetValue(PhotoScan.PhotoList[pageIndex], out status))
             {
                 return status;
             }
@@ -570,8 +571,8 @@ namespace EvsaRix.App.TakePhoto
         }
 
         /// <summary>
-        /// TakeScanPage adds each page's preview to the sound mixer as a track named by the page
-        /// index; only this page's track is heard.
+        /// TakeScanPage adds each page's preview to the sound mixer as a track named by the page's
+        /// number; only this page's track is heard.
         /// </summary>
         void OnPlayTapped(object sender, EventArgs e)
         {
@@ -590,7 +591,7 @@ namespace EvsaRix.App.TakePhoto
             {
                 foreach (int page in PhotoScan.ScansReady.Keys.ToList())
                 {
-                    Manager.SoundMixer.AdjustTrackVolume(page.ToString(), page == pageIndex ? 1f : 0f);
+                    Manager.SoundMixer.AdjustTrackVolume(page.ToString(), page == PhotoScan.PhotoList[pageIndex] ? 1f : 0f);
                 }
                 Manager.SoundMixer.SeekToTimeStamp(0, false);
                 Manager.SoundMixer.Play();
@@ -625,7 +626,7 @@ namespace EvsaRix.App.TakePhoto
                 return;
             isRunning = true;
             StopPreview();
-            MessagingCenter.Send<TakeReviewSelectionPage, string>(this, "RetakeImage", pageIndex.ToString());
+            MessagingCenter.Send<TakeReviewSelectionPage, string>(this, "RetakeImage", PhotoScan.PhotoList[pageIndex].ToString());
             App.CurrentEvsaRix.RemovePageSafe(this);
         }
 

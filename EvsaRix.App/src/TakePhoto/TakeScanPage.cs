@@ -75,8 +75,8 @@ namespace EvsaRix.App.TakePhoto
             // image and replaces the footer with Retake, Confirm and Delete controls.
             MessagingCenter.Subscribe<TakeReviewSelectionPage, string>(this, "RetakeImage", (_msgSender, photoNumber) =>
             {
-                // photoNumber is the zero-based page index sent by the review page. Page 0 is
-                // shown in the header as "Scan Page 1".
+                // photoNumber is the page's number (its file name and its key in ScansReady and
+                // BlobLocations) sent by the review page; the header shows its list position.
                 this.imageNumber = Convert.ToInt32(photoNumber);
                 PhotoScan.returnToIdx = imageNumber; 
                 // here to update setup for retake, using the previous image
@@ -129,7 +129,7 @@ namespace EvsaRix.App.TakePhoto
                 };
                 if (IsRetakePhoto)
                 {
-                    int page = imageNumber + 1;
+                    int page = PhotoScan.PhotoList.IndexOf(imageNumber) + 1;
                     lblPageHeader.Text = "Scan Page " + page.ToString();
                 }
 
@@ -223,7 +223,7 @@ namespace EvsaRix.App.TakePhoto
             retakeButtonTapped = false;
 
             // ImagesFlipped and RotatedImages store imageNumber after its post-save increment,
-            // which is the page index plus one. Retaking index 2 therefore looks up 3 to decide
+            // which is the page's number plus one. Retaking number 2 therefore looks up 3 to decide
             // whether the preview should be shown rotated by 90 degrees.
             if (IsRetakePhoto && PhotoScan.RotatedImages != null && PhotoScan.RotatedImages.IndexOf(imageNumber + 1) != -1)
             {
@@ -567,7 +567,7 @@ namespace EvsaRix.App.TakePhoto
 
                 if (IsRetakePhoto)
                 {
-                    int page = imageNumber + 1;
+                    int page = PhotoScan.PhotoList.IndexOf(imageNumber) + 1;
                     lblPageHeader.Text = "Scan Page " + page.ToString();
                 }
                 else
@@ -962,12 +962,12 @@ namespace EvsaRix.App.TakePhoto
         {
             if (value == PopupReponse.PrimaryButtonTapped.DescriptionAttribute())
             {
-                // imageNumber is used as a list position in PhotoList and AlbumPaths, and as a key
-                // in BlobLocations. The removal shifts later pages down by one position, but their
-                // BlobLocations keys stay as they were.
-                PhotoScan.PhotoList.RemoveAt(imageNumber);
+                // imageNumber is the page's number, its key in BlobLocations. Its list position in
+                // PhotoList and AlbumPaths is looked up, as a deleted page shifts the later ones.
+                int position = PhotoScan.PhotoList.IndexOf(imageNumber);
+                PhotoScan.PhotoList.RemoveAt(position);
                 PhotoScan.BlobLocations.Remove(imageNumber);
-                PhotoScan.AlbumPaths.RemoveAt(imageNumber);
+                PhotoScan.AlbumPaths.RemoveAt(position);
 
                 App.CurrentEvsaRix.PushToNavigationSafeWithConstructor<TakeReviewSelectionPage, PhotoScanViewModel>(PhotoScan);
             }
