@@ -38,6 +38,9 @@ namespace EvsaRix.App.TakePhoto
 
         // Zero-based position of the page on screen; "RetakeImage" sends its number in PhotoList.
         int pageIndex;
+        // The number TakeScanPage gave the page on screen: its file name and its key in
+        // ScansReady, BlobLocations and the sound mixer.
+        int PageNumber => PhotoScan.PhotoList[pageIndex];
         bool isRunning = false;
         bool isPlaying = false;
         bool timerRunning = false;
@@ -516,14 +519,14 @@ namespace EvsaRix.App.TakePhoto
             lblPageNumber.Text = "Page " + (pageIndex + 1).ToString() + " of " + count.ToString();
             pageImage.Source = ImageSource.FromFile(PhotoScan.AlbumPaths[pageIndex]);
             // TakeScanPage records a landscape photo as its number plus one.
-            pageImage.Rotation = PhotoScan.RotatedImages != null && PhotoScan.RotatedImages.Contains(PhotoScan.PhotoList[pageIndex] + 1) ? 90 : 0;
+            pageImage.Rotation = PhotoScan.RotatedImages != null && PhotoScan.RotatedImages.Contains(PageNumber + 1) ? 90 : 0;
             UpdatePreviewStatus();
         }
 
         ScanAndPlayStatus PreviewStatus()
         {
             ScanAndPlayStatus status;
-            if (PhotoScan.ScansReady != null && PhotoScan.ScansReady.TryGetValue(PhotoScan.PhotoList[pageIndex], out status))
+            if (PhotoScan.ScansReady != null && PhotoScan.ScansReady.TryGetValue(PageNumber, out status))
             {
                 return status;
             }
@@ -591,7 +594,7 @@ namespace EvsaRix.App.TakePhoto
             {
                 foreach (int page in PhotoScan.ScansReady.Keys.ToList())
                 {
-                    Manager.SoundMixer.AdjustTrackVolume(page.ToString(), page == PhotoScan.PhotoList[pageIndex] ? 1f : 0f);
+                    Manager.SoundMixer.AdjustTrackVolume(page.ToString(), page == PageNumber ? 1f : 0f);
                 }
                 Manager.SoundMixer.SeekToTimeStamp(0, false);
                 Manager.SoundMixer.Play();
@@ -626,7 +629,7 @@ namespace EvsaRix.App.TakePhoto
                 return;
             isRunning = true;
             StopPreview();
-            MessagingCenter.Send<TakeReviewSelectionPage, string>(this, "RetakeImage", PhotoScan.PhotoList[pageIndex].ToString());
+            MessagingCenter.Send<TakeReviewSelectionPage, string>(this, "RetakeImage", PageNumber.ToString());
             App.CurrentEvsaRix.RemovePageSafe(this);
         }
 
